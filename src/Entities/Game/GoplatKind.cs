@@ -1,0 +1,12 @@
+namespace GalaxyReimagined.Entities.Game;
+
+/// <summary>
+/// Order matches the PlatformGrey to PlatformYellow icons.
+/// </summary>
+internal enum GoplatKind
+{
+   Grey,
+   Red,
+   Pink,
+   Yellow,
+}

@@ -1,0 +1,12 @@
+namespace GalaxyReimagined.Entities.Game;
+
+/// <summary>
+/// Keen is the default origin.
+/// </summary>
+internal enum ShotOrigin
+{
+   Keen,
+   DartGun,
+   PlasmaGun,
+   Spritefish,
+}

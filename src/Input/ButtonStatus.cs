@@ -1,0 +1,12 @@
+namespace GalaxyReimagined.Input;
+
+/// <summary>
+/// None is the default state.
+/// </summary>
+public enum ButtonStatus
+{
+   None,
+   Pressed,
+   Held,
+   Released,
+}

@@ -1,0 +1,13 @@
+namespace GalaxyReimagined.Levels;
+
+/// <summary>
+/// None is the default.
+/// </summary>
+internal enum HintKind
+{
+   None,
+   Collectible,
+   Tool,
+   Progress,
+   Secret,
+}

@@ -1,0 +1,10 @@
+namespace GalaxyReimagined.Misc;
+
+/// <summary>
+/// Tile is the default.
+/// </summary>
+public enum NineSliceBehavior
+{
+   Tile,
+   Stretch,
+}
