@@ -30,8 +30,8 @@ namespace GalaxyReimagined.Behaviors
         public string AnimationName => BaseAnimationName + AnimationDirectionString;
         public virtual int AnimationFrame => -1;
 
-        public AxisTolerance HorizontalTolerance = AxisTolerance.None;
-        public AxisTolerance VerticalTolerance = AxisTolerance.None;
+        public AxisTolerance HorizontalTolerance = AxisTolerance.Normal;
+        public AxisTolerance VerticalTolerance = AxisTolerance.Normal;
         public virtual Point CombinedFallbackDirection => new Point(1, 1);
         public virtual Point IndividualFallbackDirection => new Point(1, 1);
         public abstract Point AnimationDirection { get; }
@@ -50,13 +50,13 @@ namespace GalaxyReimagined.Behaviors
                     animationDirection.Y = IndividualFallbackDirection.Y;
 
                 // Diagonal only when neither axis is more than twice the other, e.g. (3,2) gives
-                // "DR" but (5,2) gives "R"; a non-None tolerance lets a non-zero opposite
+                // "DR" but (5,2) gives "R"; a non-Normal tolerance lets a non-zero opposite
                 // component count as diagonal regardless.
-                if (AnimationDirections >= 8 && (Math.Abs(animationDirection.X) < Math.Abs(animationDirection.Y * 2) || (HorizontalTolerance != AxisTolerance.None && animationDirection.Y != 0)) && (Math.Abs(animationDirection.Y) < Math.Abs(animationDirection.X * 2) || (VerticalTolerance != AxisTolerance.None && animationDirection.X != 0)))
+                if (AnimationDirections >= 8 && (Math.Abs(animationDirection.X) < Math.Abs(animationDirection.Y * 2) || (HorizontalTolerance != AxisTolerance.Normal && animationDirection.Y != 0)) && (Math.Abs(animationDirection.Y) < Math.Abs(animationDirection.X * 2) || (VerticalTolerance != AxisTolerance.Normal && animationDirection.X != 0)))
                 {
                     return (animationDirection.Y < 0 ? "U" : "D") + (animationDirection.X < 0 ? "L" : "R");
                 }
-                else if (AnimationDirections >= 4 && (Math.Abs(animationDirection.Y) > Math.Abs(animationDirection.X) || (HorizontalTolerance != AxisTolerance.None && animationDirection.Y != 0)))
+                else if (AnimationDirections >= 4 && (Math.Abs(animationDirection.Y) > Math.Abs(animationDirection.X) || (HorizontalTolerance != AxisTolerance.Normal && animationDirection.Y != 0)))
                 {
                     return animationDirection.Y < 0 ? "U" : "D";
                 }

@@ -23,7 +23,7 @@ namespace GalaxyReimagined.Behaviors
         public override Point AnimationDirection => _AnimationDirection;
         public override int AnimationDirections => _AnimationDirections;
 
-        public void SetAnimationDirection(int? x, int? y)
+        public void SetAnimationDirection(int? x, int? y = null)
         {
             if (x != null)
                 _AnimationDirection.X = x.Value;

@@ -99,7 +99,7 @@ namespace GalaxyReimagined.Behaviors
                         var checkPosition = Entity.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location;
                         // Treats a step down one pixel onto solid ground ahead as a downward
                         // slope.
-                        if (solidityMap != null && solidityMap[checkPosition.X + Direction, checkPosition.Y] == TileSolidity.Empty && solidityMap[checkPosition.X, checkPosition.Y] != TileSolidity.Empty && solidityMap[checkPosition.X + Direction, checkPosition.Y + 1] != TileSolidity.Empty)
+                        if (solidityMap != null && solidityMap[checkPosition.X + Direction, checkPosition.Y] == TileSolidity.NonSolid && solidityMap[checkPosition.X, checkPosition.Y] != TileSolidity.NonSolid && solidityMap[checkPosition.X + Direction, checkPosition.Y + 1] != TileSolidity.NonSolid)
                             yMod = 1;
                     }
                 }
@@ -145,9 +145,9 @@ namespace GalaxyReimagined.Behaviors
             {
                 if (solidityMap[rectangle.X, rectangle.Y - 1] == TileSolidity.Solid)
                     rectangle.Y--;
-                if (solidityMap[rectangle.X, rectangle.Y] == TileSolidity.Empty)
+                if (solidityMap[rectangle.X, rectangle.Y] == TileSolidity.NonSolid)
                 {
-                    if (solidityMap[rectangle.X, rectangle.Y + 1] != TileSolidity.Empty)
+                    if (solidityMap[rectangle.X, rectangle.Y + 1] != TileSolidity.NonSolid)
                         rectangle.Y++;
                     else
                         return OnEncounterGap(Direction);

@@ -98,8 +98,8 @@ internal class WalkBehavior : BaseBehavior
                Point internalLocation = Entity.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location;
                // Steps down one tile when the next bottom cell is empty, the current one is ground
                // and the one under the next is ground.
-               if (solidityMap != null && solidityMap[internalLocation.X + unitMomentum, internalLocation.Y] == TileSolidity.None &&
-                   solidityMap[internalLocation.X, internalLocation.Y] != TileSolidity.None && solidityMap[internalLocation.X + unitMomentum, internalLocation.Y + 1] != TileSolidity.None)
+               if (solidityMap != null && solidityMap[internalLocation.X + unitMomentum, internalLocation.Y] == TileSolidity.NonSolid &&
+                   solidityMap[internalLocation.X, internalLocation.Y] != TileSolidity.NonSolid && solidityMap[internalLocation.X + unitMomentum, internalLocation.Y + 1] != TileSolidity.NonSolid)
                {
                   targetOffset = 1;
                }
@@ -166,9 +166,9 @@ internal class WalkBehavior : BaseBehavior
       {
          if (solidityMap[edgeChecking.X, edgeChecking.Y - 1] == TileSolidity.Solid)
             edgeChecking.Y--;
-         if (solidityMap[edgeChecking.X, edgeChecking.Y] == TileSolidity.None)
+         if (solidityMap[edgeChecking.X, edgeChecking.Y] == TileSolidity.NonSolid)
          {
-            if (solidityMap[edgeChecking.X, edgeChecking.Y + 1] != TileSolidity.None)
+            if (solidityMap[edgeChecking.X, edgeChecking.Y + 1] != TileSolidity.NonSolid)
                edgeChecking.Y++;
             else
                return OnEncounterGap(Math.Sign(Momentum));

@@ -1,6 +1,5 @@
 using GalaxyReimagined.Audio;
 using GalaxyReimagined.Input;
-using GalaxyReimagined.Menus;
 using GalaxyReimagined.Misc;
 using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.Views;
@@ -43,7 +42,7 @@ namespace GalaxyReimagined.Debugging
         /// Call once per frame. It returns the status message for this frame, or an empty string
         /// when nothing changed, and plays a sound only when there is a message.
         /// </summary>
-        public static string UpdateCheats(KeyboardInput keyboard, AudioManager audio)
+        public static string UpdateCheats(Input.KeyboardInput keyboard, AudioManager audio)
         {
             var str = "";
 

@@ -1,4 +1,5 @@
 using GalaxyReimagined.Fonts;
+using GalaxyReimagined.Input;
 using GalaxyReimagined.Misc;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;

@@ -63,7 +63,7 @@ internal class AnimateTileEntity : BaseEntity
                 // Compare old info to new info
                 if (_IsPlayLayer && (
                         oldSolidity != _TileInfo.Solidity ||
-                        oldSolidityShape != _TileInfo.SolidityShape && oldSolidity != TileSolidity.Passable
+                        oldSolidityShape != _TileInfo.SolidityShape && oldSolidity != TileSolidity.NonSolid
                     ))
                 {
                     // Notify to regen this tile's solidity

@@ -5,7 +5,6 @@ using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Views;
 using GalaxyReimagined.Levels;
 using GalaxyReimagined.Entities.Game;
-using GalaxyReimagined.Sounds;
 using GalaxyReimagined.Misc;
 using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.UserData;
@@ -35,6 +34,7 @@ internal abstract class BaseEntity
 	}
 
 	public const int POSITION_FACTOR = 64;
+	protected const string DATA_SPRITES = "data/sprites", DATA_SOUND = "data/sound";
 
 	public readonly ViewManager ViewManager;
 
@@ -760,7 +760,7 @@ internal abstract class BaseEntity
 		}
 	}
 
-	public virtual bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling, bool platformHandling)
+	public virtual bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling = true, bool platformHandling = true)
 	{
 		SolidityMap map = SolidityMap;
 		if (map == null)
@@ -989,3 +989,5 @@ internal abstract class BaseEntity
 
 	#endregion
 }
+
+internal static class Globals { public const int TileSize = BaseEntity.POSITION_FACTOR; }

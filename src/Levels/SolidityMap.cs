@@ -61,10 +61,10 @@ namespace GalaxyReimagined.Levels
             {
                 LevelIcon icon = icons.First();
                 solidity = icon.Value == IconValues.SolidityOverrideNone ? TileSolidity.NonSolid : TileSolidity.Solid;
-                // The shape is the icon's offset from SolidityOverrideNormal. This relies on the
+                // The shape is the icon's offset from SolidityOverrideFull. This relies on the
                 // override icon values being declared in the same order as TileShape, starting
-                // with Normal.
-                solidityShape = (TileShape)(icon.Value == IconValues.SolidityOverrideNone ? 0 : ((int)icon.Value - (int)IconValues.SolidityOverrideNormal));
+                // with Full as Normal.
+                solidityShape = (TileShape)(icon.Value == IconValues.SolidityOverrideNone ? 0 : ((int)icon.Value - (int)IconValues.SolidityOverrideFull));
             }
 
             // An unbroken QED whose collision rectangle contains the tile's top-left pixel turns

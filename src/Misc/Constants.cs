@@ -16,6 +16,7 @@ namespace GalaxyReimagined.Misc
 
 		public const int CANVAS_WIDTH = 320;
 		public const int CANVAS_HEIGHT = 200;
+		public const int TileSize = 64;
 
 		/// <summary>
 		/// Draw-order priorities: higher values draw in front, with entities at 0 between the

@@ -47,7 +47,7 @@ namespace GalaxyReimagined.Misc
         /// </summary>
         /// <param name="dividend">The dividend.</param>
         /// <param name="divisor">The divisor.</param>
-        public static int ModuloPositive(int dividend, int divisor)
+        public static int ModuloPositive(this int dividend, int divisor)
         {
             // C# % keeps the sign of the dividend, so -1 % 16 is -1. Adding the divisor once gives
             // 15. This only gives a value in [0, divisor) for a positive divisor, and a zero
@@ -78,7 +78,7 @@ namespace GalaxyReimagined.Misc
         /// </summary>
         /// <param name="dividend">The dividend.</param>
         /// <param name="divisor">The divisor.</param>
-        public static int DivideAlwaysDown(int dividend, int divisor)
+        public static int DivideAlwaysDown(this int dividend, int divisor)
         {
             // Integer division truncates toward zero, so -17 / 16 is -1. When the signs differ and
             // the division is not exact, one is subtracted to floor it to -2. An exact case such
@@ -119,7 +119,7 @@ namespace GalaxyReimagined.Misc
         /// </summary>
         /// <typeparam name="T">The enum type.</typeparam>
         /// <param name="input">The input.</param>
-        public static T GetPreviousEnumValue<T>(T input) where T : struct, Enum
+        public static T GetPreviousEnumValue<T>(this T input) where T : struct, Enum
         {
             var requested = GetEnumValues<T>();
             if (requested.Length == 0)
@@ -141,7 +141,7 @@ namespace GalaxyReimagined.Misc
         /// </summary>
         /// <typeparam name="T">The enum type.</typeparam>
         /// <param name="input">The input.</param>
-        public static T GetNextEnumValue<T>(T input) where T : struct, Enum
+        public static T GetNextEnumValue<T>(this T input) where T : struct, Enum
         {
             var requested = GetEnumValues<T>();
             if (requested.Length == 0)
@@ -160,7 +160,7 @@ namespace GalaxyReimagined.Misc
         /// Converts a given texture to a 2D array of colors.
         /// </summary>
         /// <param name="texture">The texture.</param>
-        public static Color[,] Texture2DToArray(Texture2D texture)
+        public static Color[,] Texture2DToArray(this Texture2D texture)
         {
             // GetData fills the buffer row by row (index = y * Width + x), while the result is
             // indexed [x, y].
@@ -280,7 +280,7 @@ namespace GalaxyReimagined.Misc
         /// </summary>
         /// <param name="data">The data.</param>
         /// <param name="texture">The texture.</param>
-        public static void ArrayToTexture2D(Color[,] data, Texture2D texture)
+        public static void ArrayToTexture2D(this Color[,] data, Texture2D texture)
         {
             // The sizes must match exactly, because the flattening below covers the whole texture.
             if (texture.Width != data.GetLength(0) || texture.Height != data.GetLength(1))

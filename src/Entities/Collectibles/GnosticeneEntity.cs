@@ -94,7 +94,7 @@ class GnosticeneEntity : BaseEntity
         {
             // First throws if the level has no event-position icon, so any level that can reach an
             // event needs one.
-            LevelIcon icon = ((GameplayView)View).Level.Icons.First(ic => ic.Value == Levels.IconValues.GnosticeneEventPosition);
+            Levels.LevelIcon icon = ((GameplayView)View).Level.Icons.First(ic => ic.Value == Levels.IconValues.GnosticeneEventPosition);
 
             // Tile to pixel: centre of the tile horizontally, bottom pixel of the tile below
             // vertically; tile (3,5) gives (56,95).

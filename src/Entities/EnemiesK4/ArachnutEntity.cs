@@ -28,7 +28,7 @@ internal class ArachnutEntity : GameEnemy
 
 	private WalkBehavior CreateWalkBehavior()
 	{
-		return new WalkBehavior(this, "Walk", slopeIsSolid: false)
+		return new WalkBehavior(this, "Walk", animationAppendDirection: false)
 		{
 			Momentum = Randomizer.GetRandomSign() * 112,
 			OnUpdate = HandleUpdateWalk
@@ -53,9 +53,9 @@ internal class ArachnutEntity : GameEnemy
 		{
 			if (IsCollidingWith(Keen))
 			{
-				Keen.Die(KeenDeathForceLevel.None, forceCliff: false, KeenDeath.Normal);
+				Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 			}
-			if (DestroyAllCollidingKeenShots(allowSound: true))
+			if (DestroyAllCollidingKeenShots(playSound: true))
 			{
 				Stun(420);
 				return BehaviorEventResult.Terminate;

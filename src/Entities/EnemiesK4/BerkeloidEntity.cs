@@ -89,7 +89,7 @@ internal class BerkeloidEntity : GameEnemy
 
 	private WalkBehavior CreateMoveBehavior()
 	{
-		return new WalkBehavior(this, "Move", slopeIsSolid: true)
+		return new WalkBehavior(this, "Move", animationAppendDirection: true)
 		{
 			TimerDuration = 1,
 			OnTimer = HandleMoveTimer,
@@ -142,7 +142,7 @@ internal class BerkeloidEntity : GameEnemy
 			int num = Math.Sign(_Movement.AnimationDirection.X);
 			BerkeloidFireballEntity berkeloidFireballEntity = new BerkeloidFireballEntity(ViewManager, View, new Point(_Movement.AnimationDirection.X, 0));
 			berkeloidFireballEntity.InternalPosition = new Point(InternalPosition.X + FIREBALL_OFFSET.X * num, InternalPosition.Y + FIREBALL_OFFSET.Y);
-			berkeloidFireballEntity.SetParent(base.Parent, inheritFlip: true, sendToBack: false);
+			berkeloidFireballEntity.SetParent(base.Parent);
 			PlaySound("data/sound/berkeloid_flame.ogg");
 			_HasThrown = true;
 		}
@@ -153,9 +153,9 @@ internal class BerkeloidEntity : GameEnemy
 	{
 		if (IsCollidingWith(Keen))
 		{
-			Keen.Die(KeenDeathForceLevel.None, forceCliff: false, KeenDeath.Normal);
+			Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 		}
-		DestroyAllCollidingKeenShots(allowSound: true);
+		DestroyAllCollidingKeenShots(playSound: true);
 		return base.CheckCollisions(isFinalCheck);
 	}
 

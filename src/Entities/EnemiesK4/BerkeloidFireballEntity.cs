@@ -79,7 +79,7 @@ internal class BerkeloidFireballEntity : BaseEntity
 	{
 		if (IsCollidingWith(Keen))
 		{
-			Keen.Die(KeenDeathForceLevel.None, forceCliff: false, KeenDeath.Normal);
+			Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 		}
 		return base.CheckCollisions(isFinalCheck);
 	}

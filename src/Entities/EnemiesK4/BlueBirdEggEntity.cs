@@ -51,7 +51,7 @@ internal class BlueBirdEggEntity : BaseEntity
 		{
 			System.Collections.Generic.IEnumerable<ShotEntity> source = from c in base.Parent.Children
 				let shotEntity = c as ShotEntity
-				where shotEntity != null && shotEntity.Origin == ShotEntity.ShotOrigin.Keen && !shotEntity.IsDisappearing && IsCollidingWith(shotEntity)
+				where shotEntity != null && shotEntity.Origin == ShotOrigin.Keen && !shotEntity.IsDisappearing && IsCollidingWith(shotEntity)
 				select shotEntity;
 			// A player who is already dying does not break the egg.
 			if ((IsCollidingWith(Keen) && !Keen.IsDying) || source.Any())
@@ -63,11 +63,11 @@ internal class BlueBirdEggEntity : BaseEntity
 					PlaySound("data/sound/shot_hit.ogg");
 					foreach (ShotEntity item in source)
 					{
-						item.Destroy(allowSound: false);
+						item.Destroy(playSound: false);
 					}
 				}
-				BlueBirdEntity blueBirdEntity = new BlueBirdEntity(ViewManager, View, InternalPosition, isEgg: true);
-				blueBirdEntity.SetParent(base.Parent, inheritFlip: true, sendToBack: false);
+				BlueBirdEntity blueBirdEntity = new BlueBirdEntity(ViewManager, View, InternalPosition, gracePeriod: true);
+				blueBirdEntity.SetParent(base.Parent);
 				// Three particles spread left, straight up and right, each starting on a random
 				// frame.
 				for (int i = -1; i <= 1; i++)
@@ -95,7 +95,7 @@ internal class BlueBirdEggEntity : BaseEntity
 						return BehaviorEventResult.Terminate;
 					};
 					decorationEntity.InternalPosition = InternalPosition;
-					decorationEntity.SetParent(base.Parent, inheritFlip: true, sendToBack: false);
+					decorationEntity.SetParent(base.Parent);
 				}
 			}
 		}

@@ -1,7 +1,6 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
-using GalaxyReimagined.Managers;
-using GalaxyReimagined.Renderers;
+using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 using System;
@@ -66,7 +65,7 @@ namespace GalaxyReimagined.Entities.EnemiesK4 {
             _GracePeriod = 0;
             var result = new MomentumBehavior(this, ANIMATION_FLY);
 
-            var speedCap = (Difficulty == DifficultySetting.Easy ? FLY_SPEED_CAP_EASY : FLY_SPEED_CAP);
+            var speedCap = (Difficulty == GameDifficulty.Easy ? FLY_SPEED_CAP_EASY : FLY_SPEED_CAP);
             // It takes off straight up at full speed, then steers toward the hero.
             result.Momentum = new Point(0, -speedCap);
             result.MinMomentumX = -speedCap;

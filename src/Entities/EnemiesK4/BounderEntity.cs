@@ -1,7 +1,5 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
-using GalaxyReimagined.Managers;
-using GalaxyReimagined.Renderers;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 using System;

@@ -1,8 +1,6 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
-using GalaxyReimagined.Extensions;
-using GalaxyReimagined.Managers;
-using GalaxyReimagined.Renderers;
+using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 using System;
@@ -65,7 +63,7 @@ namespace GalaxyReimagined.Entities.EnemiesK4 {
                 OnHitFloor = HandleVerticalImpact,
             };
 
-            var speedCap = (Difficulty == DifficultySetting.Easy ? SPEED_CAP_EASY : SPEED_CAP);
+            var speedCap = (Difficulty == GameDifficulty.Easy ? SPEED_CAP_EASY : SPEED_CAP);
             result.MinMomentumX = -speedCap;
             result.MaxMomentumX = speedCap;
             result.MinMomentumY = -speedCap;
@@ -119,7 +117,7 @@ namespace GalaxyReimagined.Entities.EnemiesK4 {
                 // Acceleration is 1 per axis, so a chase reaching the cap of 48 takes 48 updates.
                 behavior.Acceleration = new Point(Math.Sign(Keen.InternalPosition.X - InternalPosition.X), Math.Sign(Keen.InternalPosition.Y - InternalPosition.Y));
 
-                var speedCap = (Difficulty == DifficultySetting.Easy ? SPEED_CAP_EASY : SPEED_CAP);
+                var speedCap = (Difficulty == GameDifficulty.Easy ? SPEED_CAP_EASY : SPEED_CAP);
                 behavior.MinMomentumX = -speedCap;
                 behavior.MaxMomentumX = speedCap;
                 behavior.MinMomentumY = -speedCap;
@@ -262,7 +260,7 @@ namespace GalaxyReimagined.Entities.EnemiesK4 {
                 return (!bubble.Remove ? BehaviorEventResult.Continue : BehaviorEventResult.Terminate);
             };
             // With no impact handlers, its momentum is never changed by a collision.
-            behavior.OnHitCeiling = behavior.OnHitFloor = behavior.OnHitWall = null;
+            behavior.OnHitCeiling = behavior.OnHitFloor = null; behavior.OnHitWall = null;
             bubble.Behavior = behavior;
 
             bubble.SetParent(Parent, true, false);

@@ -49,7 +49,7 @@ namespace GalaxyReimagined.Entities.EnemiesK4
             {
                 // Waits at least 15 updates (60 on easy) in idle and needs the hero 32 px or more
                 // away before starting to walk.
-                if (Behavior.UpdatesRun > (Difficulty == Difficulty.Easy ? MINIMUM_IDLE_TIME_EASY : MINIMUM_IDLE_TIME) && Math.Abs(Keen.InternalPosition.X - InternalPosition.X) >= MINIMUM_START_WALK_DISTANCE)
+                if (Behavior.UpdatesRun > (Difficulty == UserData.GameDifficulty.Easy ? MINIMUM_IDLE_TIME_EASY : MINIMUM_IDLE_TIME) && Math.Abs(Keen.InternalPosition.X - InternalPosition.X) >= MINIMUM_START_WALK_DISTANCE)
                 {
                     Behavior = CreateWalkBehavior();
                     return BehaviorEventResult.Terminate;

@@ -20,7 +20,7 @@ namespace GalaxyReimagined.Entities.EnemiesK4
         {
             get
             {
-                if (Difficulty != Difficulty.Easy) return MOVEMENT_SPEED;
+                if (Difficulty != UserData.GameDifficulty.Easy) return MOVEMENT_SPEED;
                 return MOVEMENT_SPEED_EASY;
             }
         }

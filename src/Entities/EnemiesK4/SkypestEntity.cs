@@ -206,6 +206,6 @@ internal class SkypestEntity : GameEnemy {
     }
 
     private IdleBehavior CreateSquishedBehavior() {
-        return new IdleBehavior(this, BaseEntity.ANIMATION_STUNNED, 0);
+        return new IdleBehavior(this, GameEnemy.ANIMATION_STUNNED, 0);
     }
 }

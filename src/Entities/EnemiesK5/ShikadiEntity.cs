@@ -116,7 +116,7 @@ namespace GalaxyReimagined.Entities.EnemiesK5 {
 			bool spawnNegative = true;
 			// Easy spawns only one spark: upward if the tile below the start is solid, else a coin
 			// toss.
-			if (Difficulty == EntityDifficulty.Easy) {
+			if (Difficulty == UserData.GameDifficulty.Easy) {
 				Point checkPosition = Position + new Point(SPARK_OFFSET.X * Math.Sign(Behavior.AnimationDirection.X), SPARK_OFFSET.Y);
 				if (SolidityMap[checkPosition.X, checkPosition.Y + 32] == TileSolidity.Solid) {
 					spawnNegative = false;

@@ -3,6 +3,7 @@ using GalaxyReimagined.Entities.Collectibles;
 using GalaxyReimagined.Entities.Game;
 using GalaxyReimagined.Levels;
 using GalaxyReimagined.Misc;
+using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 using System;

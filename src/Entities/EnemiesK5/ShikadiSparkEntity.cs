@@ -41,7 +41,7 @@ namespace GalaxyReimagined.Entities.EnemiesK5
 		{
 			// Layer 1 is read at the spark's centre pixel; once that tile is no longer a pole, the
 			// spark is gone.
-			TileInfo center = ((GameplayView)View).Level.Layers[1].GetTileInfoAtPixel(Position.X, Position.Y);
+			KeenTileInfo center = ((GameplayView)View).Level.Layers[1].GetTileInfoAtPixel(Position.X, Position.Y);
 			if (center.Special != TileSpecial.Pole)
 			{
 				Remove = true;

@@ -3,9 +3,7 @@ using GalaxyReimagined.Views;
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.UserData;
 using Microsoft.Xna.Framework;
-using GalaxyReimagined.Entities.LevelExit;
 using System;
-using GalaxyReimagined.Entities.Items;
 
 namespace GalaxyReimagined.Entities.EnemiesK5
 {

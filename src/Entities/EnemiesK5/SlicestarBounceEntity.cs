@@ -101,7 +101,7 @@ class SlicestarBounceEntity : GameEnemy
                 // Stops consuming shots once the threshold is reached, so extra overlapping shots
                 // in the same update survive and the counter never passes the threshold, e.g. 3
                 // hits on easy end the loop at 3.
-                if (_ShotsTaken == (Difficulty == Difficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
+                if (_ShotsTaken == (Difficulty == UserData.GameDifficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
                 {
                     break;
                 }
@@ -113,7 +113,7 @@ class SlicestarBounceEntity : GameEnemy
             }
 
             // Equality is enough because the loop above caps the counter at the threshold.
-            if (_ShotsTaken == (Difficulty == Difficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
+            if (_ShotsTaken == (Difficulty == UserData.GameDifficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
             {
                 Behavior = CreateDisappearBehavior();
                 // Terminate so the replaced bounce behavior does not keep processing this update.

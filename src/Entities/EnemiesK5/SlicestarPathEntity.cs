@@ -76,7 +76,7 @@ class SlicestarPathEntity : PathEntity
                 // Stops consuming shots once the threshold is reached, so extra overlapping shots
                 // in the same update survive and the counter never passes the threshold, e.g. 2
                 // hits on easy end the loop at 2.
-                if (_ShotsTaken == (Difficulty == Difficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
+                if (_ShotsTaken == (Difficulty == UserData.GameDifficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
                 {
                     break;
                 }
@@ -88,7 +88,7 @@ class SlicestarPathEntity : PathEntity
             }
 
             // Equality is enough because the loop above caps the counter at the threshold.
-            if (_ShotsTaken == (Difficulty == Difficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
+            if (_ShotsTaken == (Difficulty == UserData.GameDifficulty.Easy ? SHOTS_TO_DESTROY_EASY : SHOTS_TO_DESTROY))
             {
                 Behavior = CreateDisappearBehavior();
                 // Terminate so the path behavior does not keep processing this update.

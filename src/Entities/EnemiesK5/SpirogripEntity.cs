@@ -198,10 +198,10 @@ internal class SpirogripEntity : GameEnemy
 	{
 		if (IsCollidingWith(Keen))
 		{
-			Keen.Die(KeenDeathForceLevel.None, forceCliff: false, KeenDeath.Normal);
+			Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 		}
 		// Shots are absorbed; one hit in four queues an insult.
-		if (DestroyAllCollidingKeenShots(allowSound: true) && Randomizer.GetOneInXChance(4))
+		if (DestroyAllCollidingKeenShots(playSound: true) && Randomizer.GetOneInXChance(4))
 		{
 			_QueuedInsult = true;
 		}

@@ -58,18 +58,18 @@ internal class VoltefaceEntity : PathEntity
 		{
 			if (IsCollidingWith(Keen))
 			{
-				Keen.Die(KeenDeathForceLevel.None, forceCliff: false, KeenDeath.Normal);
+				Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 			}
 			System.Collections.Generic.IEnumerable<ShotEntity> source = from e in base.Parent.Children
 				let shotEntity = e as ShotEntity
-				where shotEntity != null && shotEntity.Origin == ShotEntity.ShotOrigin.Keen && !shotEntity.IsDisappearing && shotEntity.IsCollidingWith(this)
+				where shotEntity != null && shotEntity.Origin == ShotOrigin.Keen && !shotEntity.IsDisappearing && shotEntity.IsCollidingWith(this)
 				select shotEntity;
 			// Any number of shots in one update produce one sound and one stun.
 			if (source.Any())
 			{
 				foreach (ShotEntity item in source)
 				{
-					item.Destroy(allowSound: false);
+					item.Destroy(playSound: false);
 				}
 				PlaySound("data/sound/shot_hit.ogg");
 				Behavior = CreateStunBehavior();
@@ -79,9 +79,9 @@ internal class VoltefaceEntity : PathEntity
 				{
 					_StarsEntity.Remove = true;
 				}
-				_StarsEntity = new StunStarsEntity(ViewManager, View, forEnemy: true);
+				_StarsEntity = new StunStarsEntity(ViewManager, View, flashing: true);
 				_StarsEntity.InternalPosition = StunStarsOffset;
-				_StarsEntity.SetParent(this, inheritFlip: true, sendToBack: false);
+				_StarsEntity.SetParent(this);
 				return BehaviorEventResult.Terminate;
 			}
 		}

@@ -31,7 +31,7 @@ class BipEntity : GameEnemy
         Behavior = new MomentumBehavior(this, ANIMATION_STAND, 0)
         {
             Momentum = momentumSource.Momentum,
-            Acceleration = new Point(0, BaseMoveSpeed),
+            Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR),
             OnHitFloor = delegate
             {
                 Behavior = CreateStandBehavior();

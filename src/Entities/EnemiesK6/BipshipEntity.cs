@@ -21,6 +21,7 @@ class BipshipEntity : GameEnemy
     private const string ANIMATION_DEBRIS = "Debris";
     private const string ANIMATION_SMOKE = "Smoke";
 
+    private const int TILE_SIZE = POSITION_FACTOR;
     private const int MAX_SPEED_X = 64;
     private const int MAX_SPEED_Y = 64;
     private const int ACCELERATION_X = 4;
@@ -247,7 +248,7 @@ class BipshipEntity : GameEnemy
         int hoverHeight = suppliedHoverHeight ?? GetHoverHeight();
         MomentumBehavior behavior = (MomentumBehavior)Behavior;
 
-        // Compares whole tiles, so any hover within the target tile counts; it snaps to a stop
+        // Compares whole pixels, so any hover within the target pixel row counts; it snaps to a stop
         // only when vertical speed is already below QUICK_STOP_MOMENTUM_CAP.
         if (hoverHeight / TILE_SIZE == TARGET_HEIGHT / TILE_SIZE
             && Math.Abs(behavior.Momentum.Y) < QUICK_STOP_MOMENTUM_CAP)
@@ -361,7 +362,7 @@ class BipshipEntity : GameEnemy
         MomentumBehavior result = new MomentumBehavior(this, ANIMATION_EXPLODE, 2);
         result.Momentum = behavior.Momentum;
         // Falls under gravity after a crash; landing zeroes momentum.
-        result.Acceleration = new Point(0, BaseMoveSpeed);
+        result.Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR);
         result.OnAnimationEnd = HandleExplodeAnimationEnd;
         result.OnHitFloor = delegate {
             result.Momentum = Point.Zero;
@@ -397,7 +398,7 @@ class BipshipEntity : GameEnemy
         MomentumBehavior behavior = (MomentumBehavior)Behavior;
         MomentumBehavior result = new MomentumBehavior(this, ANIMATION_DEBRIS, 0);
         result.Momentum = behavior.Momentum;
-        result.Acceleration = new Point(0, BaseMoveSpeed);
+        result.Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR);
         result.OnHitFloor = delegate {
             result.Momentum = Point.Zero;
             return BehaviorEventResult.Terminate;
@@ -460,7 +461,7 @@ class BipshipEntity : GameEnemy
             return 0;
         }
 
-        // Starts with the remainder of the current tile, then adds whole tiles per row searched.
+        // Starts with the remainder of the current pixel row, then adds a whole pixel per row searched.
         int result = TILE_SIZE - Utils.ModuloPositive(InternalPosition.Y, TILE_SIZE);
         checkLocation.Y++;
 

@@ -25,7 +25,7 @@ class BipshipShotEntity : BaseEntity
     {
         MomentumBehavior behavior = new MomentumBehavior(this, "Laser") {
             Momentum = new Point(SPEED_X * direction, 0),
-            Acceleration = new Point(0, BaseMoveSpeed),
+            Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR),
             OnHitCeiling = HandleHit,
             OnHitWall = (_ => HandleHit()),
             OnHitFloor = HandleHit

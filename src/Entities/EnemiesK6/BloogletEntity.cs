@@ -99,7 +99,7 @@ class BloogletEntity : GameEnemy
                 gem.Behavior = new MomentumBehavior(gem, gem.Behavior.AnimationName)
                 {
                     Momentum = new Point(0, -GEM_SPAWN_MOMENTUM_Y),
-                    Acceleration = new Point(0, BaseMoveSpeed)
+                    Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR)
                 };
                 PlaySound("data/sound/blooglet_item.ogg");
                 gem.SetParent(Parent);

@@ -1,5 +1,6 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
+using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using System;
 using System.Linq;
@@ -146,9 +147,9 @@ namespace GalaxyReimagined.Entities.EnemiesK6
                             }
                             else
                             {
-                                if (shot.LastReflectEntity != this && shot.Origin == ShotOrigin.Player)
+                                if (shot.LastReflectEntity != this && shot.Origin == ShotOrigin.Keen)
                                 {
-                                    shot.Destroy(disappear: false);
+                                    shot.Destroy(playSound: false);
                                     // On Easy a level shot from the front is absorbed with a sound
                                     // and does not stun.
                                     if (Difficulty != GameDifficulty.Easy || behavior.Momentum.Y != 0 || (Behavior.AnimationDirection.X < 0) == (behavior.Momentum.X < 0))

@@ -1,5 +1,6 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
+using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using System;
 using Xna = Microsoft.Xna.Framework;
@@ -78,7 +79,7 @@ namespace GalaxyReimagined.Entities.EnemiesK6
         private MomentumBehavior CreateJumpBehavior()
         {
             // The jump starts upward at 144 and gains 8 per update, so it rises for 18 updates.
-            return new MomentumBehavior(this, ANIMATION_JUMP, flags: 2)
+            return new MomentumBehavior(this, ANIMATION_JUMP, animationNameDirections: 2)
             {
                 PlatformHandling = true,
                 Momentum = new Xna.Point((Difficulty == GameDifficulty.Easy ? SLIDE_SPEED_EASY : SLIDE_SPEED) * Math.Sign(Behavior.AnimationDirection.X), -JUMP_SPEED_Y),
@@ -113,7 +114,7 @@ namespace GalaxyReimagined.Entities.EnemiesK6
 
         private MomentumBehavior CreateSlideBehavior()
         {
-            return new MomentumBehavior(this, ANIMATION_SLIDE, flags: 2)
+            return new MomentumBehavior(this, ANIMATION_SLIDE, animationNameDirections: 2)
             {
                 PlatformHandling = true,
                 Momentum = new Xna.Point((Difficulty == GameDifficulty.Easy ? SLIDE_SPEED_EASY : SLIDE_SPEED) * Math.Sign(Behavior.AnimationDirection.X), 0),

@@ -109,7 +109,7 @@ internal abstract class GameEnemy : BaseEntity
 	private BehaviorEventResult HandleStunUpdate(int duration)
 	{
 		//Lengthen the stun's duration on Easy difficulty
-		if (Difficulty == Difficulty.Easy)
+		if (Difficulty == UserData.GameDifficulty.Easy)
 		{ 
 			// For example, 240 updates become 300 on Easy. This is recomputed from the original
 			// value on every update, so it never compounds.
@@ -175,7 +175,7 @@ internal abstract class GameEnemy : BaseEntity
 		return false;
 	}
 
-	public override bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling, bool platformHandling)
+	public override bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling = true, bool platformHandling = true)
 	{
 		//Enemies treat water graphics as solids
 		if (TreatWaterAsSolid && Parent != null && (direction == EntityHitboxEdge.Top || direction == EntityHitboxEdge.Bottom))

@@ -120,7 +120,7 @@ internal class GoplatEntity : PathEntity
     } ;
 
     /// <summary>
-    /// Each decoration is parented with its behavior copied, so it follows the platform at a fixed
+    /// Each decoration is parented to the platform, so it follows the platform at a fixed
     /// pixel offset; only grey and yellow get decorations.
     /// </summary>
     private void MakeChildren()
@@ -137,28 +137,28 @@ internal class GoplatEntity : PathEntity
                 // Left-side pieces get priority -1 and right-side pieces 1, placing them on
                 // opposite layers relative to the platform.
                 flameL.SetRenderPriority(-1) ;
-                flameL.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                flameL.SetParent(this) ;
 
                 var flameR = new DecorationEntity(ViewManager, View, "data/sprites/goplat_grey_flames.txt") ;
                 flameR.Behavior = new IdleBehavior(flameR, GOPLAT_GREY_FLAME_ANIMATION, 0) ;
                 flameR.Hidden = true ;
                 flameR.Position = GREY_RIGHT_FLAME_OFFSET ;
                 flameR.SetRenderPriority(1) ;
-                flameR.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                flameR.SetParent(this) ;
 
                 var lightStaticL = new DecorationEntity(ViewManager, View, "data/sprites/goplat_grey_flames.txt") ;
                 lightStaticL.Behavior = new IdleBehavior(lightStaticL, GOPLAT_GREY_LIGHT_STATIC_ANIMATION, 0) ;
                 lightStaticL.Hidden = true ;
                 lightStaticL.Position = GREY_LEFT_STATIC_OFFSET ;
                 lightStaticL.SetRenderPriority(-1) ;
-                lightStaticL.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                lightStaticL.SetParent(this) ;
 
                 var lightStaticR = new DecorationEntity(ViewManager, View, "data/sprites/goplat_grey_flames.txt") ;
                 lightStaticR.Behavior = new IdleBehavior(lightStaticR, GOPLAT_GREY_LIGHT_STATIC_ANIMATION, 0) ;
                 lightStaticR.Hidden = true ;
                 lightStaticR.Position = GREY_RIGHT_STATIC_OFFSET ;
                 lightStaticR.SetRenderPriority(1) ;
-                lightStaticR.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                lightStaticR.SetParent(this) ;
 
                 // Light and heavy sprites share the same offsets; at most one pair is visible at a
                 // time because they depend on opposite signs of Y.
@@ -167,14 +167,14 @@ internal class GoplatEntity : PathEntity
                 heavyStaticL.Hidden = true ;
                 heavyStaticL.Position = GREY_LEFT_STATIC_OFFSET ;
                 heavyStaticL.SetRenderPriority(-1) ;
-                heavyStaticL.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                heavyStaticL.SetParent(this) ;
 
                 var heavyStaticR = new DecorationEntity(ViewManager, View, "data/sprites/goplat_grey_flames.txt") ;
                 heavyStaticR.Behavior = new IdleBehavior(heavyStaticR, GOPLAT_GREY_HEAVY_STATIC_ANIMATION, 0) ;
                 heavyStaticR.Hidden = true ;
                 heavyStaticR.Position = GREY_RIGHT_STATIC_OFFSET ;
                 heavyStaticR.SetRenderPriority(1) ;
-                heavyStaticR.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                heavyStaticR.SetParent(this) ;
 
                 _Decorations[DECORATION_INDEX_LEFT_FLAME] = flameL ;
                 _Decorations[DECORATION_INDEX_RIGHT_FLAME] = flameR ;
@@ -189,7 +189,7 @@ internal class GoplatEntity : PathEntity
                 pilot.Behavior = new IdleBehavior(pilot, GOPLAT_YELLOW_PILOT_ANIMATION, 8) ;
                 pilot.Position = PILOT_OFFSET ;
                 pilot.SetRenderPriority(-1) ;
-                pilot.SetParent(this, copyBehavior: true, pixelOffset: false) ;
+                pilot.SetParent(this) ;
 
                 _Decorations[DECORATION_INDEX_PILOT] = pilot ;
                 break ;

@@ -60,7 +60,7 @@ internal class InchwormEntity : GameEnemy
                 {
                     InternalPosition = InternalPosition + FOOT_OFFSET
                 } ;
-                foot.SetParent(Parent, copyBehavior: true, pixelOffset: false) ;
+                foot.SetParent(Parent) ;
 
                 PlaySound("data/sound/important_item.ogg") ;
             }

@@ -2889,13 +2889,13 @@ namespace GalaxyReimagined.Entities.Game
 
 				case KeenDeathForceLevel.InstantKill:
 					attemptDeath = (Lives > 0 || !IsDying) && !godMode;
-					Lives = 0;
 
 					if (attemptDeath)
 					{
 						_SuspendDeathInflictionTime = 0;
 						ViewManager.SaveData.LivesLostCount += Lives - 1;
 					}
+					Lives = 0;
 					break;
 
 				case KeenDeathForceLevel.InstantRemove:
@@ -3075,7 +3075,7 @@ namespace GalaxyReimagined.Entities.Game
 			return BehaviorEventResult.TerminateAndUpdateAgain;
 		}
 
-		public override bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling, bool platformHandling)
+		public override bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling = true, bool platformHandling = true)
 		{
 			// Without the wetsuit, the water surface is solid ground, except for the final death
 			// fall.
@@ -3230,6 +3230,7 @@ namespace GalaxyReimagined.Entities.Game
 		public const int EXTRA_AMMO_UPGRADE = 4;
 		public const int AFTER_DEATH_GRACE_PERIOD = 30;
 
+		private const int TILE_SIZE = Tileset.TILE_SIZE;
 		private const int WALK_SPEED = 96;
 		private const int WALK_SOUND_FREQUENCY = 10;
 

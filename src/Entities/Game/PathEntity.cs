@@ -47,7 +47,7 @@ namespace GalaxyReimagined.Entities.Game
 				return new Point(0, 0);
 
 			// The marker is looked up one tile above the tile that contains the entity's position.
-			Point tilePosition = new(Position.X.DivideAlwaysDown(Level.TILE_SIZE), Position.Y.DivideAlwaysDown(Level.TILE_SIZE) - 1);
+			Point tilePosition = new(Position.X.DivideAlwaysDown(Tileset.TILE_SIZE), Position.Y.DivideAlwaysDown(Tileset.TILE_SIZE) - 1);
 
 			LevelIcon directionIcon = gameView.Level.Icons
 				.Where(icon => icon.Position == tilePosition)
@@ -112,7 +112,7 @@ namespace GalaxyReimagined.Entities.Game
 
 			// Each step moves exactly one tile in internal units; with no marker the current
 			// animation direction is kept, or (0,0) before a behavior exists.
-			return InternalPosition + new Point((Level.TILE_SIZE * 64) * direction.X, (Level.TILE_SIZE * 64) * direction.Y);
+			return InternalPosition + new Point((Tileset.TILE_SIZE * 64) * direction.X, (Tileset.TILE_SIZE * 64) * direction.Y);
 		}
 	}
 }

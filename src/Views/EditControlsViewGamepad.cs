@@ -1,0 +1,28 @@
+using GalaxyReimagined.Input;
+using GalaxyReimagined.Misc;
+using Microsoft.Xna.Framework.Input;
+
+namespace GalaxyReimagined.Views
+{
+    internal class EditControlsViewGamepad : EditControlsView
+    {
+        public EditControlsViewGamepad(ViewManager viewManager, MenuView menu, KeyFunctions function) : base(viewManager, menu, function, "button")
+        {
+        }
+
+        protected override bool TryBind()
+        {
+            foreach (Buttons button in Utils.GetEnumValues<Buttons>())
+            {
+                if (InputManager.Gamepad.GetButtonStatus(button) == ButtonStatus.Pressed)
+                {
+                    // The indexer moves the button away from any function it had before.
+                    MappedInput.ButtonMappings[button] = Function;
+                    Menu.MakeGamepadControlsOptions(true);
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}
