@@ -217,7 +217,8 @@ namespace GalaxyReimagined.Views
                 entity = new GemHolderEntity(ViewManager, this, value - IconValues.RedGemHolder, link);
             else if (value >= IconValues.BloogletRedGem && value <= IconValues.BloogletGreenGem)
                 entity = new BloogletEntity(ViewManager, this, value - IconValues.BloogletRedGem, true);
-            else if (value >= IconValues.Link00 && IsMap)
+            else if (value >= IconValues.Link00 && IsMap && IconsAt(icon.Position).All(v => v >= IconValues.Link00) && LoadLevelView.FindLevelFilename(icon.Link) != "")
+                // A link alone on a map tile is a level's entrance; beside another icon it is that icon's parameter.
                 entity = new LevelWarpEntity(ViewManager, this, icon.Link);
             else
                 entity = value switch
@@ -327,7 +328,7 @@ namespace GalaxyReimagined.Views
                 entity.Position = position;
             entity.SetParent(RootEntity);
 
-            if (IsMap && value >= IconValues.Link00 && SaveData.EnableHints && icon.Link < 100)
+            if (entity is LevelWarpEntity && SaveData.EnableHints)
             {
                 HintKind hint = LevelHintCriteria.GetLevelHintKind(icon.Link, SaveData, SaveData.GetCombinedData());
                 if (hint != HintKind.None)
