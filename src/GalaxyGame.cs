@@ -1,4 +1,5 @@
 using GalaxyReimagined.Files;
+using GalaxyReimagined.Import;
 using GalaxyReimagined.Misc;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
@@ -15,9 +16,12 @@ namespace GalaxyReimagined
         private readonly GraphicsDeviceManager _Graphics;
         private ViewManager? _ViewManager;
         private Point _WindowSize;
+        private readonly bool _ImportTiled;
 
-        public GalaxyGame()
+        /// <param name="importTiled">Turn data/raw/Maps/*.tmx into level files and exit.</param>
+        public GalaxyGame(bool importTiled = false)
         {
+            _ImportTiled = importTiled;
             _Graphics = new GraphicsDeviceManager(this);
             IsFixedTimeStep = true;
             TargetElapsedTime = TimeSpan.FromSeconds(1.0 / Constants.FRAMES_PER_SECOND);
@@ -37,6 +41,12 @@ namespace GalaxyReimagined
         protected override void LoadContent()
         {
             _ViewManager = new ViewManager(GraphicsDevice) { NewDesiredWindowSize = _WindowSize };
+            if (_ImportTiled)
+            {
+                KeenTiledImport.ImportAllTiledLevels(_ViewManager.Tileset);
+                Exit();
+                return;
+            }
             _ViewManager.AddViewToStack(new MenuView(_ViewManager));
         }
 

@@ -3,9 +3,9 @@ namespace GalaxyReimagined
     internal static class Program
     {
         [STAThread]
-        private static void Main()
+        private static void Main(string[] args)
         {
-            using var game = new GalaxyGame();
+            using var game = new GalaxyGame(args.Contains("--import-tiled"));
             game.Run();
         }
     }

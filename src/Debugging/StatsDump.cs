@@ -19,7 +19,7 @@ namespace GalaxyReimagined.Debugging
         /// of three icons shares one value. For example, index 7 gives 7 / 3 = 2, which is worth
         /// 500.
         /// </summary>
-        private static readonly IconValues[] POINT_ICONS =
+        internal static readonly IconValues[] POINT_ICONS =
         {
             IconValues.CandyStick, IconValues.Gum, IconValues.Marshmallow, IconValues.Lolly, IconValues.Jawbreaker, IconValues.Chocolate, IconValues.Cereal, IconValues.Cocoa, IconValues.Float, IconValues.RedSoda, IconValues.GreenSoda, IconValues.Pizza, IconValues.Donut, IconValues.IceBlock, IconValues.IceCream, IconValues.Sugar, IconValues.Dessert, IconValues.Sundae,
         };

@@ -16,11 +16,8 @@ internal class SaveData {
 	/// </summary>
 	public static readonly Dictionary<int, LevelSaveData> IdealSaveData = new();
 
-	// Same table as StatsDump: each consecutive group of three icons shares one value.
-	private static readonly IconValues[] POINT_ICONS = {
-		IconValues.CandyStick, IconValues.Gum, IconValues.Marshmallow, IconValues.Lolly, IconValues.Jawbreaker, IconValues.Chocolate, IconValues.Cereal, IconValues.Cocoa, IconValues.Float, IconValues.RedSoda, IconValues.GreenSoda, IconValues.Pizza, IconValues.Donut, IconValues.IceBlock, IconValues.IceCream, IconValues.Sugar, IconValues.Dessert, IconValues.Sundae,
-	};
-	private static readonly int[] POINT_VALUES = { 100, 200, 500, 1000, 2000, 5000 };
+	// Point values by StatsDump.POINT_ICONS index / 3.
+	internal static readonly int[] POINT_VALUES = { 100, 200, 500, 1000, 2000, 5000 };
 
 	private const string KEY_CURRENT_LEVEL = "CURRENT_LEVEL";
 	private const string KEY_DIFFICULTY = "DIFFICULTY";
@@ -234,7 +231,7 @@ internal class SaveData {
 			LevelFile.LoadLevelFromFile(file, level);
 			LevelSaveData ideal = new() { Completed = true, NoCheckpoints = true, Perfect = true };
 			foreach (LevelIcon icon in level.Icons) {
-				int pointIndex = Array.IndexOf(POINT_ICONS, icon.Value);
+				int pointIndex = Array.IndexOf(Debugging.StatsDump.POINT_ICONS, icon.Value);
 				if (pointIndex >= 0) {
 					ideal.HighScore += POINT_VALUES[pointIndex / 3];
 				}

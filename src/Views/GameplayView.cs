@@ -201,7 +201,7 @@ namespace GalaxyReimagined.Views
             if (value >= IconValues.CandyStick && value <= IconValues.Sundae)
             {
                 int i = value - IconValues.CandyStick;
-                entity = new PointsEntity(ViewManager, this, new[] { 100, 200, 500, 1000, 2000, 5000 }[i / Constants.POINT_ITEM_VARIANTS], i % Constants.POINT_ITEM_VARIANTS);
+                entity = new PointsEntity(ViewManager, this, SaveData.POINT_VALUES[i / Constants.POINT_ITEM_VARIANTS], i % Constants.POINT_ITEM_VARIANTS);
             }
             else if (value >= IconValues.PlatformGrey && value <= IconValues.PlatformYellow)
                 entity = new GoplatEntity(ViewManager, this, (GoplatKind)(value - IconValues.PlatformGrey), internalPosition);
