@@ -32,8 +32,8 @@ namespace GalaxyReimagined
             if (File.Exists(PathConstants.GetConfigFilePath()))
                 _WindowSize = DataItemReader.LoadFromFile(PathConstants.GetConfigFilePath()).GetOrAddChild("GRAPHICS").GetChildValuePoint("WINDOW_SIZE", _WindowSize);
             // A window as large as the display is the fullscreen setting, which the config leaves out.
-            _Graphics.IsFullScreen = _WindowSize.X == display.Width && _WindowSize.Y == display.Height;
-            _Graphics.HardwareModeSwitch = false;
+            // It is shown as a borderless window covering the display, which also works where no window manager runs.
+            Window.IsBorderless = _WindowSize.X == display.Width && _WindowSize.Y == display.Height;
             _Graphics.PreferredBackBufferWidth = _WindowSize.X;
             _Graphics.PreferredBackBufferHeight = _WindowSize.Y;
         }
