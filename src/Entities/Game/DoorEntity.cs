@@ -57,6 +57,7 @@ internal class DoorEntity : BaseEntity
 				if (tileInfo.SwitchNextTile > 0)
 				{
 					tilemap.TileIndices[iconPosition.X, iconPosition.Y] = tileInfo.SwitchNextTile;
+					((GameplayView)View).NeedRegenerateSolidityMapTiles.Add(iconPosition);
 				}
 			}
 			BipCount = -1;
