@@ -123,6 +123,13 @@ namespace GalaxyReimagined.Views
 
             if (demo == null && Cheats.RecordDemoMode && !IsMap)
                 _RecordedDemo = new Demo { LevelIndex = levelIndex, Difficulty = SaveData.Difficulty, Checkpoint = checkpoint ?? MakeCheckpoint(_Keen.InternalPosition, _Keen.Direction < 0) };
+            if (demo == null)
+            {
+                // The slot resumes in the level being played, from the checkpoint it started at.
+                SaveData.CurrentLevel = levelIndex;
+                SaveData.Checkpoint = checkpoint;
+                SaveSaveData();
+            }
             ScrollEntity.InstantJumpNextUpdate = true;
             AudioManager.Music.PlayMusic("data/music/" + level.Music);
         }
@@ -508,14 +515,7 @@ namespace GalaxyReimagined.Views
             StartingNewLevel = true;
             if (IsMap && !fromWarp)
                 SaveData.LastMapPosition = _Keen.InternalPosition;
-            CheckpointData? checkpoint = useCheckpoint ? Checkpoint : null;
-            if (_Demo == null)
-            {
-                SaveData.CurrentLevel = levelIndex;
-                SaveData.Checkpoint = checkpoint;
-                SaveSaveData();
-            }
-            SwitchToNewView(new LoadLevelView(ViewManager, Canvas, levelIndex, checkpoint, false));
+            SwitchToNewView(new LoadLevelView(ViewManager, Canvas, levelIndex, useCheckpoint ? Checkpoint : null, false));
         }
 
         public void CompleteLevel()
