@@ -16,8 +16,7 @@ namespace GalaxyReimagined.Views
             {
                 if (InputManager.Gamepad.GetButtonStatus(button) == ButtonStatus.Pressed)
                 {
-                    // The indexer moves the button away from any function it had before.
-                    MappedInput.ButtonMappings[button] = Function;
+                    Bind(MappedInput.ButtonMappings, button);
                     Menu.MakeGamepadControlsOptions(true);
                     return true;
                 }

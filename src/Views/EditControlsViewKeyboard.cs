@@ -37,6 +37,16 @@ namespace GalaxyReimagined.Views
         /// </summary>
         protected abstract bool TryBind();
 
+        /// <summary>
+        /// The pressed input replaces the inputs the function had, and leaves any function it had before.
+        /// </summary>
+        protected void Bind<T>(Dictionary<T, KeyFunctions> mappings, T input) where T : notnull
+        {
+            foreach (T old in mappings.Where(m => m.Value == Function).Select(m => m.Key).ToList())
+                mappings.Remove(old);
+            mappings[input] = Function;
+        }
+
         protected override void DoPreEntityUpdate()
         {
             // The press that opened the editor is already Held here, so it is not taken.
@@ -72,8 +82,7 @@ namespace GalaxyReimagined.Views
             {
                 if (InputManager.Keyboard.GetKeyStatus(key) == ButtonStatus.Pressed)
                 {
-                    // The indexer moves the key away from any function it had before.
-                    MappedInput.KeyMappings[key] = Function;
+                    Bind(MappedInput.KeyMappings, key);
                     Menu.MakeKeyboardControlsOptions(true);
                     return true;
                 }
