@@ -38,7 +38,7 @@ internal class SkypestEntity : GameEnemy {
         this.InternalPosition = internalPosition;
 
         // Spawned over empty space there is no floor to idle on, so the skypest starts out flying.
-        if (this.IsObstructed(EntityHitboxEdge.Bottom, true, false)) {
+        if (!this.IsObstructed(EntityHitboxEdge.Bottom, true, false)) {
             this.Behavior = this.CreateFlyBehavior();
         } else {
             this.Behavior = this.CreateIdleBehavior();

@@ -182,7 +182,7 @@ internal class LevelInfoBoxEntity(ViewManager viewManager, BaseView view) : Base
 			// Score and ideal score are right-aligned at the same x, so their digits line up one
 			// above the other.
 			Font.RenderSingleLine(spriteBatch, score, new Point(itemX + scoreWidth, itemY), 1, -1, Palette.Black);
-			Font.RenderSingleLine(spriteBatch, idealScore, new Point(itemX + scoreWidth, itemY + 8), 1, -1, Palette.Black);
+			Font.RenderSingleLine(spriteBatch, idealScore, new Point(itemX + scoreWidth, itemY + Font.LineHeight), 1, -1, Palette.Black);
 			itemX += scoreWidth + 8;
 			// Render the gnosticenes
 			for (int g = 0; g < 8; ++g)
