@@ -1,6 +1,8 @@
+using GalaxyReimagined.Debugging;
 using GalaxyReimagined.Demos;
 using GalaxyReimagined.Entities.Game;
 using GalaxyReimagined.Files;
+using GalaxyReimagined.Misc;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 
@@ -34,5 +36,29 @@ public class DemoTests(GameFixture fixture)
         demo.EndFrame = 20;
         PlayDemo(demo, 50);
         Assert.IsType<MenuView>(GameFixture.Top(fixture.ViewManager));
+    }
+
+    [Fact]
+    public void RecordedDemoIsWrittenAsTheNextNumberedFileAndReplays()
+    {
+        Cheats.RecordDemoMode = true;
+        string[] before = Directory.GetFiles(PathConstants.DEMO_FOLDER);
+        try
+        {
+            GameplayView view = fixture.StartLevel(58);
+            fixture.Run(30);
+            view.CompleteLevel();
+        }
+        finally
+        {
+            Cheats.RecordDemoMode = false;
+        }
+        string file = Assert.Single(Directory.GetFiles(PathConstants.DEMO_FOLDER).Except(before));
+        Demo demo = new();
+        demo.LoadFromDataItem(DataItemReader.LoadFromFile(file));
+        File.Delete(file);
+        Assert.Equal($"{before.Length:00}.txt", Path.GetFileName(file));
+        Assert.Equal((58, 30), (demo.LevelIndex, demo.EndFrame));
+        Assert.Equal(demo.Checkpoint.Position, PlayDemo(demo, 0));
     }
 }
