@@ -322,7 +322,7 @@ namespace GalaxyReimagined.Views
             if (entity == null)
                 return;
             Point position = IconPixelPosition(icon.Position);
-            if (entity is PointsEntity or GemEntity or KeycardEntity && _CollectedItems.Contains(position))
+            if (entity is PointsEntity or GemEntity or KeycardEntity or LindseyEntity && _CollectedItems.Contains(position))
                 return;
             if (entity is LindseyEntity lindsey)
             {
