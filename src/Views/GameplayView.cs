@@ -113,8 +113,12 @@ namespace GalaxyReimagined.Views
 
             _QED = RootEntity.Children.OfType<QEDEntity>().FirstOrDefault();
             if (checkpoint != null)
+            {
                 foreach (int switchIndex in checkpoint.Switches)
                     ApplySwitch(switchIndex);
+                foreach (var holder in RootEntity.Children.OfType<GemHolderEntity>().Where(h => checkpoint.Switches.Contains(h.SwitchIndex)))
+                    holder.Full = true;
+            }
             for (int i = 0; i < Fuses.Length; i++)
                 if (Fuses[i])
                     foreach (var fuse in RootEntity.Children.OfType<FuseEntity>().Where(f => f.FuseIndex == i))

@@ -416,7 +416,7 @@ internal class ShikadiMasterEntity : GameEnemy
             {
                 // Shots on a standing boss with no pending delay are absorbed, which forces the
                 // player to jump through the air-spark shower.
-                if (_AirSparkDelay > 0 || !IsObstructed(EntityHitboxEdge.Bottom)) // To enforce constraint of jump through air spark
+                if (!_Invincible && (_AirSparkDelay > 0 || !IsObstructed(EntityHitboxEdge.Bottom))) // To enforce constraint of jump through air spark
                 {
                     _AirSparkDelay = 0;
                     Lives--;
@@ -438,6 +438,7 @@ internal class ShikadiMasterEntity : GameEnemy
     private void DoStun()
     {
         Stun();
+        Hidden = false;
         // Music stops before the keycard drops and it is never restarted by this class.
         ViewManager.AudioManager.Music.StopMusic();
         var keycard = new KeycardEntity(ViewManager, View);

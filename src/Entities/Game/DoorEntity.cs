@@ -76,7 +76,7 @@ internal class DoorEntity : BaseEntity
 		{
 			// The +1 makes the box include both edges, giving a width of 2 * HORIZONTAL + 1.
 			var checkRect = new Rectangle(Position.X - BIP_DETECTION_HORIZONTAL, Position.Y - BIP_DETECTION_ABOVE, BIP_DETECTION_HORIZONTAL * 2 + 1, BIP_DETECTION_ABOVE + BIP_DETECTION_BELOW + 1);
-			return Parent.Children.Count(e => (e is BipshipEntity && checkRect.Contains(e.Position)));
+			return Parent.Children.Count(e => (e is BipshipEntity { Destroyed: true } && checkRect.Contains(e.Position)));
 		}
 	}
 
