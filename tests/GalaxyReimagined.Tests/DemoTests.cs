@@ -15,7 +15,7 @@ public class DemoTests(GameFixture fixture)
     {
         GameplayView view = fixture.StartLevel(demo.LevelIndex, demo.Checkpoint, demo);
         fixture.Run(updates);
-        return GameFixture.Entities(view).OfType<KeenEntity>().Single().InternalPosition;
+        return GameFixture.Keen(view).InternalPosition;
     }
 
     [Fact]

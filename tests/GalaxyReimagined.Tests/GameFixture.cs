@@ -67,6 +67,8 @@ public sealed class GameFixture : IDisposable
 
     internal static IEnumerable<BaseEntity> Entities(BaseView view) => view.ScrollEntity.Parent.Children;
 
+    internal static Entities.Game.KeenEntity Keen(BaseView view) => Entities(view).OfType<Entities.Game.KeenEntity>().Single();
+
     public void Dispose() => Game.Dispose();
 }
 

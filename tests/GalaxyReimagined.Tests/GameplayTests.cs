@@ -10,13 +10,13 @@ using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 
+using static GalaxyReimagined.Tests.GameFixture;
+
 namespace GalaxyReimagined.Tests;
 
 [Collection("Game")]
 public class GameplayTests(GameFixture fixture)
 {
-    private static KeenEntity Keen(BaseView view) => GameFixture.Entities(view).OfType<KeenEntity>().Single();
-
     [Fact]
     public void LevelLoadsAndKeenStandsOnItsFloor()
     {

@@ -109,7 +109,7 @@ public class PlayViewsTests(GameFixture fixture)
         fixture.ViewManager.SaveData.Clear();
         GameplayView view = fixture.StartLevel(1);
         fixture.Run(2);
-        KeenEntity keen = GameFixture.Entities(view).OfType<KeenEntity>().Single();
+        KeenEntity keen = GameFixture.Keen(view);
         Cheats.ToolCheat = Cheats.GemCheat = true;
         fixture.Run(1);
         Assert.True(keen.HasPogo && keen.HasWetsuit && keen.HasGrapplingHook && keen.HasRadarChip && keen.StunnerAmmo > 0);

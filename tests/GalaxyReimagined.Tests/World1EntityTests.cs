@@ -6,6 +6,8 @@ using GalaxyReimagined.Input;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 
+using static GalaxyReimagined.Tests.GameFixture;
+
 namespace GalaxyReimagined.Tests;
 
 /// <summary>
@@ -14,8 +16,6 @@ namespace GalaxyReimagined.Tests;
 [Collection("Game")]
 public class World1EntityTests(GameFixture fixture)
 {
-    private static KeenEntity Keen(BaseView view) => GameFixture.Entities(view).OfType<KeenEntity>().Single();
-
     private static T One<T>(BaseView view) => GameFixture.Entities(view).OfType<T>().First();
 
     /// <summary>

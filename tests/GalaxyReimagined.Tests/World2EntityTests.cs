@@ -8,6 +8,8 @@ using GalaxyReimagined.Input;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 
+using static GalaxyReimagined.Tests.GameFixture;
+
 namespace GalaxyReimagined.Tests;
 
 /// <summary>
@@ -16,8 +18,6 @@ namespace GalaxyReimagined.Tests;
 [Collection("Game")]
 public class World2EntityTests(GameFixture fixture)
 {
-    private static KeenEntity Keen(BaseView view) => GameFixture.Entities(view).OfType<KeenEntity>().Single();
-
     private static T Single<T>(BaseView view) => GameFixture.Entities(view).OfType<T>().Single();
 
     private static int Tile(GameplayView view, int x, int y) => view.Level.Layers[1].GetTileIndex(x, y);

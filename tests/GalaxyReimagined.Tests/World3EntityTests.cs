@@ -7,13 +7,13 @@ using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 
+using static GalaxyReimagined.Tests.GameFixture;
+
 namespace GalaxyReimagined.Tests;
 
 [Collection("Game")]
 public class World3EntityTests(GameFixture fixture)
 {
-    private static KeenEntity Keen(BaseView view) => GameFixture.Entities(view).OfType<KeenEntity>().Single();
-
     private static List<T> All<T>(BaseView view) => GameFixture.Entities(view).OfType<T>().ToList();
 
     /// <summary>
