@@ -104,4 +104,27 @@ public class SaveDataTests(GameFixture fixture)
         Assert.False(restarted.SaveData.EnableHints);
         Assert.Equal((CanvasScalingType.Stretch, ScreenSmoothing.Linear), (restarted.CanvasScaling, restarted.ScreenSmoothing));
     }
+
+    [Fact]
+    public void ControlEditorBindsTheNextPressedKeyInPlaceOfTheOldOnes()
+    {
+        ViewManager viewManager = fixture.NewViewManager();
+        MenuView menu = new(viewManager);
+        viewManager.AddViewToStack(menu);
+        EditControlsViewKeyboard editor = new(viewManager, menu, KeyFunctions.Jump);
+        viewManager.AddViewToStack(editor);
+        fixture.Run(2, viewManager);
+        var pressed = (List<Keys>)typeof(Keyboard).GetField("_keys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        pressed.Add(Keys.K);
+        try
+        {
+            fixture.Run(1, viewManager);
+        }
+        finally
+        {
+            pressed.Remove(Keys.K);
+        }
+        Assert.True(editor.Finished);
+        Assert.Equal([Keys.K], viewManager.MappedInput.KeyMappings.Where(m => m.Value == KeyFunctions.Jump).Select(m => m.Key));
+    }
 }
