@@ -29,6 +29,8 @@ namespace GalaxyReimagined.Views
         private readonly BaseEntity _Entities;
         private readonly int _Scale;
         private readonly Point _Offset;
+        private readonly HashSet<Point> _Excluded;
+        private readonly HashSet<Point> _Borders;
 
         protected override bool HasFade => false;
 
@@ -39,6 +41,8 @@ namespace GalaxyReimagined.Views
             Level level = gameplay.Level;
             _Scale = Math.Max(1, Math.Min(CanvasSize.X / level.Width, CanvasSize.Y / level.Height));
             _Offset = new((CanvasSize.X - level.Width * _Scale) / 2, (CanvasSize.Y - level.Height * _Scale) / 2);
+            _Excluded = level.Icons.Where(i => i.Value == IconValues.ExcludeFromMinimap).Select(i => i.Position).ToHashSet();
+            _Borders = level.Icons.Where(i => i.Value == IconValues.TreatAsBorderOnMinimap).Select(i => i.Position).ToHashSet();
         }
 
         protected override void DoInitialize()
@@ -63,11 +67,10 @@ namespace GalaxyReimagined.Views
             for (int y = 0; y < level.Height; y++)
                 for (int x = 0; x < level.Width; x++)
                 {
-                    var icons = level.Icons.Where(i => i.Position.X == x && i.Position.Y == y).Select(i => i.Value).ToList();
-                    if (icons.Contains(IconValues.ExcludeFromMinimap))
+                    if (_Excluded.Contains(new Point(x, y)))
                         continue;
                     TileSolidity solidity = _Gameplay.SolidityMap[x * Tileset.TILE_SIZE + Tileset.TILE_SIZE / 2, y * Tileset.TILE_SIZE + Tileset.TILE_SIZE / 2];
-                    Color? color = icons.Contains(IconValues.TreatAsBorderOnMinimap) ? BORDER_COLOR : solidity switch
+                    Color? color = _Borders.Contains(new Point(x, y)) ? BORDER_COLOR : solidity switch
                     {
                         TileSolidity.Solid => SOLID_COLOR,
                         TileSolidity.Platform => PLATFORM_COLOR,
