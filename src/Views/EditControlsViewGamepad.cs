@@ -12,6 +12,9 @@ namespace GalaxyReimagined.Views
 
         protected override bool TryBind()
         {
+            // Escape on the keyboard leaves the prompt with the bindings unchanged, also without a gamepad.
+            if (InputManager.Keyboard.GetKeyStatus(Keys.Escape) == ButtonStatus.Pressed)
+                return true;
             foreach (Buttons button in Utils.GetEnumValues<Buttons>())
             {
                 if (InputManager.Gamepad.GetButtonStatus(button) == ButtonStatus.Pressed)

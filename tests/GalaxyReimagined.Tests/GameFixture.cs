@@ -24,9 +24,8 @@ public sealed class GameFixture : IDisposable
         while (!Directory.Exists(Path.Combine(dir, "data")))
             dir = Path.GetDirectoryName(dir)!;
         Directory.SetCurrentDirectory(dir);
-        string home = Path.Combine(Path.GetTempPath(), "galaxy-tests-" + Environment.ProcessId);
+        string home = Path.Combine(Path.GetTempPath(), "galaxy-tests-" + Environment.ProcessId, "data");
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
-        Directory.CreateDirectory(Path.Combine(home, "GalaxyReimagined"));
         Game = new GalaxyGame();
         Game.RunOneFrame();
         ViewManager = NewViewManager();
