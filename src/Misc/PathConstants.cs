@@ -9,7 +9,7 @@ namespace GalaxyReimagined.Misc
         /// Built once per run under the user's local application data folder; it is a static field
         /// rather than a const because its value is only known at run time.
         /// </summary>
-        public static string APPDATA_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GalaxyReimagined");
+        public static string APPDATA_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "GalaxyReimagined");
 
         public const string EXTERNAL_CONSTANTS_FILE = "data/constants.txt";
 
