@@ -42,6 +42,21 @@ public class World1EntityTests(GameFixture fixture)
     }
 
     [Fact]
+    public void StandingShotStunsASlugOnKeensFloor()
+    {
+        GameplayView view = Play(1, (3, KeyFunctions.Shoot), (5, KeyFunctions.Shoot));
+        fixture.Run(1);
+        SlugEntity slug = One<SlugEntity>(view);
+        KeenEntity keen = Keen(view);
+        keen.StunnerAmmo = 5;
+        keen.Position = slug.Position - new Point(48, 0);
+        int floor = slug.Position.Y;
+        Run(40);
+        Assert.Equal(floor, keen.Position.Y);
+        Assert.True(slug.Stunned);
+    }
+
+    [Fact]
     public void GoplatTurnsAtItsArrowsCarryingKeen()
     {
         GameplayView view = fixture.StartLevel(4);
