@@ -125,6 +125,8 @@ namespace GalaxyReimagined.Views
                         fuse.Break();
             SolidityMap.Regenerate(null, _QED);
 
+            if (Cheats.MapDumpMode)
+                DumpMap();
             if (demo == null && Cheats.RecordDemoMode && !IsMap)
                 _RecordedDemo = new Demo { LevelIndex = levelIndex, Difficulty = SaveData.Difficulty, Checkpoint = checkpoint ?? MakeCheckpoint(_Keen.InternalPosition, _Keen.Direction < 0) };
             if (demo == null)
@@ -780,6 +782,24 @@ namespace GalaxyReimagined.Views
                 Cheats.TileEditor = false;
                 ViewManager.AddViewToStack(new TileEditView(ViewManager));
             }
+        }
+
+        /// <summary>
+        /// Map dump mode: draws the tile layers whole, one pixel per pixel, into "level name.png" in
+        /// the working directory.
+        /// </summary>
+        private void DumpMap()
+        {
+            using RenderTarget2D target = new(GraphicsDevice, Level.Width * Tileset.TileSize, Level.Height * Tileset.TileSize);
+            GraphicsDevice.SetRenderTarget(target);
+            GraphicsDevice.Clear(Color.Transparent);
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp);
+            foreach (TilemapRenderEntity renderer in RootEntity.Children.OfType<TilemapRenderEntity>())
+                renderer.Render(SpriteBatch, target.Bounds);
+            SpriteBatch.End();
+            GraphicsDevice.SetRenderTarget(null);
+            using FileStream stream = File.Create(Level.Name + ".png");
+            target.SaveAsPng(stream, target.Width, target.Height);
         }
 
         private void RecordDemoKeys()

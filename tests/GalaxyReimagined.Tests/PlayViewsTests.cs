@@ -132,4 +132,23 @@ public class PlayViewsTests(GameFixture fixture)
         int levels = Enumerable.Range(0, 99).Count(i => LoadLevelView.FindLevelFilename(i) != "");
         Assert.Equal(levels + 1, rows.Length);
     }
+
+    [Fact]
+    public void MapDumpModeDrawsEachLevelThatStartsIntoAPicture()
+    {
+        fixture.StartLevel(1);
+        Assert.False(File.Exists("Pebble Path.png"));
+        Cheats.MapDumpMode = true;
+        try
+        {
+            GameplayView view = fixture.StartLevel(1);
+            using var picture = Microsoft.Xna.Framework.Graphics.Texture2D.FromFile(fixture.ViewManager.GraphicsDevice, "Pebble Path.png");
+            Assert.Equal((view.Level.Width * 16, view.Level.Height * 16), (picture.Width, picture.Height));
+        }
+        finally
+        {
+            Cheats.MapDumpMode = false;
+            File.Delete("Pebble Path.png");
+        }
+    }
 }
