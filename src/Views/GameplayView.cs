@@ -397,15 +397,18 @@ namespace GalaxyReimagined.Views
             Array.Clear(SaveData.SecretTriggerOnMapLoad);
         }
 
-        private void SwitchTilesOfLink(Point tile)
+        private bool SwitchTilesOfLink(Point tile)
         {
+            bool switched = false;
             for (int l = 0; l < Level.LAYER_COUNT; l++)
                 if (Level.Layers[l].GetTileInfo(tile.X, tile.Y).SwitchNextTile != 0)
                 {
                     Level.Layers[l].SwitchTile(tile.X, tile.Y);
                     if (l == Level.PHYSICS_LAYER)
                         NeedRegenerateSolidityMapTiles.Add(tile);
+                    switched = true;
                 }
+            return switched;
         }
 
         #endregion
@@ -414,11 +417,18 @@ namespace GalaxyReimagined.Views
 
         public void ApplySwitch(int switchIndex)
         {
+            bool changed = false;
             foreach (var icon in Level.Icons.Where(i => i.Link == switchIndex))
-                SwitchTilesOfLink(icon.Position);
+                changed |= SwitchTilesOfLink(icon.Position);
             foreach (var conveyor in RootEntity.Children.OfType<ConveyorEntity>().Where(c => c.SwitchIndex == switchIndex))
+            {
                 conveyor.Direction = -conveyor.Direction;
-            _Switches.Add(switchIndex);
+                changed = true;
+            }
+            // A repeat that changes nothing, such as a landing switch already switched, is not kept
+            // for the checkpoint.
+            if (changed || !_Switches.Contains(switchIndex))
+                _Switches.Add(switchIndex);
         }
 
         public void RegisterCollectedItem(Point position)

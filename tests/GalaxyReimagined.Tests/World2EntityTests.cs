@@ -61,6 +61,23 @@ public class World2EntityTests(GameFixture fixture)
     }
 
     [Fact]
+    public void LandingOnASwitchSwitchesItsTilesOnceAlsoAfterACheckpointRestart()
+    {
+        GameplayView view = fixture.StartLevel(12);
+        fixture.Run(2);
+        KeenEntity keen = Keen(view);
+        keen.Position = new Point(23 * 16 + 8, 12 * 16);
+        fixture.Run(30);
+        Assert.Equal([15, 15, 15, 15, 15], Enumerable.Range(24, 5).Select(x => Tile(view, x, 11)));
+        fixture.Run(60);
+        Assert.Equal(15, Tile(view, 26, 11));
+        view.SetCheckpoint(keen.InternalPosition, false);
+        GameplayView restarted = fixture.StartLevel(12, view.Checkpoint);
+        fixture.Run(2);
+        Assert.Equal(15, Tile(restarted, 26, 11));
+    }
+
+    [Fact]
     public void ConveyorCarriesKeenAndItsSwitchTurnsIt()
     {
         GameplayView view = fixture.StartLevel(11);
