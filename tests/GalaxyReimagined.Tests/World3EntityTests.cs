@@ -34,16 +34,18 @@ public class World3EntityTests(GameFixture fixture)
         foreach (var other in All<BipshipEntity>(view).Skip(1))
             other.Remove = true;
         Keen(view).Position = door.Position - new Point(60, 16);
-        ship.Position = door.Position - new Point(0, 100);
+        ship.Position = door.Position + new Point(32, -100);
         fixture.Run(2);
         Assert.Equal(("Red", 1), (light.Behavior.BaseAnimationName, door.BipCount));
+        Assert.Equal(TileSolidity.Solid, view.SolidityMap[44 * 16 + 8, 17 * 16 + 8]);
 
         Shoot(view, ship);
         fixture.Run(90);
         Assert.True(ship.Destroyed);
         Assert.Equal(-1, door.BipCount);
         Assert.Equal("Green", light.Behavior.BaseAnimationName);
-        Assert.Equal(26, view.Level.Layers[1].GetTileIndex(44, 17));
+        Assert.Equal(13, view.Level.Layers[1].GetTileIndex(44, 17));
+        Assert.Equal(TileSolidity.NonSolid, view.SolidityMap[44 * 16 + 8, 17 * 16 + 8]);
     }
 
     [Fact]
