@@ -35,7 +35,7 @@ public class EntityLevelTests(GameFixture fixture)
     public void WorldOneEnemiesAct() => EnemiesActIn(3, 4, 5, 6);
 
     [Fact]
-    public void WorldTwoEnemiesAct() => EnemiesActIn(11, 12, 13, 14);
+    public void WorldTwoEnemiesAct() => EnemiesActIn(11, 12, 13, 14, 30);
 
     [Fact]
     public void WorldThreeEnemiesAct() => EnemiesActIn(21, 22, 23, 25, 26);
