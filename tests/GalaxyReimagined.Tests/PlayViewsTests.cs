@@ -1,5 +1,6 @@
 using System.Reflection;
 using GalaxyReimagined.Debugging;
+using GalaxyReimagined.Entities.Collectibles;
 using GalaxyReimagined.Entities.Game;
 using GalaxyReimagined.Levels;
 using GalaxyReimagined.Misc;
@@ -150,5 +151,55 @@ public class PlayViewsTests(GameFixture fixture)
             Cheats.MapDumpMode = false;
             File.Delete("Pebble Path.png");
         }
+    }
+
+    /// <summary>
+    /// Plays a level, touches each of its batteries and gnosticenes, and completes it.
+    /// </summary>
+    private void CollectAndComplete(int level)
+    {
+        GameplayView view = fixture.StartLevel(level);
+        fixture.Run(1);
+        foreach (var target in GameFixture.Entities(view).Where(e => e is BatteryEntity || e is GnosticeneEntity { Rescued: false }).ToList())
+            for (int i = 0; i < 120 && !target.Remove; i++)
+            {
+                GameFixture.Keen(view).Position = target.Position;
+                if (GameFixture.Top(fixture.ViewManager) is PopupView popup)
+                    popup.Close();
+                fixture.Run(1);
+            }
+        view.CompleteLevel();
+    }
+
+    /// <summary>
+    /// Walks right from a level's start until the event is raised.
+    /// </summary>
+    private bool WalkToEvent(int level, int index)
+    {
+        Demos.Demo demo = new() { LevelIndex = level, EndFrame = 100000 };
+        demo.Keys.Add(new Demos.DemoKeyEntry(1, Input.KeyFunctions.Right));
+        fixture.StartLevel(level, null, demo);
+        for (int i = 0; i < 400 && !fixture.ViewManager.SaveData.Events[index]; i++)
+        {
+            if (GameFixture.Top(fixture.ViewManager) is PopupView popup)
+                popup.Close();
+            fixture.Run(1);
+        }
+        return fixture.ViewManager.SaveData.Events[index];
+    }
+
+    [Fact]
+    public void RescuedGnosticenesAndBatteriesOpenWorldsTwoAndThree()
+    {
+        SaveData save = fixture.ViewManager.SaveData;
+        save.Clear();
+        CollectAndComplete(2);
+        Assert.True(WalkToEvent(3, 0));
+        Assert.Equal(2, SelectWorldView.GetAvailableDestinationCount(save));
+        CollectAndComplete(10);
+        CollectAndComplete(12);
+        Assert.True(WalkToEvent(14, 1));
+        Assert.Equal(3, SelectWorldView.GetAvailableDestinationCount(save));
+        save.Clear();
     }
 }
