@@ -52,6 +52,16 @@ public sealed class GameFixture : IDisposable
     }
 
     /// <summary>
+    /// Runs one update, first closing the popup that a picked-up tool or a rescue opens.
+    /// </summary>
+    internal void RunClosingPopup()
+    {
+        if (Top(ViewManager) is PopupView popup)
+            popup.Close();
+        Run(1);
+    }
+
+    /// <summary>
     /// Builds a level's GameplayView as LoadLevelView does and puts it on a fresh stack.
     /// </summary>
     internal GameplayView StartLevel(int levelIndex, CheckpointData? checkpoint = null, Demo? demo = null)

@@ -164,9 +164,7 @@ public class PlayViewsTests(GameFixture fixture)
             for (int i = 0; i < 120 && !target.Remove; i++)
             {
                 GameFixture.Keen(view).Position = target.Position;
-                if (GameFixture.Top(fixture.ViewManager) is PopupView popup)
-                    popup.Close();
-                fixture.Run(1);
+                fixture.RunClosingPopup();
             }
         view.CompleteLevel();
     }
@@ -180,11 +178,7 @@ public class PlayViewsTests(GameFixture fixture)
         demo.Keys.Add(new Demos.DemoKeyEntry(1, Input.KeyFunctions.Right));
         fixture.StartLevel(level, null, demo);
         for (int i = 0; i < 400 && !fixture.ViewManager.SaveData.Events[index]; i++)
-        {
-            if (GameFixture.Top(fixture.ViewManager) is PopupView popup)
-                popup.Close();
-            fixture.Run(1);
-        }
+            fixture.RunClosingPopup();
         return fixture.ViewManager.SaveData.Events[index];
     }
 

@@ -34,11 +34,7 @@ public class World1EntityTests(GameFixture fixture)
     private void Run(int updates)
     {
         for (int i = 0; i < updates; i++)
-        {
-            if (GameFixture.Top(fixture.ViewManager) is PopupView popup)
-                popup.Close();
-            fixture.Run(1);
-        }
+            fixture.RunClosingPopup();
     }
 
     [Fact]
