@@ -282,7 +282,7 @@ namespace GalaxyReimagined.Behaviors
                 Entity.InternalPosition += calculatedDirection;
                 // After landing on the edge of a platform that is not solid, a falling entity gets
                 // a floor event, since the earlier test did not count it as blocked.
-                if (PlatformHandling && Momentum.Y > 0 && OnHitFloor != null && Entity.IsObstructed(direction, SlopeHandling, true) && !Entity.IsObstructed(direction, SlopeHandling, false))
+                if (PlatformHandling && Momentum.Y > 0 && OnHitFloor != null && Entity.IsObstructed(EntityHitboxEdge.Bottom, SlopeHandling, true) && !Entity.IsObstructed(EntityHitboxEdge.Bottom, SlopeHandling, false))
                 {
                     var result = OnHitFloor();
                     if (result != BehaviorEventResult.Continue)

@@ -54,8 +54,8 @@ namespace GalaxyReimagined.Behaviors
             base.CopyEventsFrom(source);
             if (source is StepBehavior stepBehavior)
             {
-                OnEncounterWall = stepBehavior.OnEncounterWall;
-                OnEncounterGap = stepBehavior.OnEncounterGap;
+                OnEncounterWall = stepBehavior.OnEncounterWall == stepBehavior.SwapDirection ? SwapDirection : stepBehavior.OnEncounterWall;
+                OnEncounterGap = stepBehavior.OnEncounterGap == stepBehavior.SwapDirection ? SwapDirection : stepBehavior.OnEncounterGap;
                 OnNoGround = stepBehavior.OnNoGround;
                 OnStep = stepBehavior.OnStep;
             }
@@ -133,7 +133,7 @@ namespace GalaxyReimagined.Behaviors
         }
         private BehaviorEventResult CheckEncounterGap()
         {
-            if (OnEncounterGap == null || Direction == 0)
+            if (OnEncounterGap == null || Direction == 0 || Entity.SolidityMap == null)
                 return BehaviorEventResult.Continue;
             var rectangle = Entity.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint);
             rectangle.X += Direction;

@@ -68,7 +68,7 @@ namespace GalaxyReimagined.Behaviors
                 {
                     // Remaining scale after reaching the target, so a handler setting a new target
                     // uses the leftover distance this update.
-                    movementScaleMultiplier = movementScale - (Target.X - Entity.InternalPosition.X != 0 ? (Target.X - Entity.InternalPosition.X) / (float)movement.X : (Target.Y - Entity.InternalPosition.Y) / (float)movement.Y);
+                    movementScaleMultiplier = movementScale * (1 - (Target.X - Entity.InternalPosition.X != 0 ? (Target.X - Entity.InternalPosition.X) / (float)movement.X : (Target.Y - Entity.InternalPosition.Y) / (float)movement.Y));
                     Entity.InternalPosition = Target;
                     if (OnReachTarget != null)
                     {

@@ -48,16 +48,16 @@ internal class WalkBehavior : BaseBehavior
    }
 
    /// <summary>
-   /// Handlers are copied by reference, so a copied SwapDirection still acts on the source
-   /// behavior, not this one.
+   /// Handlers are copied by reference, except the source's own SwapDirection, which becomes this
+   /// behavior's, so a copy turns itself and not the source.
    /// </summary>
    public override void CopyEventsFrom(BaseBehavior source)
    {
       base.CopyEventsFrom(source);
       if (source is WalkBehavior walkBehavior)
       {
-         OnEncounterWall = walkBehavior.OnEncounterWall;
-         OnEncounterGap = walkBehavior.OnEncounterGap;
+         OnEncounterWall = walkBehavior.OnEncounterWall == walkBehavior.SwapDirection ? SwapDirection : walkBehavior.OnEncounterWall;
+         OnEncounterGap = walkBehavior.OnEncounterGap == walkBehavior.SwapDirection ? SwapDirection : walkBehavior.OnEncounterGap;
          OnNoGround = walkBehavior.OnNoGround;
       }
    }
@@ -153,9 +153,8 @@ internal class WalkBehavior : BaseBehavior
    /// </summary>
    private BehaviorEventResult CheckEncounterGap()
    {
-      // Checked before SolidityMap is read, so the null map is never reached when there is no
-      // handler or no movement.
-      if (OnEncounterGap == null || Momentum == 0)
+      // Checked before SolidityMap is read, so a missing map is never indexed.
+      if (OnEncounterGap == null || Momentum == 0 || Entity.SolidityMap == null)
          return BehaviorEventResult.Continue;
 
       Rectangle edgeChecking = Entity.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint);

@@ -554,9 +554,7 @@ internal abstract class BaseEntity
 		get
 		{
 			Rectangle result = CollisionRectangle;
-			// Only the entity's own Position is added, not the inherited one. The result is
-			// absolute only when the ancestors contribute no offset.
-			result.Location += Position;
+			result.Location += AbsolutePosition;
 
 			return result;
 		}
@@ -656,26 +654,26 @@ internal abstract class BaseEntity
 				break;
 			case EntityHitboxEdge.LeftPoint:
 				myHitbox.X += inset;
-				// The point variants keep one coordinate of the hitbox and set the other to 0, not
-				// to the hitbox's center.
-				myHitbox.Y = 0;
+				// The point variants keep one coordinate of the hitbox and set the other to the
+				// entity origin's, not to the hitbox's center.
+				myHitbox.Y = AbsolutePosition.Y;
 				myHitbox.Width = 1;
 				myHitbox.Height = 1;
 				break;
 			case EntityHitboxEdge.TopPoint:
-				myHitbox.X = 0;
+				myHitbox.X = AbsolutePosition.X;
 				myHitbox.Y += inset;
 				myHitbox.Width = 1;
 				myHitbox.Height = 1;
 				break;
 			case EntityHitboxEdge.RightPoint:
 				myHitbox.X = myHitbox.Right - 1 - inset;
-				myHitbox.Y = 0;
+				myHitbox.Y = AbsolutePosition.Y;
 				myHitbox.Width = 1;
 				myHitbox.Height = 1;
 				break;
 			case EntityHitboxEdge.BottomPoint:
-				myHitbox.X = 0;
+				myHitbox.X = AbsolutePosition.X;
 				myHitbox.Y = myHitbox.Bottom - 1 - inset;
 				myHitbox.Width = 1;
 				myHitbox.Height = 1;

@@ -87,7 +87,7 @@ namespace GalaxyReimagined.Entities
 			// draws that panel without the collectible row.
 			if (_CollectibleType != CollectibleType.None)
 			{
-				spriteBatch.Draw(Graphics.StatusBoxMap, new Rectangle(STATUS_BOX_X, STATUS_BOX_Y, Graphics.StatusBox.Width, Graphics.StatusBox.Height), Color.White);
+				spriteBatch.Draw(Graphics.StatusBoxMap, new Rectangle(STATUS_BOX_X, STATUS_BOX_Y, Graphics.StatusBoxMap.Width, Graphics.StatusBoxMap.Height), Color.White);
 				if (_CollectibleCount > 0)
 				{
 					Rectangle inactiveIcon, activeIcon;

@@ -151,14 +151,17 @@ public class World1EntityTests(GameFixture fixture)
     public void TwelveInchwormsTogetherMakeAFoot()
     {
         GameplayView view = fixture.StartLevel(3);
-        fixture.Run(1);
         var worms = GameFixture.Entities(view).OfType<InchwormEntity>().ToList();
         Assert.Equal(12, worms.Count);
+        // A thirteenth worm is left over and makes no second foot.
+        worms.Add(new InchwormEntity(fixture.ViewManager, view));
+        worms[^1].SetParent(worms[0].Parent);
+        fixture.Run(1);
         Keen(view).Position = worms[0].Position - new Point(100, 0);
         foreach (var worm in worms)
             worm.InternalPosition = worms[0].InternalPosition;
         fixture.Run(3);
-        Assert.Empty(GameFixture.Entities(view).OfType<InchwormEntity>());
+        Assert.Single(GameFixture.Entities(view).OfType<InchwormEntity>());
         Assert.Single(GameFixture.Entities(view).OfType<FootEntity>());
     }
 

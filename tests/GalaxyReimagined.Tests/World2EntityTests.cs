@@ -176,4 +176,33 @@ public class World2EntityTests(GameFixture fixture)
         fixture.Run(5);
         Assert.Equal(13, Tile(view, 40, 15));
     }
+
+    [Fact]
+    public void ShotBossBallBurstsOnce()
+    {
+        GameplayView view = fixture.StartLevel(15);
+        fixture.Run(2);
+        KeenEntity keen = Keen(view);
+        var ball = new ShikadiMasterBallEntity(fixture.ViewManager, view) { Position = keen.Position + new Point(80, -40) };
+        ball.SetParent(keen.Parent);
+        void Shoot() => new ShotEntity(fixture.ViewManager, view, ShotOrigin.Keen, new Point(1, 0)) { Position = ball.Position - new Point(0, 6) }.SetParent(ball.Parent);
+        HashSet<BaseEntity> statics = [];
+        void Run(int updates)
+        {
+            for (int i = 0; i < updates; i++)
+            {
+                fixture.Run(1);
+                statics.UnionWith(GameFixture.Entities(view).Where(e => e is ShikadiMasterStaticEntity));
+            }
+        }
+        Run(1);
+        statics.Clear();
+        Shoot();
+        Run(3);
+        Assert.Equal(13, statics.Count);
+        // A shot into the disappearing ball starts no second burst.
+        Shoot();
+        Run(3);
+        Assert.Equal(13, statics.Count);
+    }
 }

@@ -195,8 +195,9 @@ namespace GalaxyReimagined.Entities.EnemiesK5 {
 					shot.Destroy(false);
 				}
 				// A shot turns the ball into the strong pattern, and repeat hits during the wait
-				// simply rebuild the one-update timer.
-				Detonate(DetonationKind.Strong);
+				// simply rebuild the one-update timer; once it disappears, a shot is only absorbed.
+				if (Behavior.BaseAnimationName == ANIMATION_BALL)
+					Detonate(DetonationKind.Strong);
 			}
 			return base.CheckCollisions(isFinalCheck);
 		}

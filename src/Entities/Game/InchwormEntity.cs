@@ -43,7 +43,7 @@ internal class InchwormEntity : GameEnemy
         if (!Remove)
         {
             var sameQuadInchworms = Parent.Children
-                .Where(e => e is InchwormEntity && e != this)
+                .Where(e => e is InchwormEntity && e != this && !e.Remove)
                 .Cast<InchwormEntity>()
                 .Where(iw => iw.AbsoluteCollisionRectangle.Intersects(AbsoluteCollisionRectangle)) ;
 

@@ -2406,7 +2406,7 @@ namespace GalaxyReimagined.Entities.Game
 			result.MinMomentumX = -128;
 			result.MaxMomentumX = 128;
 			result.MinMomentumY = -128;
-			result.MaxMomentumX = 128;
+			result.MaxMomentumY = 128;
 			result.OnUpdate = () => HandleUpdateSwimming();
 			result.TimerDuration = SWIM_BUBBLE_FREQUENCY;
 			result.OnTimer = () => HandleTimerSwimming();

@@ -218,14 +218,14 @@ namespace GalaxyReimagined.Entities.Game
 				// Only a moving shot hurts Keen; a disappearing one is harmless.
 				if (IsCollidingWith(Keen) && Behavior.BaseAnimationName == ANIMATION_MOVING)
 				{
-					// Sound plays here and again in Destroy for these origins.
+					// Sound plays here for these origins, so Destroy plays none.
 					if (Origin == ShotOrigin.Keen || Origin == ShotOrigin.PlasmaGun)
 					{
 						PlaySound("data/sound/shot_hit.ogg");
 					}
 
 					Keen.Die(KeenDeathForceLevel.None, false, KeenDeath.Normal);
-					Destroy(true);
+					Destroy(false);
 					return BehaviorEventResult.Terminate;
 				}
 			}
