@@ -22,7 +22,7 @@ internal class Music
    public Music(string filename)
    {
       Filename = filename;
-      VorbisReader reader = new VorbisReader(filename);
+      using VorbisReader reader = new VorbisReader(filename);
       _SoundInstance = new DynamicSoundEffectInstance(reader.SampleRate, reader.Channels == 1 ? AudioChannels.Mono : AudioChannels.Stereo);
 
       // Counts are interleaved samples, so the tag values are multiplied by the channel count;

@@ -17,7 +17,7 @@ internal class Sound
    public Sound(string filename, int sampleRateOverride = 0)
    {
       Filename = filename;
-      VorbisReader reader = new VorbisReader(filename);
+      using VorbisReader reader = new VorbisReader(filename);
 
       // An override of 0 or less keeps the file's own rate.
       int sampleRate = sampleRateOverride > 0 ? sampleRateOverride : reader.SampleRate;

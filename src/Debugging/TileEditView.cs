@@ -441,9 +441,9 @@ class TileEditView : BaseView
                                         // gives 54.
                                         tileInfo.AnimationNextTile = editTile + (targetInfo.AnimationNextTile - _HoldTile);
                                     }
-                                    // Keeps the link within 1..TileCount. The upper bound is
-                                    // inclusive, so TileCount itself can be stored.
-                                    tileInfo.AnimationNextTile = Math.Clamp(tileInfo.AnimationNextTile, 1, Tileset.TileCount);
+                                    // Keeps the link within 1..TileCount - 1, the last tile that
+                                    // exists.
+                                    tileInfo.AnimationNextTile = Math.Clamp(tileInfo.AnimationNextTile, 1, Tileset.TileCount - 1);
                                     // A tile linked to itself is stored as 0, so there is a single
                                     // representation for no link.
                                     if (tileInfo.AnimationNextTile == editTile)
@@ -500,7 +500,7 @@ class TileEditView : BaseView
                             }
                             // For example, tile 1 with a right click of step 4 goes from 1 to -3
                             // and is clamped to 1. It then equals the edited tile and becomes 0.
-                            tileInfo.AnimationNextTile = Math.Clamp(tileInfo.AnimationNextTile, 1, Tileset.TileCount);
+                            tileInfo.AnimationNextTile = Math.Clamp(tileInfo.AnimationNextTile, 1, Tileset.TileCount - 1);
 
                             if (tileInfo.AnimationNextTile == editTile)
                             {
@@ -539,7 +539,7 @@ class TileEditView : BaseView
                                         KeenTileInfo targetInfo = Tileset.GetTileInfo(_HoldTile);
                                         tileInfo.SwitchNextTile = editTile + (targetInfo.SwitchNextTile - _HoldTile);
                                     }
-                                    tileInfo.SwitchNextTile = Math.Clamp(tileInfo.SwitchNextTile, 1, Tileset.TileCount);
+                                    tileInfo.SwitchNextTile = Math.Clamp(tileInfo.SwitchNextTile, 1, Tileset.TileCount - 1);
                                     if (tileInfo.SwitchNextTile == editTile)
                                     {
                                         tileInfo.SwitchNextTile = 0;
@@ -588,7 +588,7 @@ class TileEditView : BaseView
                             {
                                 tileInfo.SwitchNextTile -= valueStep;
                             }
-                            tileInfo.SwitchNextTile = Math.Clamp(tileInfo.SwitchNextTile, 1, Tileset.TileCount);
+                            tileInfo.SwitchNextTile = Math.Clamp(tileInfo.SwitchNextTile, 1, Tileset.TileCount - 1);
 
                             if (tileInfo.SwitchNextTile == editTile)
                             {

@@ -16,8 +16,8 @@ static class TileExport
     public static void ExportTileset(string filename, GraphicsDevice graphicsDevice, Tileset tileset,
         Texture2D solidityOverlay, Func<KeenTileInfo, bool> includeFunction = null)
     {
-        RenderTarget2D target = new RenderTarget2D(graphicsDevice, tileset.Tiles.Width, tileset.Tiles.Height);
-        SpriteBatch batch = new SpriteBatch(graphicsDevice);
+        using RenderTarget2D target = new RenderTarget2D(graphicsDevice, tileset.Tiles.Width, tileset.Tiles.Height);
+        using SpriteBatch batch = new SpriteBatch(graphicsDevice);
 
         graphicsDevice.SetRenderTarget(target);
         graphicsDevice.Clear(Color.Transparent);

@@ -418,9 +418,8 @@ namespace GalaxyReimagined.Fonts {
 					maxBeginForChar = beginsForChar.Max();
 				} else {
 					// The glyph is placed at the largest of begin minus start point over all rows,
-					// so that no row overlaps. Starting from 0 clamps placements at negative x to
-					// 0.
-					maxBeginForChar = 0;
+					// so that no row overlaps.
+					maxBeginForChar = int.MinValue;
 					for (int j = 0; j < GameFont.CHECKPOINT_COUNT; j++) {
 						maxBeginForChar = Math.Max(maxBeginForChar, beginsForChar[j] - charInfo.StartPoints[j]);
 					}

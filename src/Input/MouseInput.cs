@@ -49,9 +49,9 @@ namespace GalaxyReimagined.Input
         public Point RawMouseDelta => _CurrentState.Position - _LastState.Position;
 
         /// <summary>
-        /// This is MonoGame's cumulative wheel value, not a per-frame difference.
+        /// The change of MonoGame's cumulative wheel value since the last update.
         /// </summary>
-        public int ScrollDelta => _CurrentState.ScrollWheelValue;
+        public int ScrollDelta => _CurrentState.ScrollWheelValue - _LastState.ScrollWheelValue;
 
         public ButtonStatus GetButtonStatus(MouseButton button)
         {

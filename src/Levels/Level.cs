@@ -143,7 +143,9 @@ namespace GalaxyReimagined.Levels
         /// <param name="foregroundLayers">If true, the foreground layers are rendered. Otherwise, the foreground layers are not rendered.</param>
         public void Render(SpriteBatch spriteBatch, Rectangle viewRectangle, bool foregroundLayers)
         {
-            // Only the physics layer is drawn, filtered by whether its tiles have a foreground shape
+            // The physics layer is drawn in both passes, filtered by whether its tiles have a
+            // foreground shape; layer 0 is drawn in the background pass and layer 2 in the
+            // foreground pass.
             for (int l = foregroundLayers ? 1 : 0, lMax = foregroundLayers ? 2 : 1; l <= lMax; l++)
             {
                 // The pass range is 0..1 for the background or 1..2 for the foreground, and only
@@ -152,6 +154,8 @@ namespace GalaxyReimagined.Levels
                 // exactly once.
                 if (l == PHYSICS_LAYER)
                     Layers[l].Render(spriteBatch, viewRectangle, (ti => (ti.ForegroundShape == TileForeground.None) ^ (foregroundLayers)), false);
+                else
+                    Layers[l].Render(spriteBatch, viewRectangle);
             }
         }
     }

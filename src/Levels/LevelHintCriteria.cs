@@ -423,10 +423,10 @@ namespace GalaxyReimagined.Levels
                                 break;
                         }
 
-                        // Set result
+                        // Set result; a clear hint removes the hint of its kind
                         if (flag)
                         {
-                            result = hint.Kind;
+                            result = hint.IsClear ? HintKind.None : hint.Kind;
                         }
                     }
                 }

@@ -146,13 +146,14 @@ namespace GalaxyReimagined.Levels
         public void Render(SpriteBatch spriteBatch, Rectangle viewRegion, Texture2D pixelTexture)
         {
             // This clips to the map, so the border pixels the indexer reports are never drawn.
-            // Each pixel is drawn at its offset from the clipped region's origin.
+            // Each pixel is drawn at its offset from the view's own origin.
+            Point origin = viewRegion.Location;
             viewRegion = Rectangle.Intersect(viewRegion, new Rectangle(0, 0, _SolidityMap.GetLength(0), _SolidityMap.GetLength(1)));
             for (int y = viewRegion.Top; y < viewRegion.Bottom; y++)
             {
                 for (int x = viewRegion.Left; x < viewRegion.Right; x++)
                 {
-                    spriteBatch.Draw(pixelTexture, new Rectangle(x - viewRegion.X, y - viewRegion.Y, 1, 1), _SolidityMap[x, y] switch
+                    spriteBatch.Draw(pixelTexture, new Rectangle(x - origin.X, y - origin.Y, 1, 1), _SolidityMap[x, y] switch
                     {
                         TileSolidity.NonSolid => Color.Transparent,
                         TileSolidity.Solid => Palette.DarkMagenta,

@@ -81,7 +81,7 @@ namespace GalaxyReimagined.Misc
                 case Keys.OemPipe: return "|";
                 case Keys.OemCloseBrackets: return "]";
                 case Keys.OemQuotes: return "\"";
-                case Keys.OemBackslash: return "/";
+                case Keys.OemBackslash: return "\\";
                 case Keys.Escape: return "Esc";
                 case Keys.Insert: return "Ins";
                 case Keys.Delete: return "Del";

@@ -46,9 +46,8 @@ namespace GalaxyReimagined.Misc
                 // Zero values, such as empty tiles, are skipped, so they do not change the seed.
                 if (value != 0)
                 {
-                    // Rotates the 64-bit seed left by 19 bits. The right shift is arithmetic on
-                    // long, so for negative seeds the low bits fill with ones.
-                    seed = (seed << 19) | (seed >> 45);
+                    // Rotates the 64-bit seed left by 19 bits.
+                    seed = (seed << 19) | (long)((ulong)seed >> 45);
                     seed += value ^ 4220378038964405068L;
                 }
             }

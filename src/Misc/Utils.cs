@@ -399,12 +399,12 @@ namespace GalaxyReimagined.Misc
                         case NineSliceBehavior.Tile:
                             // Steps by one source part at a time from the top-left. The last
                             // column and row shrink their destination to whatever remains of the
-                            // target.
+                            // target, and crop their source to the same size.
                             for (int i = targetPart.Y; i < targetPart.Bottom; i += sourcePart.Height)
                                 for (int j = targetPart.X; j < targetPart.Right; j += sourcePart.Width)
                                 {
                                     Rectangle iTargetPart = new Rectangle(j, i, Math.Min(sourcePart.Width, targetPart.Right - j), Math.Min(sourcePart.Height, targetPart.Bottom - i));
-                                    spriteBatch.Draw(source, iTargetPart, sourcePart, color);
+                                    spriteBatch.Draw(source, iTargetPart, new Rectangle(sourcePart.Location, iTargetPart.Size), color);
                                 }
                             break;
 

@@ -34,7 +34,7 @@ namespace GalaxyReimagined.Sprites
 			{
 				for (int i = 0; i < sprite.Spritesheets.Length; i++)
 				{
-					using FileStream fs = new(Path.ChangeExtension(metainfoFilename, "-" + i.ToString("D3") + ".png"), FileMode.Create);
+					using FileStream fs = new(Path.ChangeExtension(metainfoFilename, null) + "-" + i.ToString("D3") + ".png", FileMode.Create);
 					sprite.Spritesheets[i].SaveAsPng(fs, sprite.Spritesheets[i].Width, sprite.Spritesheets[i].Height);
 				}
 			}
@@ -51,9 +51,9 @@ namespace GalaxyReimagined.Sprites
 			List<Texture2D> textures = [];
 
 			int count = 0;
-			while (File.Exists(Path.ChangeExtension(metainfoFilename, "-" + count.ToString("D3") + ".png")))
+			while (File.Exists(Path.ChangeExtension(metainfoFilename, null) + "-" + count.ToString("D3") + ".png"))
 			{
-				textures.Add(Texture2D.FromFile(graphicsDevice, Path.ChangeExtension(metainfoFilename, "-" + count.ToString("D3") + ".png")));
+				textures.Add(Texture2D.FromFile(graphicsDevice, Path.ChangeExtension(metainfoFilename, null) + "-" + count.ToString("D3") + ".png"));
 				count++;
 			}
 			// Only when no numbered sheet exists is the plain ".png" read; if that is missing too,

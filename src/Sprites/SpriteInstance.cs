@@ -66,9 +66,8 @@ namespace GalaxyReimagined.Sprites
 				// Time is counted in update ticks, not seconds.
 				this._FrameElapsedTime++;
 
-				// Integer division: 60 / 24 gives 2, not 2.5, and an FPS of 0 throws
-				// DivideByZeroException.
-				float delayPerFrame = 60 / this._Animation.IdealFramesPerSecond;
+				// 60 / 24 gives 2.5 ticks; an FPS of 0 gives an endless delay, so the frame holds.
+				float delayPerFrame = 60f / this._Animation.IdealFramesPerSecond;
 
 				// Strictly greater, so at 2 ticks per frame the frame advances on the third tick
 				// and then keeps one tick of surplus.
@@ -157,13 +156,13 @@ namespace GalaxyReimagined.Sprites
 
 				if (this.FlipHorizontal)
 				{
-					// Mirrors around the hotspot: a box from X 2 to 10 becomes X -10 to -2,
-					// keeping its width.
-					hitbox.X = -hitbox.Right;
+					// Mirrors around the hotspot pixel as drawing does: a box over pixels 2 to 9
+					// covers -9 to -2, keeping its width.
+					hitbox.X = -hitbox.Right + 1;
 				}
 				if (this.FlipVertical)
 				{
-					hitbox.Y = -hitbox.Bottom;
+					hitbox.Y = -hitbox.Bottom + 1;
 				}
 
 				// Each field is rounded on its own, so edges may shift by a pixel.

@@ -91,9 +91,8 @@ namespace GalaxyReimagined.Views
                 Finished = true;
             }
 
-            // This is checked in the same frame as confirm, so pressing both can raise the
-            // callback twice.
-            if (MappedInput.GetStatus(KeyFunctions.Cancel) == ButtonStatus.Pressed && TreatExitAs != -1)
+            // Cancel counts only when confirm was not pressed in the same frame.
+            else if (MappedInput.GetStatus(KeyFunctions.Cancel) == ButtonStatus.Pressed && TreatExitAs != -1)
             {
                 if (TreatExitAs != -2 && OnConfirmOption != null)
                     OnConfirmOption(TreatExitAs);

@@ -47,6 +47,18 @@ public class PlayViewsTests(GameFixture fixture)
         Pause(1, PauseView.OPTION_UNPAUSE);
         fixture.Run(3);
         Assert.IsType<GameplayView>(GameFixture.Top(fixture.ViewManager));
+
+        // Confirm and cancel pressed in one frame choose once.
+        GameplayView view = fixture.StartLevel(1);
+        fixture.Run(2);
+        Invoke(view, "OpenPauseMenu");
+        PauseView pause = Assert.IsType<PauseView>(GameFixture.Top(fixture.ViewManager));
+        fixture.Run(2);
+        var choose = pause.OnConfirmOption!;
+        List<int> chosen = [];
+        pause.OnConfirmOption = option => { chosen.Add(option); choose(option); };
+        fixture.Press(fixture.ViewManager, Microsoft.Xna.Framework.Input.Keys.Enter, Microsoft.Xna.Framework.Input.Keys.Escape);
+        Assert.Single(chosen);
     }
 
     [Fact]
@@ -88,6 +100,10 @@ public class PlayViewsTests(GameFixture fixture)
         Assert.Equal(HintKind.Tool, LevelHintCriteria.GetLevelHintKind(1, save, save.GetCombinedData()));
         save[0].Pogo = true;
         Assert.Equal(HintKind.None, LevelHintCriteria.GetLevelHintKind(1, save, save.GetCombinedData()));
+        // Mossy Ridge's progress hint is cleared once its gnosticene's rescue raised event 0.
+        Assert.Equal(HintKind.Progress, LevelHintCriteria.GetLevelHintKind(3, save, save.GetCombinedData()));
+        save.Events[0] = true;
+        Assert.Equal(HintKind.None, LevelHintCriteria.GetLevelHintKind(3, save, save.GetCombinedData()));
     }
 
     [Fact]
