@@ -74,23 +74,6 @@ public sealed class GameFixture : IDisposable
         return view;
     }
 
-    /// <summary>
-    /// Holds keys down together for one update.
-    /// </summary>
-    internal void Press(ViewManager viewManager, params Microsoft.Xna.Framework.Input.Keys[] keys)
-    {
-        var pressed = (List<Microsoft.Xna.Framework.Input.Keys>)typeof(Microsoft.Xna.Framework.Input.Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
-        pressed.AddRange(keys);
-        try
-        {
-            Run(1, viewManager);
-        }
-        finally
-        {
-            pressed.RemoveAll(keys.Contains);
-        }
-    }
-
     internal static IEnumerable<BaseEntity> Entities(BaseView view) => view.ScrollEntity.Parent.Children;
 
     internal static Entities.Game.KeenEntity Keen(BaseView view) => Entities(view).OfType<Entities.Game.KeenEntity>().Single();

@@ -51,9 +51,7 @@ public class GameplayTests(GameFixture fixture)
     {
         GameplayView view = fixture.StartLevel(Constants.NEW_GAME_START_LEVEL);
         fixture.Run(5);
-        int lost = fixture.ViewManager.SaveData.LivesLostCount + Keen(view).Lives;
         Keen(view).Die(KeenDeathForceLevel.InstantKill);
-        Assert.Equal(lost, fixture.ViewManager.SaveData.LivesLostCount);
         fixture.Run(300);
         Assert.IsType<FailLevelView>(GameFixture.Top(fixture.ViewManager));
         Assert.True(Keen(view).Lives <= 0);

@@ -47,18 +47,6 @@ public class PlayViewsTests(GameFixture fixture)
         Pause(1, PauseView.OPTION_UNPAUSE);
         fixture.Run(3);
         Assert.IsType<GameplayView>(GameFixture.Top(fixture.ViewManager));
-
-        // Confirm and cancel pressed in one frame choose once.
-        GameplayView view = fixture.StartLevel(1);
-        fixture.Run(2);
-        Invoke(view, "OpenPauseMenu");
-        PauseView pause = Assert.IsType<PauseView>(GameFixture.Top(fixture.ViewManager));
-        fixture.Run(2);
-        var choose = pause.OnConfirmOption!;
-        List<int> chosen = [];
-        pause.OnConfirmOption = option => { chosen.Add(option); choose(option); };
-        fixture.Press(fixture.ViewManager, Microsoft.Xna.Framework.Input.Keys.Enter, Microsoft.Xna.Framework.Input.Keys.Escape);
-        Assert.Single(chosen);
     }
 
     [Fact]

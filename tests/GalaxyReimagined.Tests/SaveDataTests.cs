@@ -116,7 +116,7 @@ public class SaveDataTests(GameFixture fixture)
         EditControlsViewKeyboard editor = new(viewManager, menu, KeyFunctions.Jump);
         viewManager.AddViewToStack(editor);
         fixture.Run(2, viewManager);
-        fixture.Press(viewManager, Keys.K);
+        Press(viewManager, Keys.K);
         Assert.True(editor.Finished);
         Assert.Equal([Keys.K], viewManager.MappedInput.KeyMappings.Where(m => m.Value == KeyFunctions.Jump).Select(m => m.Key));
     }
@@ -128,16 +128,33 @@ public class SaveDataTests(GameFixture fixture)
         MenuView menu = new(viewManager);
         viewManager.AddViewToStack(menu);
         fixture.Run(5, viewManager);
-        fixture.Press(viewManager, Keys.Enter);
+        Press(viewManager, Keys.Enter);
         fixture.Run(120, viewManager);
         menu.MakeGamepadControlsOptions();
         var before = viewManager.MappedInput.ButtonMappings.ToList();
-        fixture.Press(viewManager, Keys.Enter);
+        Press(viewManager, Keys.Enter);
         fixture.Run(5, viewManager);
         Assert.IsType<EditControlsViewGamepad>(GameFixture.Top(viewManager));
-        fixture.Press(viewManager, Keys.Escape);
+        Press(viewManager, Keys.Escape);
         fixture.Run(2, viewManager);
         Assert.Same(menu, GameFixture.Top(viewManager));
         Assert.Equal(before, viewManager.MappedInput.ButtonMappings.ToList());
+    }
+
+    /// <summary>
+    /// Holds a key down for one update.
+    /// </summary>
+    private void Press(ViewManager viewManager, Keys key)
+    {
+        var pressed = (List<Keys>)typeof(Keyboard).GetField("_keys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        pressed.Add(key);
+        try
+        {
+            fixture.Run(1, viewManager);
+        }
+        finally
+        {
+            pressed.Remove(key);
+        }
     }
 }
