@@ -34,13 +34,19 @@ namespace GalaxyReimagined.Sprites
 			{
 				for (int i = 0; i < sprite.Spritesheets.Length; i++)
 				{
-					using FileStream fs = new(Path.ChangeExtension(metainfoFilename, null) + "-" + i.ToString("D3") + ".png", FileMode.Create);
+					using FileStream fs = new(GetSheetFilename(metainfoFilename, i), FileMode.Create);
 					sprite.Spritesheets[i].SaveAsPng(fs, sprite.Spritesheets[i].Width, sprite.Spritesheets[i].Height);
 				}
 			}
 
 			SpriteFile.SaveSpriteToFile(metainfoFilename, sprite);
 		}
+
+		/// <summary>
+		/// "name-000.png" for sheet 0 of "name.txt".
+		/// </summary>
+		private static string GetSheetFilename(string metainfoFilename, int index) =>
+			Path.ChangeExtension(metainfoFilename, null) + "-" + index.ToString("D3") + ".png";
 
 		/// <summary>
 		/// Numbered sheets are probed from 000 upward and stop at the first gap, so a missing
@@ -51,9 +57,9 @@ namespace GalaxyReimagined.Sprites
 			List<Texture2D> textures = [];
 
 			int count = 0;
-			while (File.Exists(Path.ChangeExtension(metainfoFilename, null) + "-" + count.ToString("D3") + ".png"))
+			while (File.Exists(GetSheetFilename(metainfoFilename, count)))
 			{
-				textures.Add(Texture2D.FromFile(graphicsDevice, Path.ChangeExtension(metainfoFilename, null) + "-" + count.ToString("D3") + ".png"));
+				textures.Add(Texture2D.FromFile(graphicsDevice, GetSheetFilename(metainfoFilename, count)));
 				count++;
 			}
 			// Only when no numbered sheet exists is the plain ".png" read; if that is missing too,
