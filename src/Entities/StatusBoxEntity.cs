@@ -77,7 +77,7 @@ namespace GalaxyReimagined.Entities
 			_Percent = ViewManager.SaveData.CompletionPercent;
 		}
 
-		protected override int RenderPriority => 40;
+		protected override int RenderPriority => Constants.PRIORITY_UI;
 
 		public override bool ApplyClipping => false;
 

@@ -1,5 +1,6 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
+using GalaxyReimagined.Misc;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 
@@ -21,7 +22,7 @@ abstract class CollectibleEntity : BaseEntity
     public CollectibleEntity(ViewManager viewManager, BaseView view, string spriteFile) : base(viewManager, view, spriteFile) { }
 
     public override bool ApplyClipping => false;
-    protected override int RenderPriority => -1;
+    protected override int RenderPriority => Constants.PRIORITY_ENTITIES_ITEMS;
 
     protected override BehaviorEventResult CheckCollisions(bool isFinalCheck)
     {
@@ -58,7 +59,7 @@ abstract class CollectibleEntity : BaseEntity
         collectedEntity.Behavior = behavior;
 
         collectedEntity.Position = Position;
-        collectedEntity.SetRenderPriority(30);
+        collectedEntity.SetRenderPriority(Constants.PRIORITY_TO_FRONT_ENTITIES);
         // Kept running when off screen, otherwise it could freeze and never reach its removal
         // timer.
         collectedEntity.SetSuspendWhenOutsideView(false);

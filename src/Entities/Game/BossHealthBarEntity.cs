@@ -83,7 +83,7 @@ internal class BossHealthBarEntity : BaseEntity
 	public override bool IgnoreScrolling => true;
 	public override bool ApplyClipping => false;
 	public override bool SuspendWhenOutsideView => false;
-	protected override int RenderPriority => 40;
+	protected override int RenderPriority => Constants.PRIORITY_UI;
 
 	//--------------------------------------------------------------------------
 	// Methods

@@ -28,7 +28,7 @@ internal class FootEntity : BaseEntity
 	private void CreatePuff()
 	{
 		var puff = new DecorationEntity(ViewManager, View, "data/sprites/puff.txt");
-		puff.SetRenderPriority(30);
+		puff.SetRenderPriority(Constants.PRIORITY_TO_FRONT_ENTITIES);
 		puff.Behavior = new IdleBehavior(puff, "Puff");
 		puff.Behavior.OnAnimationEnd = () =>
 		{

@@ -30,7 +30,7 @@ namespace GalaxyReimagined.Entities.Game
 		/// Gives 31 while dying with no lives left or while riding the foot, and 1 otherwise, so
 		/// those states draw above entities at the base priority.
 		/// </summary>
-		protected override int RenderPriority => (IsDying && Lives <= 0 || IsRidingFoot ? 30 : 0) + 1;
+		protected override int RenderPriority => (IsDying && Lives <= 0 || IsRidingFoot ? Constants.PRIORITY_TO_FRONT_ENTITIES : 0) + Constants.PRIORITY_EXTRA_KEEN;
 
 		public override Color? MinimapColor => MinimapView.KEEN_COLOR;
 
@@ -851,7 +851,7 @@ namespace GalaxyReimagined.Entities.Game
 			var bubble = new DecorationEntity(ViewManager, View, "data/sprites/bubble.txt");
 			bubble.InternalPosition = InternalPosition + new Point(FART_BUBBLE_OFFSET.X * Direction, FART_BUBBLE_OFFSET.Y);
 			bubble.SetSuspendWhenOutsideView(false);
-			bubble.SetRenderPriority(30);
+			bubble.SetRenderPriority(Constants.PRIORITY_TO_FRONT_ENTITIES);
 			var bubbleBehavior = new MomentumBehavior(bubble, FART_BUBBLE_ANIMATION, 0);
 			bubbleBehavior.Momentum.Y = -64;
 			bubbleBehavior.OnUpdate = () =>
@@ -2419,7 +2419,7 @@ namespace GalaxyReimagined.Entities.Game
 			var bubble = new DecorationEntity(ViewManager, View, "data/sprites/bubble.txt");
 			bubble.InternalPosition = InternalPosition + new Point(SWIM_BUBBLE_OFFSET.X * Direction, SWIM_BUBBLE_OFFSET.Y);
 			bubble.SetSuspendWhenOutsideView(false);
-			bubble.SetRenderPriority(30);
+			bubble.SetRenderPriority(Constants.PRIORITY_TO_FRONT_ENTITIES);
 			// The bubble uses one of 4 randomly chosen small animations and drifts left, straight
 			// up or right at random.
 			var bubbleBehavior = new MomentumBehavior(bubble, BUBBLE_ANIMATION_PREFIX + Randomizer.GetRandomValue(0, BUBBLE_ANIMATION_SUFFIXES - 1).ToString(), 0);

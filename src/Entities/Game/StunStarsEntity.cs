@@ -14,7 +14,7 @@ namespace GalaxyReimagined.Entities.Game
 		{
 			get
 			{
-				return 30;
+				return Constants.PRIORITY_TO_FRONT_ENTITIES;
 			}
 		}
 

@@ -21,7 +21,7 @@ internal class LevelInfoBoxEntity(ViewManager viewManager, BaseView view) : Base
 	public override bool ApplyClipping => false;
 	public override bool SuspendWhenOutsideView => false;
 
-	protected override int RenderPriority => 40;
+	protected override int RenderPriority => Constants.PRIORITY_UI;
 
 	private static readonly Point LEVEL_INFO_SIZE = new(112, 68);
 	private const int LEVEL_INFO_DISTANCE_FROM_BOTTOM = 8;

@@ -11,7 +11,7 @@ internal class MapFootEntity : BaseEntity
 {
 	public override bool ApplyClipping => false;
 
-	protected override int RenderPriority => 30;
+	protected override int RenderPriority => Constants.PRIORITY_TO_FRONT_ENTITIES;
 
 	private const int OSCILLATE_AMPLITUDE = 288;
 	private const int OSCILLATE_PERIOD = 180;
