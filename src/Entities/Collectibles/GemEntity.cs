@@ -28,6 +28,6 @@ class GemEntity : CollectibleEntity
 
         ((GameplayView)View).RegisterCollectedItem(RegisterPositionOverride.HasValue ? RegisterPositionOverride.Value : Position);
 
-        CreateCollectedEntity("data/sprites/gems_collected.txt", Color.ToString(), 20, 60);
+        CreateCollectedEntity("data/sprites/gems_collected.txt", Color.ToString(), DISAPPEAR_MOVEMENT, DISAPPEAR_TIME);
     }
 }

@@ -25,6 +25,6 @@ class KeycardEntity : CollectibleEntity
 
         ((GameplayView)View).RegisterCollectedItem(Position);
 
-        CreateCollectedEntity("data/sprites/keycard_collected.txt", "Collected", 20, 60);
+        CreateCollectedEntity("data/sprites/keycard_collected.txt", "Collected", DISAPPEAR_MOVEMENT, DISAPPEAR_TIME);
     }
 }

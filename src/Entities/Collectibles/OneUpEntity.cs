@@ -38,7 +38,7 @@ class OneUpEntity : CollectibleEntity
             PlaySound("data/sound/1up.ogg");
             Remove = true;
 
-            CreateCollectedEntity("data/sprites/1up_collected.txt", "Collected", 20, 60);
+            CreateCollectedEntity("data/sprites/1up_collected.txt", "Collected", DISAPPEAR_MOVEMENT, DISAPPEAR_TIME);
         }
     }
 }

@@ -29,6 +29,6 @@ class PointsEntity : CollectibleEntity
         ((GameplayView)View).RegisterCollectedItem(Position);
 
         // The effect animation is named by the points value alone.
-        CreateCollectedEntity("data/sprites/points_collected.txt", Points.ToString(), 20, 60);
+        CreateCollectedEntity("data/sprites/points_collected.txt", Points.ToString(), DISAPPEAR_MOVEMENT, DISAPPEAR_TIME);
     }
 }

@@ -47,7 +47,7 @@ class StunnerAmmoEntity : CollectibleEntity
             PlaySound("data/sound/stunner_ammo.ogg");
             Remove = true;
 
-            CreateCollectedEntity("data/sprites/stunner.txt", "Collected", 20, 60);
+            CreateCollectedEntity("data/sprites/stunner.txt", "Collected", DISAPPEAR_MOVEMENT, DISAPPEAR_TIME);
         }
     }
 }

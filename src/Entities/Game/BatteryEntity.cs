@@ -23,7 +23,7 @@ class BatteryEntity : CollectibleEntity
         ((GameplayView)View).Batteries[BatteryIndex] = true;
         PlaySound("data/sound/important_item.ogg");
 
-        CreateCollectedEntity("data/sprites/battery.txt", "Collected", 20, 60);
+        CreateCollectedEntity("data/sprites/battery.txt", "Collected", DISAPPEAR_MOVEMENT, DISAPPEAR_TIME);
 
         Remove = true;
     }

@@ -67,7 +67,7 @@ internal class FallplatEntity : BaseEntity
 		if (!Keen.IsDying && keenMovingDown && Keen.GetRidingBaseEntity() == this)
 		{
 			_HasHitBottom = false;
-			behavior.Acceleration = new(0, 8);
+			behavior.Acceleration = new(0, MomentumBehavior.GRAVITY_FACTOR);
 		}
 		else
 		{

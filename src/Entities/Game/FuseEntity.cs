@@ -62,7 +62,7 @@ internal class FuseEntity : BaseEntity
 			//Fuse is being destroyed in a level - flip the switch and play sound + animation
 			var view = (GameplayView)View;
 			// Switch numbers for fuses start at 56, so fuse 0 uses switch 56.
-			view.ApplySwitch(56 + FuseIndex);
+			view.ApplySwitch(Constants.FUSE_START_SWITCH_INDEX + FuseIndex);
 			view.Fuses[FuseIndex] = true;
 
 			//Play sound

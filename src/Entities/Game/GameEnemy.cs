@@ -90,7 +90,7 @@ internal abstract class GameEnemy : BaseEntity
 	{
 		var behavior = new MomentumBehavior(this, ANIMATION_STUNNED);
 		behavior.Momentum = new Point(0, -STUN_VERTICAL_MOMENTUM);
-		behavior.Acceleration = new Point(0, 8);
+		behavior.Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR);
 		behavior.PlatformHandling = true;
 
 		//Set update method for revive, if applicable

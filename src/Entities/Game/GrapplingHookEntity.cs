@@ -174,7 +174,7 @@ internal class GrapplingHookEntity : BaseEntity
     private MomentumBehavior CreateThrowBehavior(Point momentum) => new(this, ANIMATION_THROW, 0)
     {
         Momentum = momentum,
-        Acceleration = new Point(0, 8),
+        Acceleration = new Point(0, MomentumBehavior.GRAVITY_FACTOR),
         OnHitCeiling = () =>
         {
             Disappear() ;
@@ -222,7 +222,7 @@ internal class GrapplingHookEntity : BaseEntity
     private BehaviorEventResult HandleUnravelUpdate()
     {
         // Execute the action below in multiple subdivided steps to cover larger distances.
-        for (int i = 0 ; i < 4 ; ++i)
+        for (int i = 0 ; i < EXTENSION_SPEED ; ++i)
         {
             // Up to 4 pixels are added per update, one at a time, so the pole can't pass through
             // an obstruction; the update handler is then cleared and extension stops permanently.

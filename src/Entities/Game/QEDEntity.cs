@@ -40,7 +40,7 @@ namespace GalaxyReimagined.Entities.Game
 		/// Rounds up to whole seconds at 60 ticks each: 10800 ticks shows 180, 61 shows 2, 60 shows
 		/// 1, 0 shows 0.
 		/// </summary>
-		public int CountdownSeconds => (CountdownTimer - 1).DivideAlwaysDown(60) + 1;
+		public int CountdownSeconds => (CountdownTimer - 1).DivideAlwaysDown(Constants.FRAMES_PER_SECOND) + 1;
 
 		protected override int RenderPriority => base.RenderPriority + 1;
 

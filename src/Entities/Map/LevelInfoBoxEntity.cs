@@ -52,7 +52,7 @@ internal class LevelInfoBoxEntity(ViewManager viewManager, BaseView view) : Base
 			// Box is centred horizontally on a 320x200 screen and sits
 			// LEVEL_INFO_DISTANCE_FROM_BOTTOM above the bottom edge, with 12 extra pixels of
 			// height to fit the dot row when the level has a difficulty.
-			Rectangle boxArea = new((320 - boxWidth)/2, 200 - Font.LineHeight - 24 - boxHeightExtra - LEVEL_INFO_DISTANCE_FROM_BOTTOM, boxWidth, Font.LineHeight + 24 + boxHeightExtra);
+			Rectangle boxArea = new((Constants.CANVAS_WIDTH - boxWidth)/2, Constants.CANVAS_HEIGHT - Font.LineHeight - 24 - boxHeightExtra - LEVEL_INFO_DISTANCE_FROM_BOTTOM, boxWidth, Font.LineHeight + 24 + boxHeightExtra);
 			// Render the box background
 			Utils.DrawNineSlice(spriteBatch, ViewManager.Graphics.MenuBorders, boxArea, new Rectangle(32, 0, 32, 32), new Rectangle(8, 8, 16, 16), Color.White, Misc.NineSliceBehavior.Stretch);
 			// Render the title
@@ -142,7 +142,7 @@ internal class LevelInfoBoxEntity(ViewManager viewManager, BaseView view) : Base
 			// Each collectible takes 24 pixels; e.g. a score width of 60 and 10 items need at
 			// least 60+240+24 = 324 pixels.
 			boxWidth = Math.Max(boxWidth, scoreWidth + achievementCount*24 + 24);
-			Rectangle boxArea = new((320 - boxWidth)/2, 200 - LEVEL_INFO_SIZE.Y - LEVEL_INFO_DISTANCE_FROM_BOTTOM, boxWidth, LEVEL_INFO_SIZE.Y);
+			Rectangle boxArea = new((Constants.CANVAS_WIDTH - boxWidth)/2, Constants.CANVAS_HEIGHT - LEVEL_INFO_SIZE.Y - LEVEL_INFO_DISTANCE_FROM_BOTTOM, boxWidth, LEVEL_INFO_SIZE.Y);
 			// Render the box background
 			Utils.DrawNineSlice(spriteBatch, ViewManager.Graphics.MenuBorders, boxArea, new Rectangle(32, 0, 32, 32), new Rectangle(8, 8, 16, 16), Color.White, Misc.NineSliceBehavior.Stretch);
 			// Render the title
