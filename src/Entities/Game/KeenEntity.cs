@@ -193,7 +193,7 @@ namespace GalaxyReimagined.Entities.Game
 			// The lives upgrade replaces the difficulty bonus rather than adding to it. Example:
 			// Hard without the upgrade gives 5 - 1 = 4 lives, and with it 5 + 4 = 9 on any
 			// difficulty.
-			if (ViewManager.SaveData.Events[2])
+			if (ViewManager.SaveData.Events[Constants.UNLOCK_EXTRA_LIVES_EVENT])
 			{
 				Lives += EXTRA_LIVES_UPGRADE;
 			}
@@ -206,7 +206,7 @@ namespace GalaxyReimagined.Entities.Game
 			// to 0 or above.
 			if (StunnerAmmo >= 0)
 			{
-				if (ViewManager.SaveData.Events[3])
+				if (ViewManager.SaveData.Events[Constants.UNLOCK_EXTRA_SHOTS_EVENT])
 				{
 					StunnerAmmo += EXTRA_AMMO_UPGRADE;
 				}
@@ -352,13 +352,13 @@ namespace GalaxyReimagined.Entities.Game
 
 				// Decay toward zero by 128 per update, snapping to zero once within 128. Looking
 				// adds 192 per update, so the net drift while looking is 64.
-				if (Math.Abs(_ScrollTargetOffset.Y) < SCROLL_VERTICAL_SPEED * 2)
+				if (Math.Abs(_ScrollTargetOffset.Y) < SCROLL_RESTORE_VERTICAL_SPEED)
 				{
 					_ScrollTargetOffset.Y = 0;
 				}
 				else
 				{
-					_ScrollTargetOffset.Y -= (SCROLL_VERTICAL_SPEED * 2) * Math.Sign(_ScrollTargetOffset.Y);
+					_ScrollTargetOffset.Y -= SCROLL_RESTORE_VERTICAL_SPEED * Math.Sign(_ScrollTargetOffset.Y);
 				}
 
 				// The cap is 80 * 64 = 5120 internal units, which is 80 pixels if positions are 64
@@ -499,7 +499,7 @@ namespace GalaxyReimagined.Entities.Game
 				Behavior = CreateMapStandBehavior();
 				return BehaviorEventResult.Terminate;
 			};
-			result.TimerDuration = 120;
+			result.TimerDuration = IDLE_WAVE_DURATION;
 			return result;
 		}
 
@@ -529,7 +529,7 @@ namespace GalaxyReimagined.Entities.Game
 			var currentMomentumBehavior = (MomentumBehavior)Behavior;
 			// The diagonal speed is reduced so overall speed stays close to the straight 96 (72 *
 			// 1.414 is about 102).
-			int speed = (horizontalDirection != 0 && verticalDirection != 0) ? 72 : 96;
+			int speed = (horizontalDirection != 0 && verticalDirection != 0) ? 72 : MAP_WALK_SPEED;
 			currentMomentumBehavior.LastNonZeroMomentumCombined = new Point(horizontalDirection * speed, verticalDirection * speed);
 			currentMomentumBehavior.Momentum = new Point(horizontalDirection * speed, verticalDirection * speed);
 			return BehaviorEventResult.Continue;
@@ -565,7 +565,7 @@ namespace GalaxyReimagined.Entities.Game
 			return new TargetBehavior(this, ANIMATION_MAP_RIDE_FOOT, 0)
 			{
 				OnReachTarget = () => HandleRideFootArrive(),
-				Speed = 128,
+				Speed = RIDE_FOOT_SPEED,
 				Target = target,
 			};
 		}
@@ -1091,11 +1091,11 @@ namespace GalaxyReimagined.Entities.Game
 			{
 				// Looking only scrolls once TimerDuration reaches 0. That takes 15 updates, unless
 				// the view is already shifted the same way, in which case it starts at once.
-				result.TimerDuration = _ScrollTargetOffset.Y < 0 ? 0 : 15;
+				result.TimerDuration = _ScrollTargetOffset.Y < 0 ? 0 : LOOK_DELAY;
 			}
 			else
 			{
-				result.TimerDuration = _ScrollTargetOffset.Y > 0 ? 0 : 15;
+				result.TimerDuration = _ScrollTargetOffset.Y > 0 ? 0 : LOOK_DELAY;
 			}
 
 			result.OnUpdate = lookDir < 0 ? () => HandleLookUpInput() : () => HandleLookDownInput();
@@ -2127,7 +2127,7 @@ namespace GalaxyReimagined.Entities.Game
 			// recovery. A value of 0 means nothing is left, so Keen stands immediately.
 			if (remainTime < 0)
 			{
-				remainTime = HOIST_DELAY;
+				remainTime = PRESHOOT_DELAY + SHOOT_DELAY;
 			}
 			else if (remainTime == 0)
 			{
@@ -2282,7 +2282,7 @@ namespace GalaxyReimagined.Entities.Game
 		{
 			if (remainTime < 0)
 			{
-				remainTime = HOIST_DELAY;
+				remainTime = PRESHOOT_DELAY + SHOOT_DELAY;
 			}
 			else if (remainTime == 0)
 			{
@@ -2401,7 +2401,7 @@ namespace GalaxyReimagined.Entities.Game
 			var result = new MomentumBehavior(this, ANIMATION_SWIM, 2);
 
 			result.LastNonZeroMomentumIndividual = new Point(Direction, 0);
-			result.Acceleration = new Point(0, 2);
+			result.Acceleration = new Point(0, MomentumBehavior.UNDERWATER_GRAVITY_FACTOR);
 			result.PlatformHandling = true;
 			result.MinMomentumX = -128;
 			result.MaxMomentumX = 128;
@@ -3150,7 +3150,7 @@ namespace GalaxyReimagined.Entities.Game
 							if (Behavior is MomentumBehavior momentumBehavior)
 							{
 								// A pogo falling faster than 256 passes through unbroken fuses.
-								if (momentumBehavior.Momentum.Y > 256)
+								if (momentumBehavior.Momentum.Y > FuseEntity.BREAK_MOMENTUM)
 								{
 									// Not solid because of moving so fast that we will break it anyway
 									continue;
