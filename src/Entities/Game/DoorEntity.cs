@@ -88,13 +88,13 @@ internal class DoorEntity : BaseEntity
 			Stealth = false;
 			if (KeycardLink >= 0)
 			{
-				// The midpoint of the collision box, scaled by TileSize, gives the X position Keen
+				// The midpoint of the collision box, scaled by POSITION_FACTOR, gives the X position Keen
 				// lines up on.
-				Keen.OpenDoor((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * Constants.TileSize / 2, KeycardLink);
+				Keen.OpenDoor((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * POSITION_FACTOR / 2, KeycardLink);
 			}
 			else
 			{
-				Keen.EnterDoor((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * Constants.TileSize / 2, Target);
+				Keen.EnterDoor((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * POSITION_FACTOR / 2, Target);
 
 				if (SecretUnlock >= 0)
 				{

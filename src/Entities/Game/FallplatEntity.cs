@@ -51,8 +51,8 @@ internal class FallplatEntity : BaseEntity
 			// The platform moves first and Keen is then shifted by the same delta, so he rides it
 			// without sinking or floating.
 			base.DoUpdate();
-			// The position delta is scaled by TileSize to convert it into internal units.
-			var movementAmount = new Point((Position.X - pos.X) * Constants.TileSize, (Position.Y - pos.Y) * Constants.TileSize);
+			// The position delta is scaled by POSITION_FACTOR to convert it into internal units.
+			var movementAmount = new Point((Position.X - pos.X) * POSITION_FACTOR, (Position.Y - pos.Y) * POSITION_FACTOR);
 			Keen.InternalPosition = new(Keen.InternalPosition.X + movementAmount.X, Keen.InternalPosition.Y + movementAmount.Y);
 		}
 		else

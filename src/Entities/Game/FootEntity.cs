@@ -11,7 +11,7 @@ internal class FootEntity : BaseEntity
 	// Constants
 	//--------------------------------------------------------------------------
 
-	private const int OSCILLATE_AMPLITUDE = Constants.TileSize * 19 / 2;
+	private const int OSCILLATE_AMPLITUDE = POSITION_FACTOR * 19 / 2;
 	private const int OSCILLATE_PERIOD = 180;
 
 	//--------------------------------------------------------------------------

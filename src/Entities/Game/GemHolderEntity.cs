@@ -65,7 +65,7 @@ internal class GemHolderEntity : BaseEntity
 		if (!_Triggered && IsCollidingWith(Keen) && Keen.MayPlaceGem && Keen.Gems[Color] > 0)
 		{
 			Keen.Gems[Color]--;
-			Keen.PlaceGem((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * 64 / 2, SwitchIndex);
+			Keen.PlaceGem((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * POSITION_FACTOR / 2, SwitchIndex);
 			_Triggered = true;
 		}
 		return BehaviorEventResult.Continue;

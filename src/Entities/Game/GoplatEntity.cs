@@ -92,7 +92,7 @@ internal class GoplatEntity : PathEntity
 
             // Position is in pixels and the player's internal position uses 64 sub-units per
             // pixel, so a 1-pixel move of the platform shifts the player by 64 internal units.
-            var deltaPosition = new Point((Position.X - oldPosition.X) * 64, (Position.Y - oldPosition.Y) * 64) ;
+            var deltaPosition = new Point((Position.X - oldPosition.X) * POSITION_FACTOR, (Position.Y - oldPosition.Y) * POSITION_FACTOR) ;
             Keen.InternalPosition = new Point(Keen.InternalPosition.X + deltaPosition.X, Keen.InternalPosition.Y + deltaPosition.Y) ;
         }
         else

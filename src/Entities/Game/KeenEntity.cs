@@ -1184,7 +1184,7 @@ namespace GalaxyReimagined.Entities.Game
 					{
 						// Moves down one pixel (64 internal units) so the platform is below the
 						// feet and no longer counts as ground.
-						InternalPosition = new Point(InternalPosition.X, InternalPosition.Y + 64);
+						InternalPosition = new Point(InternalPosition.X, InternalPosition.Y + POSITION_FACTOR);
 						Behavior = CreateJumpBehavior(true, 0);
 						this.PlaySound("data/sound/fall.ogg");
 
@@ -1471,7 +1471,7 @@ namespace GalaxyReimagined.Entities.Game
 				{
 					// newX and newY are pixel coordinates. Multiplying by 64 converts to internal
 					// units, and +63 places Keen at the bottom of that pixel row.
-					InternalPosition = new Point((newX * 64), (newY * 64) + 63);
+					InternalPosition = new Point((newX * POSITION_FACTOR), (newY * POSITION_FACTOR) + 63);
 					Behavior = CreateHangBehavior();
 					// Input held toward the wall is ignored for HOIST_DELAY updates, so the push
 					// that grabbed the ledge does not hoist at once.
@@ -1584,7 +1584,7 @@ namespace GalaxyReimagined.Entities.Game
 			// Pogo sprites are offset from standing ones. Keen moves 5 pixels when facing left or
 			// 4 when facing right (times 64 internal units). The scroll target gets the opposite
 			// shift so the view stays still, and leaving the pogo undoes both.
-			int pogoOffsetX = ((Direction < 0 ? -POGO_SHIFT_LEFT : POGO_SHIFT_RIGHT) * 64);
+			int pogoOffsetX = ((Direction < 0 ? -POGO_SHIFT_LEFT : POGO_SHIFT_RIGHT) * POSITION_FACTOR);
 			if (!startingPogo)
 			{
 				pogoOffsetX = -pogoOffsetX;
@@ -1910,7 +1910,7 @@ namespace GalaxyReimagined.Entities.Game
 				// The Y >= 0 test stops the loop at the top of the map.
 				while (SolidityMap[checkArea.X, checkArea.Y - 1] == TileSolidity.Solid && checkArea.Y >= 0)
 				{
-					InternalPosition = new Point(InternalPosition.X, InternalPosition.Y - 64);
+					InternalPosition = new Point(InternalPosition.X, InternalPosition.Y - POSITION_FACTOR);
 					checkArea.Y -= 1;
 				}
 
@@ -3217,8 +3217,8 @@ namespace GalaxyReimagined.Entities.Game
 		/// <summary>
 		/// Offsets per hoist frame, in internal units (64 per pixel), applied in frame order.
 		/// </summary>
-		private static readonly int[] HOIST_FRAME_HORIZONTAL_OFFSETS = new int[] { 0, 0, 6 * 64, 2 * 64 };
-		private static readonly int[] HOIST_FRAME_VERTICAL_OFFSETS = new int[] { 20 * 64, 4 * 64, 4 * 64, 3 * 64 };
+		private static readonly int[] HOIST_FRAME_HORIZONTAL_OFFSETS = new int[] { 0, 0, 6 * POSITION_FACTOR, 2 * POSITION_FACTOR };
+		private static readonly int[] HOIST_FRAME_VERTICAL_OFFSETS = new int[] { 20 * POSITION_FACTOR, 4 * POSITION_FACTOR, 4 * POSITION_FACTOR, 3 * POSITION_FACTOR };
 		/// <summary>
 		/// Exact type match only. Subclasses of these types cannot be ridden through this list.
 		/// </summary>
@@ -3281,7 +3281,7 @@ namespace GalaxyReimagined.Entities.Game
 		private const int LOOK_DELAY = 15;
 		private const int SCROLL_VERTICAL_SPEED = CLIMB_SPEED_UP;
 		private const int SCROLL_RESTORE_VERTICAL_SPEED = CLIMB_SPEED_DOWN;
-		private const int SCROLL_VERTICAL_OFFSET_CAP = 80 * 64;
+		private const int SCROLL_VERTICAL_OFFSET_CAP = 80 * POSITION_FACTOR;
 		private const int BOSS_SCROLL_TARGET_CHANGE = 32 * SCROLL_VERTICAL_SPEED;
 
 		private int _JumpQueued;
@@ -3355,10 +3355,10 @@ namespace GalaxyReimagined.Entities.Game
 		private const string BUBBLE_ANIMATION_PREFIX = "Small";
 		private const int BUBBLE_ANIMATION_SUFFIXES = 4;
 
-		private static readonly Point FART_BUBBLE_OFFSET = new Point(0, -8 * 64);
+		private static readonly Point FART_BUBBLE_OFFSET = new Point(0, -8 * POSITION_FACTOR);
 		private const string FART_BUBBLE_ANIMATION = "LargeGreen";
 
-		private static readonly Point SWIM_BUBBLE_OFFSET = new Point(16 * 64, -2 * 64);
+		private static readonly Point SWIM_BUBBLE_OFFSET = new Point(16 * POSITION_FACTOR, -2 * POSITION_FACTOR);
 
 		private const string ANIMATION_MAP_STAND = "Stand";
 		private const string ANIMATION_MAP_WALK = "Walk";

@@ -55,7 +55,7 @@ namespace GalaxyReimagined.Entities.Game
 				// Checkpoint starts at the tile's top-left in world units (64 per tile unit, e.g.
 				// tile (3,5) gives (192,320)) and is then dropped onto the first solid or platform
 				// tile below.
-				Point respawnPosition = new(OriginalPosition.X * 64, OriginalPosition.Y * 64);
+				Point respawnPosition = new(OriginalPosition.X * POSITION_FACTOR, OriginalPosition.Y * POSITION_FACTOR);
 
 				// Scans at most 128 tiles down; if nothing is found the respawn stays at the
 				// helper's own tile.
@@ -64,7 +64,7 @@ namespace GalaxyReimagined.Entities.Game
 					if (SolidityMap[OriginalPosition.X, OriginalPosition.Y + y] == TileSolidity.Solid
 						|| SolidityMap[OriginalPosition.X, OriginalPosition.Y + y] == TileSolidity.Platform)
 					{
-						respawnPosition.Y += y * 64;
+						respawnPosition.Y += y * POSITION_FACTOR;
 						break;
 					}
 				}

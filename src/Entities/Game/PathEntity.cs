@@ -112,7 +112,7 @@ namespace GalaxyReimagined.Entities.Game
 
 			// Each step moves exactly one tile in internal units; with no marker the current
 			// animation direction is kept, or (0,0) before a behavior exists.
-			return InternalPosition + new Point((Tileset.TILE_SIZE * 64) * direction.X, (Tileset.TILE_SIZE * 64) * direction.Y);
+			return InternalPosition + new Point((Tileset.TILE_SIZE * POSITION_FACTOR) * direction.X, (Tileset.TILE_SIZE * POSITION_FACTOR) * direction.Y);
 		}
 	}
 }

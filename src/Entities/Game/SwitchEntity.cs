@@ -86,7 +86,7 @@ namespace GalaxyReimagined.Entities.Game
 						// unlimited.
 						int switchId = SwitchLimit == 0 ? -1 : SwitchIndex;
 						// Passes the switch's centre X scaled by 64 as the target position.
-						Keen.FlipSwitch((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * 64 / 2, switchId);
+						Keen.FlipSwitch((AbsoluteCollisionRectangle.X + AbsoluteCollisionRectangle.Right) * POSITION_FACTOR / 2, switchId);
 						if (SwitchLimit > 0)
 							SwitchLimit--;
 					}

@@ -78,7 +78,7 @@ namespace GalaxyReimagined.Entities.Map
 							{
 								// The X offset is half the 32-pixel width times 64 internal units
 								// (1024), which centers Keen. Y drops by 1024.
-								Keen.InternalPosition = new Point(elevator.InternalPosition.X + ((CollisionRectangle.Width / 2) * 64), elevator.InternalPosition.Y + 1024);
+								Keen.InternalPosition = new Point(elevator.InternalPosition.X + ((CollisionRectangle.Width / 2) * POSITION_FACTOR), elevator.InternalPosition.Y + 1024);
 								if (elevator.SoundEffect != "")
 									ViewManager.AudioManager.Sound.PlaySound(elevator.SoundEffect, 0);
 							}
