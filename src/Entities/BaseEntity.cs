@@ -799,7 +799,7 @@ internal abstract class BaseEntity
 				else if (platformHandling && direction == EntityHitboxEdge.Bottom && map[x, y] == TileSolidity.Platform)
 				{
 					/* Check for a parapeted platform tile. */
-					if (Utils.ModuloPositive(y, 16) == 0 || map[x, y - 1] != TileSolidity.Platform)
+					if (Utils.ModuloPositive(y, Tileset.TILE_SIZE) == 0 || map[x, y - 1] != TileSolidity.Platform)
 						return true;
 				}
 			}
@@ -881,7 +881,7 @@ internal abstract class BaseEntity
 				return i;
 
 			bool isBottomPlatform = map[currentX, checkRectangle.Bottom - 1] == TileSolidity.Platform
-				&& ((checkRectangle.Bottom - 1) % 16 == 0 || map[currentX, checkRectangle.Bottom - 2] != TileSolidity.Platform);
+				&& ((checkRectangle.Bottom - 1) % Tileset.TILE_SIZE == 0 || map[currentX, checkRectangle.Bottom - 2] != TileSolidity.Platform);
 
 			// A solid tile only at the top is treated as a ceiling slope, and the check area moves
 			// down. A solid tile or platform top only at the bottom is treated as a floor slope,

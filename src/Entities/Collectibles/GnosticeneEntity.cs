@@ -1,6 +1,7 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.Game;
 using GalaxyReimagined.Misc;
+using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
 using System;
@@ -98,7 +99,7 @@ class GnosticeneEntity : BaseEntity
 
             // Tile to pixel: centre of the tile horizontally, bottom pixel of the tile below
             // vertically; tile (3,5) gives (56,95).
-            Position = new(icon.Position.X * 16 + 8, (icon.Position.Y + 1) * 16 - 1);
+            Position = new(icon.Position.X * Tileset.TILE_SIZE + 8, (icon.Position.Y + 1) * Tileset.TILE_SIZE - 1);
 
             Behavior = new IdleBehavior(this, ANIMATION_STAND, 2);
             Behavior.OnUpdate = HandleSpecialEventUpdate;

@@ -778,7 +778,7 @@ namespace GalaxyReimagined.Entities.Game
 					{
 						// Tests the tile holding the pixel just above Keen's feet.
 						// DivideAlwaysDown keeps negative coordinates on the correct tile.
-						Point checkPos = new Point(Utils.DivideAlwaysDown(Position.X, 16), Utils.DivideAlwaysDown(Position.Y - 1, 16));
+						Point checkPos = new Point(Utils.DivideAlwaysDown(Position.X, TILE_SIZE), Utils.DivideAlwaysDown(Position.Y - 1, TILE_SIZE));
 
 						if (((GameplayView)View).Level.Icons.Any(icon => icon.Position == checkPos && icon.Value == IconValues.Moon))
 						{
@@ -1159,7 +1159,7 @@ namespace GalaxyReimagined.Entities.Game
 					// Dropping through a platform is allowed only from its top pixel row: either
 					// on a tile boundary or with no platform pixel directly above. NoFallThrough
 					// tiles block it.
-					if (SolidityMap[checkArea.X, checkArea.Y] == TileSolidity.Platform && (checkArea.Y % 16 == 0 || SolidityMap[checkArea.X, checkArea.Y - 1] != TileSolidity.Platform))
+					if (SolidityMap[checkArea.X, checkArea.Y] == TileSolidity.Platform && (checkArea.Y % TILE_SIZE == 0 || SolidityMap[checkArea.X, checkArea.Y - 1] != TileSolidity.Platform))
 					{
 						if (_Tilemap.GetTileInfoAtPixel(checkArea.X, checkArea.Y).Special != TileSpecial.NoFallThrough)
 						{
@@ -1548,7 +1548,7 @@ namespace GalaxyReimagined.Entities.Game
 					{
 						break;
 					}
-					if (((GameplayView)View).Level.Icons.Any(icon => icon.Value == IconValues.NoHang && icon.Position == new Point(Utils.DivideAlwaysDown(checkArea.X, 16), Utils.DivideAlwaysDown(y, 16))))
+					if (((GameplayView)View).Level.Icons.Any(icon => icon.Value == IconValues.NoHang && icon.Position == new Point(Utils.DivideAlwaysDown(checkArea.X, TILE_SIZE), Utils.DivideAlwaysDown(y, TILE_SIZE))))
 					{
 						// Sometimes the no hang icon on the map doesn't catch because of a negative x position
 						break;

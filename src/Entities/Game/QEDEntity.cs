@@ -1,6 +1,7 @@
 using GalaxyReimagined.Behaviors;
 using GalaxyReimagined.Entities.EnemiesK5;
 using GalaxyReimagined.Misc;
+using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.UserData;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework;
@@ -141,8 +142,8 @@ namespace GalaxyReimagined.Entities.Game
 
 			// Force the tilemap(s) to regenerate properly
 			Point tilePosition = AbsoluteCollisionRectangle.Location;
-			tilePosition.X = tilePosition.X.DivideAlwaysDown(16);
-			tilePosition.Y = tilePosition.Y.DivideAlwaysDown(16);
+			tilePosition.X = tilePosition.X.DivideAlwaysDown(Tileset.TILE_SIZE);
+			tilePosition.Y = tilePosition.Y.DivideAlwaysDown(Tileset.TILE_SIZE);
 
 			((GameplayView)View).NeedRegenerateSolidityMapTiles.AddRange(new Point[] {
 				tilePosition,

@@ -1,4 +1,5 @@
 using System;
+using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.Views;
 using Microsoft.Xna.Framework; // Okay to include for Point and Rectangle
 
@@ -286,8 +287,8 @@ namespace GalaxyReimagined.Entities.Game
 
 			// The level limits leave a 16-pixel border, one tile, off every side, e.g. a
 			// 100-tile-wide level gives X from 16 to 1584.
-			var left = new Point(16, 16);
-			var right = new Point((gameplayView.Level.Width - 1) * 16, (gameplayView.Level.Height - 1) * 16);
+			var left = new Point(Tileset.TILE_SIZE, Tileset.TILE_SIZE);
+			var right = new Point((gameplayView.Level.Width - 1) * Tileset.TILE_SIZE, (gameplayView.Level.Height - 1) * Tileset.TILE_SIZE);
 			var rect = new Rectangle(left.X, left.Y, right.X - left.X, right.Y - left.Y);
 			// Keen inside the level but outside the current bounds has crossed a scroll block, so
 			// the camera jumps instead of sliding.

@@ -106,15 +106,15 @@ namespace GalaxyReimagined.Entities.Game
 				{
 					// See if we are being blocked by a pole.
 					bool ignore = false;
-					if (SolidityMap[location.X + 16, location.Y] == TileSolidity.Platform &&
-						SolidityMap[location.X + 32, location.Y] == TileSolidity.Solid &&
-						((GameplayView)View).Level.Layers[1].GetTileInfoAtPixel(location.X + 16, location.Y).Special == TileSpecial.Pole)
+					if (SolidityMap[location.X + Tileset.TILE_SIZE, location.Y] == TileSolidity.Platform &&
+						SolidityMap[location.X + 2 * Tileset.TILE_SIZE, location.Y] == TileSolidity.Solid &&
+						((GameplayView)View).Level.Layers[1].GetTileInfoAtPixel(location.X + Tileset.TILE_SIZE, location.Y).Special == TileSpecial.Pole)
 					{
 						ignore = true;
 					}
-					if (SolidityMap[location.X - 16, location.Y] == TileSolidity.Platform &&
-						SolidityMap[location.X - 32, location.Y] == TileSolidity.Solid &&
-						((GameplayView)View).Level.Layers[1].GetTileInfoAtPixel(location.X - 16, location.Y).Special == TileSpecial.Pole)
+					if (SolidityMap[location.X - Tileset.TILE_SIZE, location.Y] == TileSolidity.Platform &&
+						SolidityMap[location.X - 2 * Tileset.TILE_SIZE, location.Y] == TileSolidity.Solid &&
+						((GameplayView)View).Level.Layers[1].GetTileInfoAtPixel(location.X - Tileset.TILE_SIZE, location.Y).Special == TileSpecial.Pole)
 					{
 						ignore = true;
 					}
