@@ -942,7 +942,7 @@ namespace GalaxyReimagined.Entities.Game
 			int verticalDirection = GetInputVerticalDirection();
 			if (verticalDirection != 0 && CanGrabPole(0))
 			{
-				bool lockRearm = true;
+				bool grabPole = true;
 
 				if (verticalDirection > 0)
 				{
@@ -950,11 +950,11 @@ namespace GalaxyReimagined.Entities.Game
 
 					if (SolidityMap[checkArea.X, checkArea.Y] == TileSolidity.Solid)
 					{
-						lockRearm = false;
+						grabPole = false;
 					}
 				}
 
-				if (lockRearm)
+				if (grabPole)
 				{
 					Behavior = CreateClimbBehavior();
 					return BehaviorEventResult.TerminateAndUpdateAgain;
@@ -1493,22 +1493,22 @@ namespace GalaxyReimagined.Entities.Game
 			{
 				int grappleVerticalDirection = GetInputVerticalDirection();
 
-				Point _throwDirection;
+				Point throwDirection;
 
 				if (grappleVerticalDirection != 0 && horizontalDirection == Direction)
 				{
-					_throwDirection = new Point(Direction, grappleVerticalDirection);
+					throwDirection = new Point(Direction, grappleVerticalDirection);
 				}
 				else if (grappleVerticalDirection != 0)
 				{
-					_throwDirection = new Point(0, grappleVerticalDirection);
+					throwDirection = new Point(0, grappleVerticalDirection);
 				}
 				else
 				{
-					_throwDirection = new Point(Direction, 0);
+					throwDirection = new Point(Direction, 0);
 				}
 
-				Behavior = CreateThrowBehaviorFromAir(_throwDirection);
+				Behavior = CreateThrowBehaviorFromAir(throwDirection);
 				return BehaviorEventResult.Terminate;
 			}
 
@@ -1683,28 +1683,28 @@ namespace GalaxyReimagined.Entities.Game
 			if (HasGrapplingHook && MappedInput.GetStatus(KeyFunctions.Hook) == ButtonStatus.Pressed)
 			{
 				int grappleVerticalDirection = GetInputVerticalDirection();
-				Point _throwDirection;
+				Point throwDirection;
 
 				if (grappleVerticalDirection != 0 && horizontalDirection == Direction)
 				{
-					_throwDirection = new Point(Direction, grappleVerticalDirection);
+					throwDirection = new Point(Direction, grappleVerticalDirection);
 				}
 				else if (grappleVerticalDirection != 0)
 				{
-					_throwDirection = new Point(0, grappleVerticalDirection);
+					throwDirection = new Point(0, grappleVerticalDirection);
 				}
 				else
 				{
-					_throwDirection = new Point(Direction, 0);
+					throwDirection = new Point(Direction, 0);
 				}
 
 				if (IsObstructed(EntityHitboxEdge.Bottom))
 				{
-					Behavior = CreateThrowBehaviorFromGround(_throwDirection);
+					Behavior = CreateThrowBehaviorFromGround(throwDirection);
 				}
 				else
 				{
-					Behavior = CreateThrowBehaviorFromAir(_throwDirection);
+					Behavior = CreateThrowBehaviorFromAir(throwDirection);
 				}
 
 				ApplyPogoPositionShift(false);
@@ -1883,13 +1883,13 @@ namespace GalaxyReimagined.Entities.Game
 
 		private IdleBehavior CreateHoistBehavior()
 		{
-			var hangBehavior = new IdleBehavior(this, ANIMATION_HOIST, 2);
-			hangBehavior.SetAnimationDirection(new Point(Direction, 0));
-			hangBehavior.OnUpdate = () => HandleHoistUpdate();
+			var hoistBehavior = new IdleBehavior(this, ANIMATION_HOIST, 2);
+			hoistBehavior.SetAnimationDirection(new Point(Direction, 0));
+			hoistBehavior.OnUpdate = () => HandleHoistUpdate();
 
-			hangBehavior.SetFrameIndex(0);
+			hoistBehavior.SetFrameIndex(0);
 
-			return hangBehavior;
+			return hoistBehavior;
 		}
 
 		private BehaviorEventResult HandleHoistUpdate()
@@ -1954,10 +1954,10 @@ namespace GalaxyReimagined.Entities.Game
 
 			// CanGrabPole(-1) checks for pole above and CanGrabPole(1) for pole below. With
 			// neither, Keen falls off, and a held Up or Down cannot regrab until pressed again.
-			bool canClimbLeft = CanGrabPole(-1);
-			bool canClimbRight = CanGrabPole(1);
+			bool canClimbUp = CanGrabPole(-1);
+			bool canClimbDown = CanGrabPole(1);
 
-			if (!canClimbLeft && !canClimbRight)
+			if (!canClimbUp && !canClimbDown)
 			{
 				Behavior = CreateJumpBehavior(true, horizontalDirection, true);
 				_JumpQueued = 0;
@@ -1966,7 +1966,7 @@ namespace GalaxyReimagined.Entities.Game
 
 			if (MappedInput.IsDown(KeyFunctions.Up))
 			{
-				if (canClimbLeft)
+				if (canClimbUp)
 				{
 					currentMomentumBehavior.Momentum.Y = -CLIMB_SPEED_UP;
 				}
@@ -1991,7 +1991,7 @@ namespace GalaxyReimagined.Entities.Game
 					this.PlaySound("data/sound/fall.ogg");
 					return BehaviorEventResult.Terminate;
 				}
-				else if (canClimbRight)
+				else if (canClimbDown)
 				{
 					Behavior = CreateDescendBehavior();
 					return BehaviorEventResult.TerminateAndUpdateAgain;
