@@ -213,18 +213,18 @@ internal class GoplatEntity : PathEntity
                 var heavyStaticR = _Decorations[DECORATION_INDEX_RIGHT_STATIC_HEAVY] ;
                 // When the behavior isn't a TargetBehavior, the decorations keep whatever
                 // visibility they had last.
-                if (Behavior is TargetBehavior targetBehavior1)
+                if (Behavior is TargetBehavior targetBehavior)
                 {
                     // Moving right (X > 0) shows the left flame and moving left shows the right
                     // flame, so the flame sits on the trailing side.
-                    flameL.Hidden = targetBehavior1.AnimationDirection.X <= 0 ;
-                    flameR.Hidden = targetBehavior1.AnimationDirection.X >= 0 ;
+                    flameL.Hidden = targetBehavior.AnimationDirection.X <= 0 ;
+                    flameR.Hidden = targetBehavior.AnimationDirection.X >= 0 ;
                     // The light static pair appears when moving down (Y > 0) and the heavy pair
                     // when moving up (Y < 0); when Y is 0 both stay hidden.
-                    lightStaticL.Hidden = targetBehavior1.AnimationDirection.Y <= 0 ;
-                    lightStaticR.Hidden = targetBehavior1.AnimationDirection.Y <= 0 ;
-                    heavyStaticL.Hidden = targetBehavior1.AnimationDirection.Y >= 0 ;
-                    heavyStaticR.Hidden = targetBehavior1.AnimationDirection.Y >= 0 ;
+                    lightStaticL.Hidden = targetBehavior.AnimationDirection.Y <= 0 ;
+                    lightStaticR.Hidden = targetBehavior.AnimationDirection.Y <= 0 ;
+                    heavyStaticL.Hidden = targetBehavior.AnimationDirection.Y >= 0 ;
+                    heavyStaticR.Hidden = targetBehavior.AnimationDirection.Y >= 0 ;
                 }
                 break ;
             // The pilot faces the same way as the platform's animation.

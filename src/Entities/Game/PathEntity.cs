@@ -66,7 +66,7 @@ namespace GalaxyReimagined.Entities.Game
 			}
 
 			Point direction;
-			int dirMid;
+			int directionSign;
 			// While reversed, a secondary arrow on the tile takes priority over the normal arrow.
 			if (_DirectionsInverse && GameplayView.SECONDARY_DIRECTIONAL_ICONS.Contains(secondaryDirectionIcon.Value))
 			{
@@ -87,17 +87,17 @@ namespace GalaxyReimagined.Entities.Game
 			{
 				// Reversal flips every normal arrow, so a platform retraces the same markers
 				// backwards.
-				dirMid = _DirectionsInverse ? -1 : 1;
+				directionSign = _DirectionsInverse ? -1 : 1;
 				direction = directionIcon.Value switch
 				{
-					IconValues.PathLeft => new Point(-dirMid, 0),
-					IconValues.PathRight => new Point(dirMid, 0),
-					IconValues.PathUp => new Point(0, -dirMid),
-					IconValues.PathDown => new Point(0, dirMid),
-					IconValues.PathUpLeft => new Point(-dirMid, -dirMid),
-					IconValues.PathUpRight => new Point(dirMid, -dirMid),
-					IconValues.PathDownLeft => new Point(-dirMid, dirMid),
-					IconValues.PathDownRight => new Point(dirMid, dirMid),
+					IconValues.PathLeft => new Point(-directionSign, 0),
+					IconValues.PathRight => new Point(directionSign, 0),
+					IconValues.PathUp => new Point(0, -directionSign),
+					IconValues.PathDown => new Point(0, directionSign),
+					IconValues.PathUpLeft => new Point(-directionSign, -directionSign),
+					IconValues.PathUpRight => new Point(directionSign, -directionSign),
+					IconValues.PathDownLeft => new Point(-directionSign, directionSign),
+					IconValues.PathDownRight => new Point(directionSign, directionSign),
 					_ => Behavior == null ? new Point(0, 0) : new Point(System.Math.Sign(Behavior.AnimationDirection.X), System.Math.Sign(Behavior.AnimationDirection.Y)),
 				};
 

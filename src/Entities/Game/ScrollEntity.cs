@@ -183,22 +183,22 @@ namespace GalaxyReimagined.Entities.Game
 				source.Y = Math.Clamp(source.Y, target.Y, target.Bottom - 1);
 			}
 
-			Point? KeenPosition;
+			Point? keenPosition;
 			// Keen's vertical movement is added to the camera only while he stands or climbs, two
 			// grounded frames in a row, so small steps and slopes scroll with him; pogoing,
 			// swimming or dying breaks the chain.
 			if ((Keen.IsObstructed(EntityHitboxEdge.Bottom, true, true) || Keen.IsClimbing) && !(Keen.IsPogoing || Keen.IsSwimming || Keen.IsDying))
-				KeenPosition = Keen.InternalPosition;
+				keenPosition = Keen.InternalPosition;
 			else
-				KeenPosition = null;
+				keenPosition = null;
 
-			if (_LastKeenPos.HasValue && KeenPosition.HasValue)
+			if (_LastKeenPos.HasValue && keenPosition.HasValue)
 			{
-				source.Y += KeenPosition.Value.Y - _LastKeenPos.Value.Y;
+				source.Y += keenPosition.Value.Y - _LastKeenPos.Value.Y;
 			}
 			// Storing null while airborne means the first grounded frame after a jump adds no
 			// delta.
-			_LastKeenPos = KeenPosition;
+			_LastKeenPos = keenPosition;
 			InternalPosition = source;
 
 			// Clamping to MarginBounds comes last so the level and scroll-block limits override

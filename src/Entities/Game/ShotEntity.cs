@@ -94,13 +94,13 @@ namespace GalaxyReimagined.Entities.Game
 
 		private BehaviorEventResult HandleMovingHitSolid()
 		{
-			var keenBHV = (MomentumBehavior)Behavior;
+			var moveBehavior = (MomentumBehavior)Behavior;
 			// Check for being blocked by a pole.
-			if (keenBHV.Momentum.Y != 0)
+			if (moveBehavior.Momentum.Y != 0)
 			{
 				// For vertical movement one tile past the leading edge is probed; a pole tile one
 				// tile to either side with solid ground beyond lets the shot pass through.
-				var location = GetEdgeCheckRectangle(keenBHV.Momentum.Y < 0 ? EntityHitboxEdge.Top : EntityHitboxEdge.Bottom).Location;
+				var location = GetEdgeCheckRectangle(moveBehavior.Momentum.Y < 0 ? EntityHitboxEdge.Top : EntityHitboxEdge.Bottom).Location;
 				// Make sure the tile is solid (the shared conditions in the following are for all directions).
 				if (SolidityMap[location.X, location.Y] == TileSolidity.Solid)
 				{

@@ -55,11 +55,11 @@ namespace GalaxyReimagined.Entities.Game
 				case -1:
 					if (!Keen.IsDying)
 					{
-						var KeenHitbox = Keen.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint);
+						var keenEdge = Keen.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint);
 						var switchEdge = GetEdgeCheckRectangle(EntityHitboxEdge.Top);
 						switchEdge.Y++;
 						switchEdge.Width++;
-						if (switchEdge.Intersects(KeenHitbox))
+						if (switchEdge.Intersects(keenEdge))
 						{
 							var keenBHV = Keen.Behavior as MomentumBehavior;
 							// Only a falling or resting Keen triggers it; while pogoing the switch
@@ -96,8 +96,8 @@ namespace GalaxyReimagined.Entities.Game
 					// it is hit from underneath.
 					if (_LastKeenRect.Top >= Position.Y && IsCollidingWith(Keen) && !Keen.IsDying)
 					{
-						var KeenHitbox = Keen.GetEdgeCheckRectangle(EntityHitboxEdge.TopPoint);
-						if (AbsoluteCollisionRectangle.Intersects(KeenHitbox))
+						var keenEdge = Keen.GetEdgeCheckRectangle(EntityHitboxEdge.TopPoint);
+						if (AbsoluteCollisionRectangle.Intersects(keenEdge))
 						{
 							var keenBHV = Keen.Behavior as MomentumBehavior;
 							if (keenBHV != null && keenBHV.Momentum.Y < 0)
