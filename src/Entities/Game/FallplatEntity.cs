@@ -19,10 +19,10 @@ internal class FallplatEntity : BaseEntity
 	public readonly GoplatKind Kind;
 	private const int RISE_SPEED = 48;
 	private readonly int _InitialY;
-	public override System.Boolean SuspendWhenOutsideView => false;
-	public override Microsoft.Xna.Framework.Color? MinimapColor => GalaxyReimagined.Views.MinimapView.GOPLAT_COLOR;
+	public override bool SuspendWhenOutsideView => false;
+	public override Color? MinimapColor => MinimapView.GOPLAT_COLOR;
 
-	public FallplatEntity(GalaxyReimagined.Views.ViewManager viewManager, GalaxyReimagined.Views.BaseView view, GoplatKind kind, Microsoft.Xna.Framework.Point internalPosition)
+	public FallplatEntity(ViewManager viewManager, BaseView view, GoplatKind kind, Point internalPosition)
 		: base(viewManager, view, GoplatEntity.GetSpriteFile(kind))
 	{
 		Kind = kind;
@@ -31,9 +31,9 @@ internal class FallplatEntity : BaseEntity
 		_InitialY = Position.Y;
 	}
 
-	private GalaxyReimagined.Behaviors.MomentumBehavior CreateMomentumBehavior()
+	private MomentumBehavior CreateMomentumBehavior()
 	{
-		return new GalaxyReimagined.Behaviors.MomentumBehavior(this, FALLPLAT_ANIMATION)
+		return new MomentumBehavior(this, FALLPLAT_ANIMATION)
 		{
 			OnHitFloor = OnHitFloor
 		};
@@ -41,11 +41,11 @@ internal class FallplatEntity : BaseEntity
 
 	protected override void DoUpdate()
 	{
-		var keenEdge = Keen.GetEdgeCheckRectangle(GalaxyReimagined.Entities.EntityHitboxEdge.BottomPoint);
+		var keenEdge = Keen.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint);
 		// Counts as moving down unless Keen has momentum with negative Y, so a Keen without
 		// momentum behaviour counts as moving down.
-		bool keenMovingDown = !(Keen.Behavior is GalaxyReimagined.Behaviors.MomentumBehavior m && m.Momentum.Y < 0);
-		if ((keenEdge.Intersects(GetEdgeCheckRectangle(GalaxyReimagined.Entities.EntityHitboxEdge.Top)) && keenMovingDown))
+		bool keenMovingDown = !(Keen.Behavior is MomentumBehavior m && m.Momentum.Y < 0);
+		if ((keenEdge.Intersects(GetEdgeCheckRectangle(EntityHitboxEdge.Top)) && keenMovingDown))
 		{
 			var pos = Position;
 			// The platform moves first and Keen is then shifted by the same delta, so he rides it
@@ -80,13 +80,13 @@ internal class FallplatEntity : BaseEntity
 		}
 	}
 
-	private GalaxyReimagined.Behaviors.BehaviorEventResult OnHitFloor()
+	private BehaviorEventResult OnHitFloor()
 	{
 		_HasHitBottom = true;
-		var behavior = (GalaxyReimagined.Behaviors.MomentumBehavior)Behavior;
-		behavior.Momentum = Microsoft.Xna.Framework.Point.Zero;
-		behavior.Acceleration = Microsoft.Xna.Framework.Point.Zero;
-		return GalaxyReimagined.Behaviors.BehaviorEventResult.Continue;
+		var behavior = (MomentumBehavior)Behavior;
+		behavior.Momentum = Point.Zero;
+		behavior.Acceleration = Point.Zero;
+		return BehaviorEventResult.Continue;
 	}
 
 	public override bool IsObstructed(EntityHitboxEdge direction, bool slopeHandling, bool platformHandling)
