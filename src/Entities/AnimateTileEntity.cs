@@ -34,7 +34,7 @@ internal class AnimateTileEntity : BaseEntity
         // The tile may have been replaced by other code since the last update; reload its info if
         // so.
         var currentTileIndex = _Tilemap.GetTileIndex(_TilePoint.X, _TilePoint.Y);
-        if (_Tilemap.GetTileIndex(_TilePoint.X, _TilePoint.Y) != _TileIndex)
+        if (currentTileIndex != _TileIndex)
         {
             _TileIndex = currentTileIndex;
             _TileInfo = ViewManager.Tileset.GetTileInfo(_TileIndex);

@@ -520,13 +520,13 @@ internal abstract class BaseEntity
 	{
 		if (currentEntity != null)
 		{
-			if (currentEntity is BaseEntity entity && entity.CollisionRectangle.Width > 0 && entity.CollisionRectangle.Height > 0)
-				result.Add(entity);
+			if (currentEntity.CollisionRectangle.Width > 0 && currentEntity.CollisionRectangle.Height > 0)
+				result.Add(currentEntity);
 		}
 
 		// Suspended and removed children are skipped. A child that contains collisions is skipped
 		// together with its whole subtree, so it acts as a separate collision domain.
-		foreach (BaseEntity child in currentEntity.Children.Where(c => !c.Suspended && !c.Remove && !(c is BaseEntity e && e.ContainCollisions)))
+		foreach (BaseEntity child in currentEntity.Children.Where(c => !c.Suspended && !c.Remove && !c.ContainCollisions))
 			AddCollisionCandidatesToList(result, child);
 	}
 
@@ -538,8 +538,8 @@ internal abstract class BaseEntity
 		BaseEntity ancestor = Parent;
 		while (ancestor != null)
 		{
-			if (ancestor is BaseEntity entity && entity.ContainCollisions)
-				return entity;
+			if (ancestor.ContainCollisions)
+				return ancestor;
 
 			ancestor = ancestor.Parent;
 		}

@@ -1051,7 +1051,6 @@ namespace GalaxyReimagined.Entities.Game
 
 		private BehaviorEventResult HandleStandingNoGround()
 		{
-			_ = (IdleBehavior)Behavior;
 			Behavior = CreateJumpBehavior(true, 0);
 			this.PlaySound("data/sound/fall.ogg");
 			_JumpQueued = 0;
