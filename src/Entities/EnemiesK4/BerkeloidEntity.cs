@@ -49,10 +49,10 @@ internal class BerkeloidEntity : GameEnemy
 
 	private OscillateBehavior CreateOscillateBehavior()
 	{
-		return new OscillateBehavior(this, "Move", 2)
+		return new OscillateBehavior(this, ANIMATION_MOVE, 2)
 		{
-			Amplitude = new Point(0, 512),
-			CycleDuration = new Point(0, 180),
+			Amplitude = new Point(0, OSCILLATE_AMPLITUDE),
+			CycleDuration = new Point(0, OSCILLATE_DURATION),
 			OnUpdate = HandleOscillateUpdate,
 			OnPostUpdate = delegate
 			{
@@ -73,7 +73,7 @@ internal class BerkeloidEntity : GameEnemy
 			return BehaviorEventResult.Continue;
 		}
 		// Easy difficulty never throws.
-		if ((base.Difficulty == UserData.GameDifficulty.Normal && Randomizer.GetOneInXChance(320)) || (base.Difficulty == UserData.GameDifficulty.Hard && Randomizer.GetOneInXChance(240)))
+		if ((base.Difficulty == UserData.GameDifficulty.Normal && Randomizer.GetOneInXChance(FIREBALL_CHANCE_NORMAL)) || (base.Difficulty == UserData.GameDifficulty.Hard && Randomizer.GetOneInXChance(FIREBALL_CHANCE_HARD)))
 		{
 			ThrowFireball();
 			return BehaviorEventResult.TerminateAndUpdateAgain;
@@ -89,7 +89,7 @@ internal class BerkeloidEntity : GameEnemy
 
 	private WalkBehavior CreateMoveBehavior()
 	{
-		return new WalkBehavior(this, "Move", animationAppendDirection: true)
+		return new WalkBehavior(this, ANIMATION_MOVE, animationAppendDirection: true)
 		{
 			TimerDuration = 1,
 			OnTimer = HandleMoveTimer,
@@ -101,16 +101,16 @@ internal class BerkeloidEntity : GameEnemy
 	{
 		// Turns toward the player only when farther than 1536 units away; closer, it keeps its
 		// current direction.
-		if (Math.Abs(Keen.InternalPosition.X - InternalPosition.X) > 1536)
+		if (Math.Abs(Keen.InternalPosition.X - InternalPosition.X) > RECALCULATE_MINIMUM_DISTANCE)
 		{
-			_Movement.Momentum = 16 * Math.Sign(Keen.InternalPosition.X - InternalPosition.X);
+			_Movement.Momentum = MOVEMENT_SPEED * Math.Sign(Keen.InternalPosition.X - InternalPosition.X);
 		}
 		if (_Movement.Momentum == 0)
 		{
-			_Movement.Momentum = 16 * _Movement.FallbackDirection;
+			_Movement.Momentum = MOVEMENT_SPEED * _Movement.FallbackDirection;
 		}
 		// After the first update, rechecks direction every 75 updates.
-		_Movement.TimerDuration = 75;
+		_Movement.TimerDuration = RECALCULATE_DIRECTION_FREQUENCY;
 		return BehaviorEventResult.Continue;
 	}
 
@@ -122,7 +122,7 @@ internal class BerkeloidEntity : GameEnemy
 
 	private IdleBehavior CreateThrowBehavior()
 	{
-		IdleBehavior idleBehavior = new IdleBehavior(this, "Throw", 2);
+		IdleBehavior idleBehavior = new IdleBehavior(this, ANIMATION_THROW, 2);
 		idleBehavior.SetAnimationDirection(_Movement.AnimationDirection);
 		idleBehavior.OnUpdate = HandleThrowUpdate;
 		idleBehavior.OnAnimationEnd = delegate
@@ -139,9 +139,9 @@ internal class BerkeloidEntity : GameEnemy
 		// Spawns one fireball, on the first frame past zero of the throw animation.
 		if (!_HasThrown && SpriteInstance.FrameIndex > 0 && SpriteInstance.Animation == Behavior.AnimationName)
 		{
-			int num = Math.Sign(_Movement.AnimationDirection.X);
+			int facing = Math.Sign(_Movement.AnimationDirection.X);
 			BerkeloidFireballEntity berkeloidFireballEntity = new BerkeloidFireballEntity(ViewManager, View, new Point(_Movement.AnimationDirection.X, 0));
-			berkeloidFireballEntity.InternalPosition = new Point(InternalPosition.X + FIREBALL_OFFSET.X * num, InternalPosition.Y + FIREBALL_OFFSET.Y);
+			berkeloidFireballEntity.InternalPosition = new Point(InternalPosition.X + FIREBALL_OFFSET.X * facing, InternalPosition.Y + FIREBALL_OFFSET.Y);
 			berkeloidFireballEntity.SetParent(base.Parent);
 			PlaySound("data/sound/berkeloid_flame.ogg");
 			_HasThrown = true;
@@ -192,20 +192,20 @@ internal class BerkeloidEntity : GameEnemy
 		}
 		// Distance down to the next 64-unit boundary; each further check adds 64 units and one
 		// solidity row, for example Y = 100 gives 28, then 92, 156.
-		int num = 64 - Utils.ModuloPositive(InternalPosition.Y, 64);
-		int num2 = GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.Y + 1;
-		while (num < 1024)
+		int testHeight = 64 - Utils.ModuloPositive(InternalPosition.Y, 64);
+		int checkY = GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.Y + 1;
+		while (testHeight < 1024)
 		{
-			if (CanStandOn(new Point(GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.X, num2)))
+			if (CanStandOn(new Point(GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.X, checkY)))
 			{
-				return num;
+				return testHeight;
 			}
-			num += 64;
-			num2++;
+			testHeight += 64;
+			checkY++;
 		}
-		if (CanStandOn(new Point(GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.X, num2)))
+		if (CanStandOn(new Point(GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.X, checkY)))
 		{
-			return num;
+			return testHeight;
 		}
 		// -1 when no ground is found within about 1024 units.
 		return -1;
