@@ -28,9 +28,9 @@ internal class ArachnutEntity : GameEnemy
 
 	private WalkBehavior CreateWalkBehavior()
 	{
-		return new WalkBehavior(this, "Walk", animationAppendDirection: false)
+		return new WalkBehavior(this, ANIMATION_WALK, animationAppendDirection: false)
 		{
-			Momentum = Randomizer.GetRandomSign() * 112,
+			Momentum = Randomizer.GetRandomSign() * MOVEMENT_SPEED,
 			OnUpdate = HandleUpdateWalk
 		};
 	}
@@ -39,9 +39,9 @@ internal class ArachnutEntity : GameEnemy
 	{
 		// About once in 180 updates it turns toward the player; when the X positions are equal it
 		// heads right.
-		if (Randomizer.GetOneInXChance(180))
+		if (Randomizer.GetOneInXChance(DIRECTION_CHANGE_CHANCE))
 		{
-			int momentum = ((!(Keen.InternalPosition.X < InternalPosition.X)) ? 1 : (-1)) * 112;
+			int momentum = ((!(Keen.InternalPosition.X < InternalPosition.X)) ? 1 : (-1)) * MOVEMENT_SPEED;
 			((WalkBehavior)Behavior).Momentum = momentum;
 		}
 		return BehaviorEventResult.Continue;
@@ -57,7 +57,7 @@ internal class ArachnutEntity : GameEnemy
 			}
 			if (DestroyAllCollidingKeenShots(playSound: true))
 			{
-				Stun(420);
+				Stun(REVIVE_TIME);
 				return BehaviorEventResult.Terminate;
 			}
 		}

@@ -35,11 +35,11 @@ internal class BerkeloidFireballEntity : BaseEntity
 	private MomentumBehavior CreateBehavior(Point direction)
 	{
 		// Only horizontal speed is capped; the fall speed grows by 8 per update.
-		return new MomentumBehavior(this, "Small", 0)
+		return new MomentumBehavior(this, ANIMATION_SMALL, 0)
 		{
-			MinMomentumX = -224,
-			MaxMomentumX = 224,
-			Momentum = new Point(224 * Math.Sign(direction.X), 224 * Math.Sign(direction.Y)),
+			MinMomentumX = -SPEED,
+			MaxMomentumX = SPEED,
+			Momentum = new Point(SPEED * Math.Sign(direction.X), SPEED * Math.Sign(direction.Y)),
 			Acceleration = new Point(0, 8),
 			OnHitFloor = delegate
 			{
@@ -54,9 +54,9 @@ internal class BerkeloidFireballEntity : BaseEntity
 	{
 		// Stage 0 is large and any other stage small; each lasts 120 updates, so it is removed 240
 		// updates after landing.
-		return new IdleBehavior(this, (stage == 0) ? "Large" : "Small", 0)
+		return new IdleBehavior(this, (stage == 0) ? ANIMATION_LARGE : ANIMATION_SMALL, 0)
 		{
-			TimerDuration = 120,
+			TimerDuration = PERSIST_TIME,
 			OnTimer = HandlePersistTimer
 		};
 	}
@@ -64,7 +64,7 @@ internal class BerkeloidFireballEntity : BaseEntity
 	private BehaviorEventResult HandlePersistTimer()
 	{
 		// The stage is read from the animation name, so that name must match the one set above.
-		if (Behavior.BaseAnimationName == "Large")
+		if (Behavior.BaseAnimationName == ANIMATION_LARGE)
 		{
 			Behavior = CreatePersistBehavior(1);
 		}
