@@ -30,7 +30,7 @@ internal class BlueBirdEggEntity : BaseEntity
 		{
 			if (base.Behavior != null)
 			{
-				return base.Behavior.BaseAnimationName != "Broken";
+				return base.Behavior.BaseAnimationName != ANIMATION_BROKEN;
 			}
 			return true;
 		}
@@ -41,29 +41,29 @@ internal class BlueBirdEggEntity : BaseEntity
 	public BlueBirdEggEntity(ViewManager viewManager, BaseView view)
 		: base(viewManager, view, "data/sprites/egg.txt")
 	{
-		Behavior = new IdleBehavior(this, "Intact", 0);
+		Behavior = new IdleBehavior(this, ANIMATION_INTACT, 0);
 	}
 
 	protected override BehaviorEventResult CheckCollisions(bool isFinalCheck)
 	{
 		// Only an intact egg reacts, so it hatches once.
-		if (Behavior.BaseAnimationName == "Intact")
+		if (Behavior.BaseAnimationName == ANIMATION_INTACT)
 		{
-			System.Collections.Generic.IEnumerable<ShotEntity> source = from c in base.Parent.Children
+			System.Collections.Generic.IEnumerable<ShotEntity> collidingShots = from c in base.Parent.Children
 				let shotEntity = c as ShotEntity
 				where shotEntity != null && shotEntity.Origin == ShotOrigin.Keen && !shotEntity.IsDisappearing && IsCollidingWith(shotEntity)
 				select shotEntity;
 			// A player who is already dying does not break the egg.
-			if ((IsCollidingWith(Keen) && !Keen.IsDying) || source.Any())
+			if ((IsCollidingWith(Keen) && !Keen.IsDying) || collidingShots.Any())
 			{
-				Behavior = new IdleBehavior(this, "Broken", 0);
+				Behavior = new IdleBehavior(this, ANIMATION_BROKEN, 0);
 				// Only shot breaks play a sound.
-				if (source.Any())
+				if (collidingShots.Any())
 				{
 					PlaySound("data/sound/shot_hit.ogg");
-					foreach (ShotEntity item in source)
+					foreach (ShotEntity shot in collidingShots)
 					{
-						item.Destroy(playSound: false);
+						shot.Destroy(playSound: false);
 					}
 				}
 				BlueBirdEntity blueBirdEntity = new BlueBirdEntity(ViewManager, View, InternalPosition, gracePeriod: true);
@@ -73,10 +73,10 @@ internal class BlueBirdEggEntity : BaseEntity
 				for (int i = -1; i <= 1; i++)
 				{
 					DecorationEntity decorationEntity = new DecorationEntity(ViewManager, View, "data/sprites/egg_particles.txt");
-					MomentumBehavior particleBehavior = new MomentumBehavior(decorationEntity, "Particles", 0);
+					MomentumBehavior particleBehavior = new MomentumBehavior(decorationEntity, ANIMATION_PARTICLES, 0);
 					decorationEntity.Behavior = particleBehavior;
 					particleBehavior.SetAnimationFrameIndex(Randomizer.GetRandomValue(0, decorationEntity.SpriteInstance.RawFrameCount - 1));
-					particleBehavior.Momentum = new Point(i * 144, -176);
+					particleBehavior.Momentum = new Point(i * PARTICLE_SPEED_X, -PARTICLE_SPEED_Y);
 					particleBehavior.Acceleration = new Point(0, 8);
 					particleBehavior.OnHitCeiling = delegate
 					{

@@ -34,9 +34,9 @@ internal class VoltefaceEntity : PathEntity
 
 	public static readonly Point StunStarsOffset = new Point(0, -896);
 
-	protected override string MoveAnimation => "Move";
+	protected override string MoveAnimation => ANIMATION_MOVE;
 
-	protected override int MoveSpeed => (base.Difficulty != UserData.GameDifficulty.Easy) ? 144 : 96;
+	protected override int MoveSpeed => (base.Difficulty != UserData.GameDifficulty.Easy) ? MOVE_SPEED : MOVE_SPEED_EASY;
 
 	public override Color? MinimapColor => MinimapView.ENEMY_COLOR;
 
@@ -60,16 +60,16 @@ internal class VoltefaceEntity : PathEntity
 			{
 				Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 			}
-			System.Collections.Generic.IEnumerable<ShotEntity> source = from e in base.Parent.Children
+			System.Collections.Generic.IEnumerable<ShotEntity> collidingShots = from e in base.Parent.Children
 				let shotEntity = e as ShotEntity
 				where shotEntity != null && shotEntity.Origin == ShotOrigin.Keen && !shotEntity.IsDisappearing && shotEntity.IsCollidingWith(this)
 				select shotEntity;
 			// Any number of shots in one update produce one sound and one stun.
-			if (source.Any())
+			if (collidingShots.Any())
 			{
-				foreach (ShotEntity item in source)
+				foreach (ShotEntity shot in collidingShots)
 				{
-					item.Destroy(playSound: false);
+					shot.Destroy(playSound: false);
 				}
 				PlaySound("data/sound/shot_hit.ogg");
 				Behavior = CreateStunBehavior();
@@ -90,7 +90,7 @@ internal class VoltefaceEntity : PathEntity
 
 	private IdleBehavior CreateStunBehavior()
 	{
-		return new IdleBehavior(this, "Stunned", 0)
+		return new IdleBehavior(this, ANIMATION_STUNNED, 0)
 		{
 			OnUpdate = HandleStunUpdate
 		};
@@ -100,7 +100,7 @@ internal class VoltefaceEntity : PathEntity
 	{
 		// Revives after 600 updates; Hidden is cleared so it never stays invisible after the
 		// flashing.
-		if (Behavior.UpdatesRun >= 600)
+		if (Behavior.UpdatesRun >= STUN_DURATION)
 		{
 			Hidden = false;
 			Stunned = false;
@@ -112,10 +112,10 @@ internal class VoltefaceEntity : PathEntity
 			return BehaviorEventResult.Terminate;
 		}
 		// Flashes during the last 60 updates: hidden for 5 of every 10 updates.
-		if (Behavior.UpdatesRun >= 540)
+		if (Behavior.UpdatesRun >= STUN_DURATION - REVIVE_WARNING_TIME)
 		{
-			int num = Behavior.UpdatesRun % 10;
-			Hidden = num < 5;
+			int updateNumber = Behavior.UpdatesRun % (REVIVE_FLASH_TIME * 2);
+			Hidden = updateNumber < REVIVE_FLASH_TIME;
 		}
 		return BehaviorEventResult.Continue;
 	}
