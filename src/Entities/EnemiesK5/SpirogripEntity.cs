@@ -52,10 +52,10 @@ internal class SpirogripEntity : GameEnemy
 
 	private MomentumBehavior CreateApproachBehavior()
 	{
-		MomentumBehavior momentumBehavior = new MomentumBehavior(this, "Open", 4);
+		MomentumBehavior momentumBehavior = new MomentumBehavior(this, ANIMATION_OPEN, 4);
 		// The approach follows whichever way the claw faced when spinning stopped; only
 		// axis-aligned facings reach here, so one component is zero.
-		momentumBehavior.Momentum = new Point(192 * Math.Sign(Behavior.AnimationDirection.X), 192 * Math.Sign(Behavior.AnimationDirection.Y));
+		momentumBehavior.Momentum = new Point(APPROACH_SPEED * Math.Sign(Behavior.AnimationDirection.X), APPROACH_SPEED * Math.Sign(Behavior.AnimationDirection.Y));
 		momentumBehavior.OnHitCeiling = HandleApproachHit;
 		momentumBehavior.OnHitFloor = HandleApproachHit;
 		momentumBehavior.OnHitWall = (int _) => HandleApproachHit();
@@ -65,7 +65,7 @@ internal class SpirogripEntity : GameEnemy
 		momentumBehavior.OnTimer = delegate
 		{
 			PlaySound("data/sound/spirogrip_move.ogg");
-			momentumBehavior.TimerDuration = 15;
+			momentumBehavior.TimerDuration = APPROACH_SOUND_FREQUENCY;
 			return BehaviorEventResult.Continue;
 		};
 		return momentumBehavior;
@@ -80,10 +80,10 @@ internal class SpirogripEntity : GameEnemy
 
 	private IdleBehavior CreateClingBehavior()
 	{
-		IdleBehavior idleBehavior = new IdleBehavior(this, "Open", 4);
+		IdleBehavior idleBehavior = new IdleBehavior(this, ANIMATION_OPEN, 4);
 		// Keeps the approach facing so the retract step can reverse it.
 		idleBehavior.SetAnimationDirection(Behavior.AnimationDirection);
-		idleBehavior.TimerDuration = 150;
+		idleBehavior.TimerDuration = CLING_TIME;
 		idleBehavior.OnTimer = HandleClingTimer;
 		return idleBehavior;
 	}
@@ -97,10 +97,10 @@ internal class SpirogripEntity : GameEnemy
 	private MomentumBehavior CreateRetractBehavior()
 	{
 		// Retracts opposite to the clinging facing at 56 per update for 45 updates.
-		return new MomentumBehavior(this, "Retreat", 4)
+		return new MomentumBehavior(this, ANIMATION_OPEN_INVERSE, 4)
 		{
-			Momentum = new Point(-56 * Math.Sign(Behavior.AnimationDirection.X), -56 * Math.Sign(Behavior.AnimationDirection.Y)),
-			TimerDuration = 45,
+			Momentum = new Point(-RETRACT_SPEED * Math.Sign(Behavior.AnimationDirection.X), -RETRACT_SPEED * Math.Sign(Behavior.AnimationDirection.Y)),
+			TimerDuration = RETRACT_TIME,
 			OnTimer = HandleRetractTimer
 		};
 	}
@@ -116,7 +116,7 @@ internal class SpirogripEntity : GameEnemy
 
 	private IdleBehavior CreateSpinBehavior()
 	{
-		IdleBehavior idleBehavior = new IdleBehavior(this, "Closed", 8);
+		IdleBehavior idleBehavior = new IdleBehavior(this, ANIMATION_CLOSED, 8);
 		// Behavior is null only when called from the constructor, so the first spin starts facing
 		// down.
 		if (Behavior == null)
@@ -129,7 +129,7 @@ internal class SpirogripEntity : GameEnemy
 			// wall.
 			idleBehavior.SetAnimationDirection(new Point(-Math.Sign(Behavior.AnimationDirection.X), -Math.Sign(Behavior.AnimationDirection.Y)));
 		}
-		idleBehavior.TimerDuration = 9;
+		idleBehavior.TimerDuration = SPIN_RECHECK_FREQUENCY;
 		idleBehavior.OnTimer = HandleSpinTimer;
 		return idleBehavior;
 	}
@@ -147,7 +147,7 @@ internal class SpirogripEntity : GameEnemy
 		}
 		// The xor limits approaches to the four axis facings, never diagonals, and only after at
 		// least 45 updates of spinning.
-		if (idleBehavior.UpdatesRun >= 45 && (idleBehavior.AnimationDirection.X == 0 ^ idleBehavior.AnimationDirection.Y == 0) && Randomizer.GetOneInXChance(8))
+		if (idleBehavior.UpdatesRun >= SPIN_MINIMUM_TIME && (idleBehavior.AnimationDirection.X == 0 ^ idleBehavior.AnimationDirection.Y == 0) && Randomizer.GetOneInXChance(SPIN_STOP_CHANCE))
 		{
 			Behavior = CreateApproachBehavior();
 			return BehaviorEventResult.Terminate;
@@ -177,15 +177,15 @@ internal class SpirogripEntity : GameEnemy
 			idleBehavior.SetAnimationDirection(new Point(1, 1));
 			break;
 		}
-		idleBehavior.TimerDuration = 9;
+		idleBehavior.TimerDuration = SPIN_SPEED;
 		return BehaviorEventResult.Continue;
 	}
 
 	private IdleBehavior CreateInsultBehavior()
 	{
-		IdleBehavior idleBehavior = new IdleBehavior(this, "Insult", 0);
+		IdleBehavior idleBehavior = new IdleBehavior(this, ANIMATION_INSULT, 0);
 		idleBehavior.SetAnimationDirection(new Point(0, 1));
-		idleBehavior.TimerDuration = 105;
+		idleBehavior.TimerDuration = INSULT_TIME;
 		idleBehavior.OnTimer = delegate
 		{
 			Behavior = CreateSpinBehavior();
@@ -201,7 +201,7 @@ internal class SpirogripEntity : GameEnemy
 			Keen.Die(KeenDeathForceLevel.None, ignoreGodMode: false, KeenDeath.Normal);
 		}
 		// Shots are absorbed; one hit in four queues an insult.
-		if (DestroyAllCollidingKeenShots(playSound: true) && Randomizer.GetOneInXChance(4))
+		if (DestroyAllCollidingKeenShots(playSound: true) && Randomizer.GetOneInXChance(INSULT_CHANCE))
 		{
 			_QueuedInsult = true;
 		}
