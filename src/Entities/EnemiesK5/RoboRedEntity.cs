@@ -194,7 +194,7 @@ namespace GalaxyReimagined.Entities.EnemiesK5
 			return new(this, ANIMATION_SHOOT, 2)
 			{
 				Target = InternalPosition,
-				Speed = 64,
+				Speed = RECOIL_RETURN_SPEED,
 				OnReachTarget = () => HandleFireShot(),
 			};
 		}
