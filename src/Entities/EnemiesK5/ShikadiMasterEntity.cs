@@ -120,7 +120,7 @@ internal class ShikadiMasterEntity : GameEnemy
             sparkPosition.Y -= AIR_SPARK_BORDER_Y;
             // Near the ends of the top edge the spark drops toward the corner, e.g. distance 25
             // lands 7 - 3 = 4 pixels below the top line.
-            if (distanceToCenter > SPARK_CHARGE_TIME)
+            if (distanceToCenter > AIR_SPARK_BORDER_X - AIR_SPARK_CORNER_HEIGHT)
             {
                 sparkPosition.Y += AIR_SPARK_CORNER_HEIGHT - (AIR_SPARK_BORDER_X - distanceToCenter);
             }
@@ -206,7 +206,7 @@ internal class ShikadiMasterEntity : GameEnemy
     {
         Behavior = new IdleBehavior(this, ANIMATION_SHOOT, 2)
         {
-            TimerDuration = 69,
+            TimerDuration = ShikadiMasterBallEntity.CHARGE_TIME + BALL_EXTRA_POSE_TIME,
             OnTimer = () =>
             {
                 Behavior = CreateStandBehavior();
