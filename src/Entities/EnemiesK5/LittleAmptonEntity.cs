@@ -129,9 +129,8 @@ namespace GalaxyReimagined.Entities.EnemiesK5
 				return BehaviorEventResult.Terminate;
 			}
 
-			// This compares the position to INTERACT_END_RECHECK_TIME, which is 12. That is the
-			// x-in-tile offset where the computer check runs.
-			if (Position.X.ModuloPositive(16) == INTERACT_END_RECHECK_TIME
+			// The computer check runs only at x-in-tile offset 12.
+			if (Position.X.ModuloPositive(16) == 12
 				&& ((GameplayView)View).Level.Icons.Any(
 					icon => icon.Value == IconValues.AmptonComputer
 						&& icon.Position == new Point(Position.X.DivideAlwaysDown(16), (Position.Y - 1).DivideAlwaysDown(16)))

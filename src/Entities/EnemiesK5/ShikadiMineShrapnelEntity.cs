@@ -38,7 +38,7 @@ namespace GalaxyReimagined.Entities.EnemiesK5
 			// Index ±3 gives horizontal speed ±224. Upward speed is 256·(4−|i|)/4: centre 256,
 			// edges 64.
 			b.Momentum.X = MAX_SPEED_X * index / INDEX_CAP;
-			b.Momentum.Y = -MAX_SPEED_Y * (REMOVE_ON_BOUNCES - Math.Abs(index)) / REMOVE_ON_BOUNCES;
+			b.Momentum.Y = -MAX_SPEED_Y * (INDEX_CAP + 1 - Math.Abs(index)) / (INDEX_CAP + 1);
 			b.Acceleration = new Point(0, 8);
 			b.OnHitWall = _ =>
 			{

@@ -38,7 +38,7 @@ internal class BabobbaEntity : GameEnemy
 
 	private IdleBehavior CreateStandBehavior()
 	{
-		IdleBehavior idleMP = new(this, ANIMATION_STAND, JUMPS_BEFORE_FIRE);
+		IdleBehavior idleMP = new(this, ANIMATION_STAND, 2);
 		if (Behavior != null)
 		{
 			idleMP.SetAnimationDirection(Behavior.AnimationDirection);
