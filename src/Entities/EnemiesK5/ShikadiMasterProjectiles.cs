@@ -159,9 +159,9 @@ namespace GalaxyReimagined.Entities.EnemiesK5 {
 		private BehaviorEventResult HandleDetonateTimer(bool strong) {
 			// Strong: 13 statics at offsets -6..6 in steps of 1; normal: 6 statics at -5..5 in
 			// steps of 2.
-			int floor = (strong ? 6 : 5);
-			int offset = -floor;
-			while (offset <= floor) {
+			int maxOffset = (strong ? 6 : 5);
+			int offset = -maxOffset;
+			while (offset <= maxOffset) {
 				(new ShikadiMasterStaticEntity(ViewManager, View, offset) { InternalPosition = new Point(InternalPosition.X, InternalPosition.Y - ((CollisionRectangle.Height * 64) / 2)) }).SetParent(Parent);
 				offset += strong ? 1 : 2;
 			}
