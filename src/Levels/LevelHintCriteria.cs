@@ -151,7 +151,7 @@ namespace GalaxyReimagined.Levels
                     if (!hint.IsClear || hint.Kind == result)
                     {
                         // Do final check on all criteria before setting the result
-                        bool flag = true;
+                        bool criteriaMet = true;
                         // Every criterion must pass, and checking stops at the first failure.
                         foreach (var criteria in hint.Criteria)
                         {
@@ -162,98 +162,98 @@ namespace GalaxyReimagined.Levels
                                     // the criterion.
                                     if (!saveData[criteria.Value].Completed)
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.LevelNotComplete:
                                     if (saveData[criteria.Value].Completed)
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.EventTriggered:
                                     if (!saveData.Events[criteria.Value])
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.EventNotTriggered:
                                     if (saveData.Events[criteria.Value])
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.ToolUnlocked:
                                     // Tool indices outside 0 to 4 leave this false, so
                                     // ToolUnlocked fails and ToolNotUnlocked passes.
-                                    bool ul = false;
+                                    bool isUnlocked = false;
                                     switch (criteria.Value)
                                     {
                                         case 0:
-                                            ul = combinedSaveData.Pogo;
+                                            isUnlocked = combinedSaveData.Pogo;
                                             break;
                                         case 1:
-                                            ul = combinedSaveData.Stunner;
+                                            isUnlocked = combinedSaveData.Stunner;
                                             break;
                                         case 2:
-                                            ul = combinedSaveData.Wetsuit;
+                                            isUnlocked = combinedSaveData.Wetsuit;
                                             break;
                                         case 3:
-                                            ul = combinedSaveData.GrapplingHook;
+                                            isUnlocked = combinedSaveData.GrapplingHook;
                                             break;
                                         case 4:
-                                            ul = combinedSaveData.RadarChip;
+                                            isUnlocked = combinedSaveData.RadarChip;
                                             break;
                                     }
 
-                                    if (!ul)
+                                    if (!isUnlocked)
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.ToolNotUnlocked:
-                                    bool ueks = false;
+                                    bool isAlreadyUnlocked = false;
                                     switch (criteria.Value)
                                     {
                                         case 0:
-                                            ueks = combinedSaveData.Pogo;
+                                            isAlreadyUnlocked = combinedSaveData.Pogo;
                                             break;
                                         case 1:
-                                            ueks = combinedSaveData.Stunner;
+                                            isAlreadyUnlocked = combinedSaveData.Stunner;
                                             break;
                                         case 2:
-                                            ueks = combinedSaveData.Wetsuit;
+                                            isAlreadyUnlocked = combinedSaveData.Wetsuit;
                                             break;
                                         case 3:
-                                            ueks = combinedSaveData.GrapplingHook;
+                                            isAlreadyUnlocked = combinedSaveData.GrapplingHook;
                                             break;
                                         case 4:
-                                            ueks = combinedSaveData.RadarChip;
+                                            isAlreadyUnlocked = combinedSaveData.RadarChip;
                                             break;
                                     }
 
-                                    if (ueks)
+                                    if (isAlreadyUnlocked)
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.SecretUnlocked:
                                     if (!saveData.UnlockedSecretLevels[criteria.Value])
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
                                 case HintCriteriaKind.SecretNotUnlocked:
                                     if (saveData.UnlockedSecretLevels[criteria.Value])
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
@@ -268,17 +268,17 @@ namespace GalaxyReimagined.Levels
                                     {
                                         case -1:
                                             if (lgc > Math.Abs(criteria.Value))
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 0:
                                             if (lgc != 0)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 1:
                                             if (lgc < criteria.Value)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
                                     }
                                     break;
@@ -289,17 +289,17 @@ namespace GalaxyReimagined.Levels
                                     {
                                         case -1:
                                             if (lbc > Math.Abs(criteria.Value))
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 0:
                                             if (lbc != 0)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 1:
                                             if (lbc < criteria.Value)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
                                     }
                                     break;
@@ -310,17 +310,17 @@ namespace GalaxyReimagined.Levels
                                     {
                                         case -1:
                                             if (lfc > Math.Abs(criteria.Value))
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 0:
                                             if (lfc != 0)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 1:
                                             if (lfc < criteria.Value)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
                                     }
                                     break;
@@ -333,17 +333,17 @@ namespace GalaxyReimagined.Levels
                                     {
                                         case -1:
                                             if (tgc > Math.Abs(criteria.Value))
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 0:
                                             if (tgc != 0)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 1:
                                             if (tgc < criteria.Value)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
                                     }
                                     break;
@@ -354,17 +354,17 @@ namespace GalaxyReimagined.Levels
                                     {
                                         case -1:
                                             if (tbc > Math.Abs(criteria.Value))
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 0:
                                             if (tbc != 0)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 1:
                                             if (tbc < criteria.Value)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
                                     }
                                     break;
@@ -375,17 +375,17 @@ namespace GalaxyReimagined.Levels
                                     {
                                         case -1:
                                             if (tfc > Math.Abs(criteria.Value))
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 0:
                                             if (tfc != 0)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
 
                                         case 1:
                                             if (tfc < criteria.Value)
-                                                flag = false;
+                                                criteriaMet = false;
                                             break;
                                     }
                                     break;
@@ -408,7 +408,7 @@ namespace GalaxyReimagined.Levels
 
                                     if (!anyOtherChecksCheckOut)
                                     {
-                                        flag = false;
+                                        criteriaMet = false;
                                     }
                                     break;
 
@@ -418,13 +418,13 @@ namespace GalaxyReimagined.Levels
                                     throw new NotImplementedException();
                             }
 
-                            // Break if flag has become false
-                            if (!flag)
+                            // Break if criteriaMet has become false
+                            if (!criteriaMet)
                                 break;
                         }
 
                         // Set result; a clear hint removes the hint of its kind
-                        if (flag)
+                        if (criteriaMet)
                         {
                             result = hint.IsClear ? HintKind.None : hint.Kind;
                         }
