@@ -114,14 +114,14 @@ namespace GalaxyReimagined.Levels
         /// </summary>
         /// <param name="x">The X position, in pixels.</param>
         /// <param name="y">The Y position, in pixels.</param>
-        public int GetLinkAtPixel(int x, int y) => GetLinkAtTile(Utils.DivideAlwaysDown(x, 16), Utils.DivideAlwaysDown(y, 16));
+        public int GetLinkAtPixel(int x, int y) => GetLinkAtTile(Utils.DivideAlwaysDown(x, Tileset.TILE_SIZE), Utils.DivideAlwaysDown(y, Tileset.TILE_SIZE));
 
         /// <summary>
         /// Gets the first level link icon on the given internal position.
         /// </summary>
         /// <param name="x">The external X position.</param>
         /// <param name="y">The external Y position.</param>
-        public int GetLinkAtInternalPosition(int x, int y) => GetLinkAtPixel(Utils.DivideAlwaysDown(x, 64), Utils.DivideAlwaysDown(y, 64));
+        public int GetLinkAtInternalPosition(int x, int y) => GetLinkAtPixel(Utils.DivideAlwaysDown(x, BaseEntity.POSITION_FACTOR), Utils.DivideAlwaysDown(y, BaseEntity.POSITION_FACTOR));
 
         /// <summary>
         /// Sets the size of the level (through all tilemaps).

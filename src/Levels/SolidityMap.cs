@@ -71,7 +71,7 @@ namespace GalaxyReimagined.Levels
             // the whole tile into a full solid block. This overrides both the tile and any icon.
             if (qed != null && !qed.Broken)
             {
-                Point offsetCoord = new Point(tileX * 16, tileY * 16);
+                Point offsetCoord = new Point(tileX * Tileset.TILE_SIZE, tileY * Tileset.TILE_SIZE);
                 if (qed.AbsoluteCollisionRectangle.Contains(offsetCoord))
                 {
                     solidity = TileSolidity.Solid;
@@ -79,11 +79,11 @@ namespace GalaxyReimagined.Levels
                 }
             }
 
-            for (int ty = 0; ty < 16; ty++)
+            for (int ty = 0; ty < Tileset.TILE_SIZE; ty++)
             {
-                for (int tx = 0; tx < 16; tx++)
+                for (int tx = 0; tx < Tileset.TILE_SIZE; tx++)
                 {
-                    Point p = new Point(tx + tileX * 16, ty + tileY * 16);
+                    Point p = new Point(tx + tileX * Tileset.TILE_SIZE, ty + tileY * Tileset.TILE_SIZE);
                     if (solidity == TileSolidity.NonSolid)
                     {
                         _SolidityMap[p.X, p.Y] = TileSolidity.NonSolid;
@@ -122,10 +122,10 @@ namespace GalaxyReimagined.Levels
         public void Regenerate(IEnumerable<Point>? positions = null, QEDEntity? qed = null)
         {
             // Solidity always comes from layer 1.
-            Tilemap solidityTilemap = Level.Layers[1];
+            Tilemap solidityTilemap = Level.Layers[Level.PHYSICS_LAYER];
             if (positions == null)
             {
-                _SolidityMap = new TileSolidity[Level.Width * 16, Level.Height * 16];
+                _SolidityMap = new TileSolidity[Level.Width * Tileset.TILE_SIZE, Level.Height * Tileset.TILE_SIZE];
                 for (int y = 0; y < Level.Height; y++)
                 {
                     for (int x = 0; x < Level.Width; x++)
