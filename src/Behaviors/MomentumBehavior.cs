@@ -165,8 +165,8 @@ namespace GalaxyReimagined.Behaviors
             {
                 // Within a pixel, positions run 0 to 63; 0 is the left or top edge and 63 the
                 // right or bottom, where the next step crosses into a new pixel.
-                int xMod = Utils.ModuloPositive(Entity.InternalPosition.X, 64);
-                int yMod = Utils.ModuloPositive(Entity.InternalPosition.Y, 64);
+                int xMod = Utils.ModuloPositive(Entity.InternalPosition.X, BaseEntity.POSITION_FACTOR);
+                int yMod = Utils.ModuloPositive(Entity.InternalPosition.Y, BaseEntity.POSITION_FACTOR);
                 Point diff = targetInternalPosition - Entity.InternalPosition;
                 BehaviorEventResult result;
                 // Horizontal boundaries are handled before vertical ones, so a diagonal move
@@ -200,8 +200,8 @@ namespace GalaxyReimagined.Behaviors
                     Point shortenedDiff = diff;
                     // Distance to the next boundary without crossing it, e.g. xMod 10 moving right
                     // allows at most 53 units.
-                    int xDistance = Math.Min(Math.Abs(diff.X), Math.Sign(diff.X) < 0 ? xMod : (64 - xMod - 1));
-                    int yDistance = Math.Min(Math.Abs(diff.Y), Math.Sign(diff.Y) < 0 ? yMod : (64 - yMod - 1));
+                    int xDistance = Math.Min(Math.Abs(diff.X), Math.Sign(diff.X) < 0 ? xMod : (BaseEntity.POSITION_FACTOR - xMod - 1));
+                    int yDistance = Math.Min(Math.Abs(diff.Y), Math.Sign(diff.Y) < 0 ? yMod : (BaseEntity.POSITION_FACTOR - yMod - 1));
                     if (diff.X == 0)
                     {
                         shortenedDiff.Y = yDistance * Math.Sign(diff.Y);

@@ -75,7 +75,7 @@ namespace GalaxyReimagined.Behaviors
             }
             for (int i = 0; i < StepDistance; i++)
             {
-                int xMod = Misc.Utils.ModuloPositive(Entity.InternalPosition.X, 64);
+                int xMod = Misc.Utils.ModuloPositive(Entity.InternalPosition.X, BaseEntity.POSITION_FACTOR);
                 int yMod = 0;
                 // Walls, gaps and slopes are checked only when the next unit crosses a pixel
                 // boundary.
@@ -107,22 +107,22 @@ namespace GalaxyReimagined.Behaviors
                 newPosition.X += Direction;
                 if (yMod != 0)
                 {
-                    int xMod2 = Utils.ModuloPositive(newPosition.Y, 64);
+                    int yRemainder = Utils.ModuloPositive(newPosition.Y, BaseEntity.POSITION_FACTOR);
                     if (yMod < 0)
                     {
                         // Negative yMod puts the entity on the last unit of the pixel above, i.e.
                         // one pixel up.
-                        newPosition.Y = newPosition.Y - xMod2 - 1;
+                        newPosition.Y = newPosition.Y - yRemainder - 1;
                         yMod++;
                     }
                     else if (yMod > 0)
                     {
                         // Positive yMod puts the entity at the start of the pixel below; extra
                         // pixels are added by the next line.
-                        newPosition.Y = newPosition.Y - xMod2 + 64;
+                        newPosition.Y = newPosition.Y - yRemainder + BaseEntity.POSITION_FACTOR;
                         yMod--;
                     }
-                    newPosition.Y += yMod * 64;
+                    newPosition.Y += yMod * BaseEntity.POSITION_FACTOR;
                 }
                 Entity.InternalPosition = newPosition;
             }

@@ -72,7 +72,7 @@ internal class WalkBehavior : BaseBehavior
       {
          // Tiles are 64 units wide; the checks below run only on the first or last unit of a tile,
          // depending on direction.
-         int edgeOffset = Utils.ModuloPositive(Entity.InternalPosition.X, 64);
+         int edgeOffset = Utils.ModuloPositive(Entity.InternalPosition.X, BaseEntity.POSITION_FACTOR);
          int targetOffset = 0; // Y offset when wrapping to an adjacent platform
          if (unitMomentum < 0 && edgeOffset == 0 || unitMomentum > 0 && edgeOffset == 63)
          {
@@ -111,7 +111,7 @@ internal class WalkBehavior : BaseBehavior
          {
             // Snaps Y to the tile edge first, then moves any remaining whole tiles; for example
             // remainder 10 moving up gives Y minus 11, then minus 64 per extra tile.
-            int remainder = Utils.ModuloPositive(destination.Y, 64);
+            int remainder = Utils.ModuloPositive(destination.Y, BaseEntity.POSITION_FACTOR);
             if (targetOffset < 0)
             {
                // Upward
@@ -121,10 +121,10 @@ internal class WalkBehavior : BaseBehavior
             else if (targetOffset > 0)
             {
                // Downward
-               destination.Y += 64 - remainder;
+               destination.Y += BaseEntity.POSITION_FACTOR - remainder;
                --targetOffset;
             }
-            destination.Y += targetOffset * 64;
+            destination.Y += targetOffset * BaseEntity.POSITION_FACTOR;
          }
          Entity.InternalPosition = destination;
       }
@@ -135,10 +135,10 @@ internal class WalkBehavior : BaseBehavior
       {
          // Retests one tile higher so a lone miss at a tile edge does not trigger OnNoGround; the
          // position is restored only when both tests miss.
-         Entity.InternalPosition = new Point(Entity.InternalPosition.X, Entity.InternalPosition.Y - 64); // Perform an extra check to make sure it should actually be falling
+         Entity.InternalPosition = new Point(Entity.InternalPosition.X, Entity.InternalPosition.Y - BaseEntity.POSITION_FACTOR); // Perform an extra check to make sure it should actually be falling
          if (!Entity.IsObstructed(EntityHitboxEdge.Bottom, true, true))
          {
-            Entity.InternalPosition = new Point(Entity.InternalPosition.X, Entity.InternalPosition.Y + 64);
+            Entity.InternalPosition = new Point(Entity.InternalPosition.X, Entity.InternalPosition.Y + BaseEntity.POSITION_FACTOR);
             // OnNoGround runs only if no earlier handler already ended the update.
             if (returnValue == BehaviorEventResult.Continue && OnNoGround != null)
                return OnNoGround();
