@@ -30,7 +30,7 @@ namespace GalaxyReimagined.Behaviors
 
         protected override BehaviorEventResult DoUpdate()
         {
-            float movementScaleMultiplier;
+            float nextMovementScale;
             if (Entity.InternalPosition == Target)
             {
                 if (OnReachTarget == null)
@@ -41,7 +41,7 @@ namespace GalaxyReimagined.Behaviors
                     return result;
             }
 
-            for (var movementScale = 1f; movementScale > 0; movementScale = movementScaleMultiplier)
+            for (var movementScale = 1f; movementScale > 0; movementScale = nextMovementScale)
             {
                 Vector2 movement = (Target - Entity.InternalPosition).ToVector2();
                 movement.Normalize();
@@ -58,7 +58,7 @@ namespace GalaxyReimagined.Behaviors
                     }
                     else
                     {
-                        movementScaleMultiplier = 0;
+                        nextMovementScale = 0;
                     }
                 }
                 if (movementPoint.X != 0 || movementPoint.Y != 0)
@@ -68,7 +68,7 @@ namespace GalaxyReimagined.Behaviors
                 {
                     // Remaining scale after reaching the target, so a handler setting a new target
                     // uses the leftover distance this update.
-                    movementScaleMultiplier = movementScale * (1 - (Target.X - Entity.InternalPosition.X != 0 ? (Target.X - Entity.InternalPosition.X) / (float)movement.X : (Target.Y - Entity.InternalPosition.Y) / (float)movement.Y));
+                    nextMovementScale = movementScale * (1 - (Target.X - Entity.InternalPosition.X != 0 ? (Target.X - Entity.InternalPosition.X) / movement.X : (Target.Y - Entity.InternalPosition.Y) / movement.Y));
                     Entity.InternalPosition = Target;
                     if (OnReachTarget != null)
                     {
@@ -82,7 +82,7 @@ namespace GalaxyReimagined.Behaviors
                 else
                 {
                     Entity.InternalPosition += movementPoint;
-                    movementScaleMultiplier = 0;
+                    nextMovementScale = 0;
                 }
             }
             return BehaviorEventResult.Continue;
