@@ -47,11 +47,11 @@ namespace GalaxyReimagined.Behaviors
             // A zero duration or amplitude freezes that axis, also leaving its progress untouched.
             if (cycleDuration == 0 || amplitude == 0)
                 return;
-            float cycleDelta = progress * MathF.PI * 2;
+            float previousPhase = progress * MathF.PI * 2;
             progress += 1f / cycleDuration;
             // Moves by the change in the sine between the previous and new progress, so the
             // offsets sum back to zero over each full cycle.
-            float movementF = (MathF.Sin((progress) * MathF.PI * 2) - MathF.Sin(cycleDelta)) * amplitude + remainder;
+            float movementF = (MathF.Sin((progress) * MathF.PI * 2) - MathF.Sin(previousPhase)) * amplitude + remainder;
             int movementI = (int)Math.Round(movementF);
             value += movementI;
             totalOffset += movementI;
