@@ -73,12 +73,12 @@ internal static class TilemapFile {
 		int charsPerTile = 0;
 		// Pass over every cell to find the widest index, so all cells are zero-padded to the same
 		// width and the columns line up.
-		int[,] array = tilemap.TileIndices; // Short alias so we don't call Get and GetLenght millions of times.
-		int upperBound1st = array.GetUpperBound(0);
-		int upperBound2nd = array.GetUpperBound(1);
-		for(int x = array.GetLowerBound(0); x <= upperBound1st; x++) {
-			for(int y = array.GetLowerBound(1); y <= upperBound2nd; y++) {
-				int index = array[x, y];
+		int[,] tileIndices = tilemap.TileIndices; // Short alias so we don't call Get and GetLenght millions of times.
+		int upperBound1st = tileIndices.GetUpperBound(0);
+		int upperBound2nd = tileIndices.GetUpperBound(1);
+		for(int x = tileIndices.GetLowerBound(0); x <= upperBound1st; x++) {
+			for(int y = tileIndices.GetLowerBound(1); y <= upperBound2nd; y++) {
+				int index = tileIndices[x, y];
 				charsPerTile = System.Math.Max(charsPerTile, index.ToString().Length);
 			}
 		}

@@ -55,8 +55,7 @@ internal class Tileset {
 	}
 
 	private Func<int, int, bool> GetValidateConditionForForegroundShape(TileForeground foregroundShape) {
-		const int tileSize = TILE_SIZE;
-		const int halfWidth = tileSize / 2;
+		const int halfWidth = TILE_SIZE / 2;
 		return foregroundShape switch {
 			TileForeground.None => (x, y) => false,
 			TileForeground.All => (x, y) => true,
