@@ -48,23 +48,23 @@ namespace GalaxyReimagined.Sprites
 			// The caller's frame counter is mapped through the animation's loop behavior before
 			// indexing Frames.
 			frame = animation.DetermineActualFrame(frame);
-			FrameInfo sprite = animation.Frames[frame];
+			FrameInfo frameInfo = animation.Frames[frame];
 
-			Point hotspot = sprite.Hotspot;
+			Point hotspot = frameInfo.Hotspot;
 			if (flipHorizontal)
 			{
 				// Mirrors the hotspot inside the source rectangle so the sprite flips around its
 				// own origin; with width 16 and hotspot X 3, X becomes 12.
-				hotspot.X = sprite.SourceRectangle.Width - hotspot.X - 1;
+				hotspot.X = frameInfo.SourceRectangle.Width - hotspot.X - 1;
 			}
 			if (flipVertical)
 			{
-				hotspot.Y = sprite.SourceRectangle.Height - hotspot.Y - 1;
+				hotspot.Y = frameInfo.SourceRectangle.Height - hotspot.Y - 1;
 			}
 
 			// The hotspot is the draw origin, so position names where the hotspot lands and
 			// rotation and scale pivot around it.
-			spriteBatch.Draw(this.Spritesheets[sprite.SheetIndex], new Vector2(position.X, position.Y), sprite.SourceRectangle,
+			spriteBatch.Draw(this.Spritesheets[frameInfo.SheetIndex], new Vector2(position.X, position.Y), frameInfo.SourceRectangle,
 				Color.White, rotation, new Vector2(hotspot.X, hotspot.Y), scale,
 				(flipHorizontal ? SpriteEffects.FlipHorizontally : SpriteEffects.None) |
 				(flipVertical ? SpriteEffects.FlipVertically : SpriteEffects.None), depth);
