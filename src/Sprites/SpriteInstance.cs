@@ -67,7 +67,7 @@ namespace GalaxyReimagined.Sprites
 				this._FrameElapsedTime++;
 
 				// 60 / 24 gives 2.5 ticks; an FPS of 0 gives an endless delay, so the frame holds.
-				float delayPerFrame = 60f / this._Animation.IdealFramesPerSecond;
+				float delayPerFrame = (float)Constants.FRAMES_PER_SECOND / this._Animation.IdealFramesPerSecond;
 
 				// Strictly greater, so at 2 ticks per frame the frame advances on the third tick
 				// and then keeps one tick of surplus.
