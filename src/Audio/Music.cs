@@ -99,14 +99,14 @@ internal class Music
    {
       // The minimum is short.MinValue + 1 so the range is symmetric; rounding and clamping stop
       // overflow on full-scale input.
-      IEnumerable<short> enumerable = floatBuffer.Select(f => (short)Math.Clamp(Math.Round((double)(f * short.MaxValue)), short.MinValue + 1, short.MaxValue));
+      IEnumerable<short> samples = floatBuffer.Select(f => (short)Math.Clamp(Math.Round((double)(f * short.MaxValue)), short.MinValue + 1, short.MaxValue));
       byte[] byteBuffer = new byte[floatBuffer.Length * 2];
       int index = 0;
-      foreach (short val in enumerable)
+      foreach (short sample in samples)
       {
          // Little-endian 16-bit PCM, as the sound instance expects.
-         byteBuffer[index] = (byte)(val & 0xFF);
-         byteBuffer[index + 1] = (byte)((val & 0xFF00) >> 8);
+         byteBuffer[index] = (byte)(sample & 0xFF);
+         byteBuffer[index + 1] = (byte)((sample & 0xFF00) >> 8);
          index += 2;
       }
       return byteBuffer;

@@ -38,13 +38,13 @@ internal class Sound
    private static byte[] FloatBufferToByteBuffer(float[] floatBuffer)
    {
       // Must use Clamp and Round to prevent distortion
-      IEnumerable<short> enumerable = floatBuffer.Select(f => (short)Math.Clamp(Math.Round((double)(f * short.MaxValue)), short.MinValue + 1, short.MaxValue));
+      IEnumerable<short> samples = floatBuffer.Select(f => (short)Math.Clamp(Math.Round((double)(f * short.MaxValue)), short.MinValue + 1, short.MaxValue));
       byte[] byteBuffer = new byte[floatBuffer.Length * 2];
       int index = 0;
-      foreach (short val in enumerable)
+      foreach (short sample in samples)
       {
-         byteBuffer[index] = (byte)(val & 0xFF);
-         byteBuffer[index + 1] = (byte)((val & 0xFF00) >> 8);
+         byteBuffer[index] = (byte)(sample & 0xFF);
+         byteBuffer[index + 1] = (byte)((sample & 0xFF00) >> 8);
          index += 2;
       }
       return byteBuffer;
