@@ -39,18 +39,18 @@ namespace GalaxyReimagined.Input
                 _CurrentDPadState = new Point(0, 0);
                 // The flag is true only when no real D-pad button is down. Any real D-pad input
                 // replaces the stick entirely for this frame.
-                bool hasDpadInput = true;
+                bool noDPadButtonDown = true;
                 foreach (Buttons b in DPAD_BUTTONS)
                 {
                     if (_CurrentState.IsButtonDown(b))
                     {
-                        hasDpadInput = false;
+                        noDPadButtonDown = false;
                         break;
                     }
                 }
                 // Opposite directions cancel, so holding left and right together leaves X at 0 and
                 // reads as neither.
-                if (hasDpadInput)
+                if (noDPadButtonDown)
                 {
                     if (_CurrentState.IsButtonDown(Buttons.LeftThumbstickLeft))
                     {
