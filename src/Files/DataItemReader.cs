@@ -52,14 +52,14 @@ internal static class DataItemReader
                 continue;
             }
 
-            if (line[0] == '#')
+            if (line[0] == DataItemConstants.FILE_COMMENT_CHAR)
             {
                 continue;
             }
 
             // $END closes the current section; at top level it stops reading and any later lines
             // are ignored.
-            if (line.TrimEnd().ToUpperInvariant() == "$END")
+            if (line.TrimEnd().ToUpperInvariant() == DataItemConstants.FILE_END_SECTION)
             {
                 break;
             }
@@ -67,7 +67,7 @@ internal static class DataItemReader
             var dataItem = new DataItem();
             dst.Children.Add(dataItem);
 
-            if (line[0] == '$')
+            if (line[0] == DataItemConstants.FILE_BEGIN_SECTION_CHAR)
             {
                 // Everything after the $ is the name, including trailing spaces.
                 dataItem.Identifier = line[1..];

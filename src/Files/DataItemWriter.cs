@@ -28,7 +28,7 @@ internal class DataItemWriter
     private static void SaveToStringsInternal(List<string> dst, DataItem src, int indentLevel)
     {
         // Two spaces per level; the reader ignores indentation, so this is only for readability.
-        var indent = new string(' ', indentLevel * 2);
+        var indent = new string(' ', indentLevel * DataItemConstants.FILE_INDENT_SPACES);
 
         // Values are written before sections regardless of original order, so a load and save can
         // reorder children.
@@ -65,9 +65,9 @@ internal class DataItemWriter
         foreach (var childSection in childSections)
         {
             sectionCount--;
-            dst.Add(indent + "$" + childSection.Identifier);
+            dst.Add(indent + DataItemConstants.FILE_BEGIN_SECTION_CHAR + childSection.Identifier);
             SaveToStringsInternal(dst, childSection, indentLevel + 1);
-            dst.Add(indent + "$END");
+            dst.Add(indent + DataItemConstants.FILE_END_SECTION);
             // A blank line goes between sibling sections but not after the last one.
             if (sectionCount > 0)
             {
