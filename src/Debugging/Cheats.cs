@@ -174,7 +174,7 @@ namespace GalaxyReimagined.Debugging
             // toggles above stay silent.
             if (str != "")
             {
-                audio.Sound.PlaySound("data/sound/status_close.ogg");
+                audio.Sound.PlaySound(PathConstants.CHEAT_ACTIVATE_SOUND);
             }
 
             return str;

@@ -81,8 +81,8 @@ class TileEditView : BaseView
     // ---- Constructor ----
     public TileEditView(ViewManager viewManager) : base(viewManager)
     {
-        _MediumFont = FontFile.LoadAllFontFiles(GraphicsDevice, "data/font/medium.txt");
-        _SmallFont = FontFile.LoadAllFontFiles(GraphicsDevice, "data/font/small.txt");
+        _MediumFont = FontFile.LoadAllFontFiles(GraphicsDevice, PathConstants.MEDIUM_FONT_FILE);
+        _SmallFont = FontFile.LoadAllFontFiles(GraphicsDevice, PathConstants.SMALL_FONT_FILE);
 
         // The map has one cell per tileset tile, so rendering it reproduces the tileset image.
         _Tilemap = new Tilemap(Tileset);
@@ -106,7 +106,7 @@ class TileEditView : BaseView
 
     private void PlayRandomMusic()
     {
-        string[] files = Directory.GetFiles("data/music/", "*.ogg");
+        string[] files = Directory.GetFiles(PathConstants.MUSIC_FOLDER, "*.ogg");
         // Throws if the folder holds no .ogg files, because Next(0) returns 0 and indexes an empty
         // array.
         string random = files[new Random().Next(files.Length)];
@@ -285,7 +285,7 @@ class TileEditView : BaseView
     private void Save()
     {
         // Overwrites the tileset file in place. The path is relative to the working directory.
-        TilesetFile.SaveTilesetToFile("data/tileset/tileset.txt", Tileset);
+        TilesetFile.SaveTilesetToFile(PathConstants.TILESET_FILE, Tileset);
         SetDisplayText("Tile info saved");
     }
 

@@ -1,6 +1,7 @@
 using GalaxyReimagined.Entities;
 using GalaxyReimagined.Files;
 using GalaxyReimagined.Levels;
+using GalaxyReimagined.Misc;
 using GalaxyReimagined.Tilemaps;
 using Microsoft.Xna.Framework;
 using System;
@@ -19,12 +20,12 @@ namespace GalaxyReimagined.Import
         {
             // Paths are relative to the working directory. Existing output files with the same
             // name are overwritten.
-            Directory.CreateDirectory($"data/levels/");
+            Directory.CreateDirectory(PathConstants.LEVELS_FOLDER);
             foreach (string file in Directory.GetFiles($"data/raw/Maps", "*.tmx"))
             {
                 Level level = new(tileset);
                 ImportTiledLevel(file, level);
-                LevelFile.SaveLevelToFile($"data/levels/{Path.GetFileNameWithoutExtension(file)}.txt", level);
+                LevelFile.SaveLevelToFile($"{PathConstants.LEVELS_FOLDER}{Path.GetFileNameWithoutExtension(file)}.txt", level);
             }
         }
 

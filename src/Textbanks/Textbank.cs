@@ -1,4 +1,5 @@
 using GalaxyReimagined.Files;
+using GalaxyReimagined.Misc;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
@@ -52,10 +53,10 @@ internal class TextbankManager {
 		}
 	}
 	public void LoadAllTexts(Func<string, Texture2D> getImageFunc) {
-		string[] files = Directory.GetFiles("data/text/", "*.txt");
+		string[] files = Directory.GetFiles(PathConstants.TEXT_FOLDER, "*.txt");
 		foreach(string file in files) {
 			// Files whose names start with pt_, in any case, are skipped.
-			if(Path.GetFileName(file).StartsWith("pt_", StringComparison.InvariantCultureIgnoreCase)) {
+			if(Path.GetFileName(file).StartsWith(PathConstants.PLAINTEXT_FILE_PREFIX, StringComparison.InvariantCultureIgnoreCase)) {
 				continue;
 			}
 			this.LoadFile(file, getImageFunc);

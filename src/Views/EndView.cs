@@ -28,7 +28,7 @@ namespace GalaxyReimagined.Views
         public EndView(ViewManager viewManager)
             : base(viewManager)
         {
-            AudioManager.Music.PlayMusic("data/music/ampton.ogg");
+            AudioManager.Music.PlayMusic(PathConstants.TITLE_MUSIC);
         }
 
         protected override void DoPreEntityUpdate()

@@ -137,7 +137,7 @@ namespace GalaxyReimagined.Views
                 SaveSaveData();
             }
             ScrollEntity.InstantJumpNextUpdate = true;
-            AudioManager.Music.PlayMusic("data/music/" + level.Music);
+            AudioManager.Music.PlayMusic(PathConstants.MUSIC_FOLDER + level.Music);
         }
 
         protected override void DoInitialize()
@@ -580,7 +580,7 @@ namespace GalaxyReimagined.Views
         /// </summary>
         private BaseView MakeEndingView()
         {
-            AudioManager.Music.PlayMusic("data/music/ampton.ogg");
+            AudioManager.Music.PlayMusic(PathConstants.TITLE_MUSIC);
             return new ScrollingTextView(ViewManager, PathConstants.ENDING_TEXT, PathConstants.ENDING_TEXT_BACKGROUND)
             {
                 CreateNextViewFunction = () => new ScrollingTextView(ViewManager, PathConstants.CREDITS_TEXT, "")

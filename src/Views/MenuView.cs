@@ -74,7 +74,7 @@ namespace GalaxyReimagined.Views
             // The wrist graphic starts one canvas height down, fully off-screen, and slides up to
             // y 0.
             this._CompuwristY = CanvasSize.Y;
-            AudioManager.Music.PlayMusic("data/music/ampton.ogg");
+            AudioManager.Music.PlayMusic(PathConstants.TITLE_MUSIC);
 
             this._HasSaveFiles = false;
             // Slots are numbered 0 to 8. One existing file is enough to enable "Load game".
@@ -178,7 +178,7 @@ namespace GalaxyReimagined.Views
 
                 if (activate)
                 {
-                    AudioManager.Sound.PlaySound("data/sound/enter_level.ogg");
+                    AudioManager.Sound.PlaySound(SoundFilenames.ENTER_LEVEL);
                     AudioManager.Music.StopMusic();
                     this._OpenedMenu = true;
                 }
@@ -351,7 +351,7 @@ namespace GalaxyReimagined.Views
             this.ViewManager.SaveData.Difficulty = demo.Difficulty;
             this.ViewManager.SaveData.SaveSlot = -1;
 
-            AudioManager.Sound.PlaySound("data/sound/enter_level.ogg");
+            AudioManager.Sound.PlaySound(SoundFilenames.ENTER_LEVEL);
             LoadLevelView view = new LoadLevelView(this.ViewManager, Canvas, demo, false);
             // The fade is turned off just before the switch to the loading view, as in
             // BeginGameplay.
@@ -428,7 +428,7 @@ namespace GalaxyReimagined.Views
             // across new MenuView instances.
             string wantedName = _DemoIndex.ToString("D2");
             string fileName = "";
-            foreach (string candidateFileName in Directory.GetFiles("data/demo/", "*.txt"))
+            foreach (string candidateFileName in Directory.GetFiles(PathConstants.DEMO_FOLDER, "*.txt"))
             {
                 if (Path.GetFileName(candidateFileName).StartsWith(wantedName))
                 {
@@ -617,11 +617,11 @@ namespace GalaxyReimagined.Views
 
         private void BeginGameplay(bool isNewGame)
         {
-            AudioManager.Sound.PlaySound("data/sound/enter_level.ogg");
+            AudioManager.Sound.PlaySound(SoundFilenames.ENTER_LEVEL);
             if (isNewGame)
             {
-                this.SwitchToNewView(new ScrollingTextView(this.ViewManager, "data/text/pt_intro.txt", "data/gfx/scene_backyard.png"));
-                AudioManager.Music.PlayMusic("data/music/ampton.ogg");
+                this.SwitchToNewView(new ScrollingTextView(this.ViewManager, PathConstants.NEW_GAME_TEXT, PathConstants.NEW_GAME_TEXT_BACKGROUND));
+                AudioManager.Music.PlayMusic(PathConstants.TITLE_MUSIC);
                 // We don't do the "block fade" thing because it needs to load the next level (youve chosen a new game) and can't put up with the slight lag caused by doing it this way
             }
             else
@@ -835,7 +835,7 @@ namespace GalaxyReimagined.Views
             // what it was before.
             var soundVolumeBefore = this.ViewManager.AudioManager.Sound.Volume;
             this.ViewManager.AudioManager.Sound.Volume = this.ViewManager.AudioManager.Music.Volume;
-            this.ViewManager.AudioManager.Sound.PlaySound("data/sound/timer_alarm.ogg");
+            this.ViewManager.AudioManager.Sound.PlaySound(SoundFilenames.TIMER_ALARM);
             this.ViewManager.AudioManager.Sound.Volume = soundVolumeBefore;
             this.RemakeAudioOptions();
         }
@@ -850,7 +850,7 @@ namespace GalaxyReimagined.Views
             {
                 this.ViewManager.AudioManager.Sound.Volume += 0.1f;
             }
-            this.ViewManager.AudioManager.Sound.PlaySound("data/sound/timer_alarm.ogg");
+            this.ViewManager.AudioManager.Sound.PlaySound(SoundFilenames.TIMER_ALARM);
             this.RemakeAudioOptions();
         }
 

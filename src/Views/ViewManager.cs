@@ -48,9 +48,9 @@ class ViewManager {
 		SpriteBatch = new(graphicsDevice);
 		MappedInput = new(InputManager);
 		Graphics = new(graphicsDevice);
-		SmallFont = FontFile.LoadAllFontFiles(GraphicsDevice, "data/font/small.txt");
-		MediumFont = FontFile.LoadAllFontFiles(GraphicsDevice, "data/font/medium.txt");
-		LargeFont = FontFile.LoadAllFontFiles(GraphicsDevice, "data/font/large.txt");
+		SmallFont = FontFile.LoadAllFontFiles(GraphicsDevice, PathConstants.SMALL_FONT_FILE);
+		MediumFont = FontFile.LoadAllFontFiles(GraphicsDevice, PathConstants.MEDIUM_FONT_FILE);
+		LargeFont = FontFile.LoadAllFontFiles(GraphicsDevice, PathConstants.LARGE_FONT_FILE);
 		Tileset = LoadTileset();
 		SpriteManager = new(GraphicsDevice);
 		// Settings are loaded after the tileset and sprites but before texts and save data, so
@@ -169,9 +169,9 @@ class ViewManager {
 	/// Moreover, the front part of all tiles are cached into a texture which makes loading times longer, but then everything is drawn faster.
 	private Tileset LoadTileset() {
 		// The texture shares the tileset text file's name, with the extension swapped to .png.
-		Texture2D texture = Texture2D.FromFile(GraphicsDevice, Path.ChangeExtension("data/tileset/tileset.txt", ".png"));
+		Texture2D texture = Texture2D.FromFile(GraphicsDevice, Path.ChangeExtension(PathConstants.TILESET_FILE, ".png"));
 		Tileset tileset = new(texture, new RenderTarget2D(GraphicsDevice, texture.Width, texture.Height));
-		TilesetFile.LoadTilesetFromFile("data/tileset/tileset.txt", tileset);
+		TilesetFile.LoadTilesetFromFile(PathConstants.TILESET_FILE, tileset);
 		// Runs after the tile definitions are read, since the front tiles are built from them.
 		tileset.GenerateFrontTiles();
 		return tileset;
