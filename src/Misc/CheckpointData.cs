@@ -56,8 +56,7 @@ namespace GalaxyReimagined.Misc
 				this.CollectedItemPositions.Add(subitem.ValuePoint);
 			}
 
-			// Loop counts match GEM_COLORS and the collectible totals; they must change together.
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < Constants.GEM_COLORS; i++)
 			{
 				if (item.GetChildExists(KEY_GEM + i.ToString()))
 				{
@@ -93,15 +92,15 @@ namespace GalaxyReimagined.Misc
 
 			// Arrays are cleared first because only owned indices are listed; an index outside the
 			// array throws.
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < Constants.TOTAL_GNOSTICENE_COUNT; i++)
 			{
 				this.Gnosticenes[i] = false;
 			}
-			for (int i = 0; i < 16; i++)
+			for (int i = 0; i < Constants.TOTAL_BATTERY_COUNT; i++)
 			{
 				this.Batteries[i] = false;
 			}
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < Constants.TOTAL_FUSE_COUNT; i++)
 			{
 				this.Fuses[i] = false;
 			}
@@ -137,7 +136,7 @@ namespace GalaxyReimagined.Misc
 				item.AddChildValuePoint(KEY_COLLECTED_ITEM, point);
 			}
 
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < Constants.GEM_COLORS; i++)
 			{
 				// A count of 1 is written as a bare key and 0 writes nothing, matching the load
 				// rules.
@@ -172,21 +171,21 @@ namespace GalaxyReimagined.Misc
 			}
 			item.SetChildValueInt(KEY_SCORE, this.Score);
 
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < Constants.TOTAL_GNOSTICENE_COUNT; i++)
 			{
 				if (this.Gnosticenes[i])
 				{
 					item.AddChildValueInt(KEY_GNOSTICENE, i);
 				}
 			}
-			for (int i = 0; i < 16; i++)
+			for (int i = 0; i < Constants.TOTAL_BATTERY_COUNT; i++)
 			{
 				if (this.Batteries[i])
 				{
 					item.AddChildValueInt(KEY_BATTERY, i);
 				}
 			}
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < Constants.TOTAL_FUSE_COUNT; i++)
 			{
 				if (this.Fuses[i])
 				{

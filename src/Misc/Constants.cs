@@ -42,8 +42,8 @@ namespace GalaxyReimagined.Misc
 
 		public const int STANDARD_GNOSTICENE_COUNT = 8;
 		/// <summary>
-		/// Secret counts add to the totals that size CheckpointData's arrays, but its load and save
-		/// loops use fixed counts of 8, 16 and 4, so those must be changed as well.
+		/// Secret counts add to the totals that size CheckpointData's arrays and its load and save
+		/// loops.
 		/// </summary>
 		public const int SECRET_GNOSTICENE_COUNT = 0;
 		public const int STANDARD_BATTERY_COUNT = 16;

@@ -134,9 +134,9 @@ namespace GalaxyReimagined.Views
                 + $"Items acquired:\n"
                 + $"{(dataToDisplay.Pogo ? "[ Pogo ] " : "[ ???? ] ")}{(dataToDisplay.Stunner ? "[ Neural Stunner ] " : "[ ???? ] ")}{(dataToDisplay.Wetsuit ? "[ Wetsuit ] " : "[ ???? ] ")}\n"
                 + $"{(dataToDisplay.GrapplingHook ? "[ Grappling Hook ] " : "[ ???? ] ")}{(dataToDisplay.RadarChip ? "[ Radar Chip ] " : "[ ???? ] ")}\n\n"
-                + $"Gnosticenes rescued: {dataToDisplay.GnosticeneCount}/{8}"
-                + $"\nBatteries recovered: {dataToDisplay.BatteryCount}/{16}"
-                + $"\nFuses broken: {dataToDisplay.FuseCount}/{4}\n";
+                + $"Gnosticenes rescued: {dataToDisplay.GnosticeneCount}/{Constants.TOTAL_GNOSTICENE_COUNT}"
+                + $"\nBatteries recovered: {dataToDisplay.BatteryCount}/{Constants.TOTAL_BATTERY_COUNT}"
+                + $"\nFuses broken: {dataToDisplay.FuseCount}/{Constants.TOTAL_FUSE_COUNT}\n";
             if (dataToDisplay.HasMooned)
             {
                 _FullText += $"You have been mooned.\n";

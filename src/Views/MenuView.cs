@@ -78,7 +78,7 @@ namespace GalaxyReimagined.Views
 
             this._HasSaveFiles = false;
             // Slots are numbered 0 to 8. One existing file is enough to enable "Load game".
-            for (int saveFileIndex = 0; saveFileIndex < 9; saveFileIndex++)
+            for (int saveFileIndex = 0; saveFileIndex < Constants.SAVE_SLOTS; saveFileIndex++)
             {
                 if (File.Exists(PathConstants.GetSaveFilePath(saveFileIndex)))
                 {
@@ -386,7 +386,7 @@ namespace GalaxyReimagined.Views
             this._Header = "New game: Select slot";
 
             this._Options.Clear();
-            for (int fileIndex = 0; fileIndex < 9; fileIndex++)
+            for (int fileIndex = 0; fileIndex < Constants.SAVE_SLOTS; fileIndex++)
             {
                 this._Options.Add(MakeNewFileOption(fileIndex));
             }
@@ -407,7 +407,7 @@ namespace GalaxyReimagined.Views
             this._Header = "Load game: Select slot";
 
             this._Options.Clear();
-            for (int fileIndex = 0; fileIndex < 9; fileIndex++)
+            for (int fileIndex = 0; fileIndex < Constants.SAVE_SLOTS; fileIndex++)
             {
                 this._Options.Add(MakeSaveFileOption(fileIndex));
             }
@@ -887,9 +887,9 @@ namespace GalaxyReimagined.Views
             {
                 // The next multiple is one above the largest whole multiple that fits the current
                 // size. For 960x600 (3x) this gives 4, so the next size is 1280x800.
-                newMul = Math.Min(this.ViewManager.NewDesiredWindowSize.X / 320, this.ViewManager.NewDesiredWindowSize.Y / 200) + 1;
+                newMul = Math.Min(this.ViewManager.NewDesiredWindowSize.X / Constants.CANVAS_WIDTH, this.ViewManager.NewDesiredWindowSize.Y / Constants.CANVAS_HEIGHT) + 1;
             }
-            Point newSize = new Point(newMul * 320, newMul * 200);
+            Point newSize = new Point(newMul * Constants.CANVAS_WIDTH, newMul * Constants.CANVAS_HEIGHT);
 
             // Any size reaching 87.5% of the display on either axis becomes the full display size.
             // MakeWindowSizeText reads that size as "Fullscreen".
