@@ -25,10 +25,10 @@ static class TileExport
         batch.Begin(blendState: BlendState.NonPremultiplied, samplerState: SamplerState.PointClamp);
         // Assumes 16 px tiles in row-major order. Rows or columns that do not fill a whole 16 px
         // cell are not drawn.
-        for (int row = 0; row < tileset.Tiles.Height / 16; ++row)
+        for (int row = 0; row < tileset.Tiles.Height / Tileset.TILE_SIZE; ++row)
         {
-            int startID = row * (tileset.Tiles.Width / 16);
-            for (int col = 0; col < tileset.Tiles.Width / 16; ++col)
+            int startID = row * (tileset.Tiles.Width / Tileset.TILE_SIZE);
+            for (int col = 0; col < tileset.Tiles.Width / Tileset.TILE_SIZE; ++col)
             {
                 int id = startID + col;
                 Rectangle tileRect = tileset.GetTileRect(id);

@@ -11,6 +11,7 @@ using GalaxyReimagined.Entities.Map;
 using GalaxyReimagined.Input;
 using GalaxyReimagined.Levels;
 using GalaxyReimagined.Misc;
+using GalaxyReimagined.Tilemaps;
 using GalaxyReimagined.UserData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -184,9 +185,9 @@ namespace GalaxyReimagined.Views
         /// <summary>
         /// Entities stand on the bottom of the icon's tile, centred on it.
         /// </summary>
-        private static Point IconPixelPosition(Point tile) => new(tile.X * 16 + 8, (tile.Y + 1) * 16);
+        private static Point IconPixelPosition(Point tile) => new(tile.X * Tileset.TILE_SIZE + 8, (tile.Y + 1) * Tileset.TILE_SIZE);
 
-        private static Point IconInternalPosition(Point tile) => new((tile.X * 16 + 8) * BaseEntity.POSITION_FACTOR, (tile.Y + 1) * 16 * BaseEntity.POSITION_FACTOR - 1);
+        private static Point IconInternalPosition(Point tile) => new((tile.X * Tileset.TILE_SIZE + 8) * BaseEntity.POSITION_FACTOR, (tile.Y + 1) * Tileset.TILE_SIZE * BaseEntity.POSITION_FACTOR - 1);
 
         private IEnumerable<IconValues> IconsAt(Point tile) => Level.Icons.Where(i => i.Position == tile).Select(i => i.Value);
 
@@ -319,9 +320,9 @@ namespace GalaxyReimagined.Views
                 };
 
             if (value == IconValues.ScrollBlockVertical || value == IconValues.PartialScrollBlockVertical)
-                ScrollBlocksX.Add(MakeScrollBlock(icon.Position.X * 16, icon.Position.Y * 16, value == IconValues.PartialScrollBlockVertical));
+                ScrollBlocksX.Add(MakeScrollBlock(icon.Position.X * Tileset.TILE_SIZE, icon.Position.Y * Tileset.TILE_SIZE, value == IconValues.PartialScrollBlockVertical));
             else if (value == IconValues.ScrollBlockHorizontal || value == IconValues.PartialScrollBlockHorizontal)
-                ScrollBlocksY.Add(MakeScrollBlock(icon.Position.Y * 16, icon.Position.X * 16, value == IconValues.PartialScrollBlockHorizontal));
+                ScrollBlocksY.Add(MakeScrollBlock(icon.Position.Y * Tileset.TILE_SIZE, icon.Position.X * Tileset.TILE_SIZE, value == IconValues.PartialScrollBlockHorizontal));
             else if (value == IconValues.RemoveIfLevelComplete && link >= 0 && SaveData[link].Completed)
                 SwitchTilesOfLink(icon.Position);
 
