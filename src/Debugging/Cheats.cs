@@ -44,7 +44,7 @@ namespace GalaxyReimagined.Debugging
         /// </summary>
         public static string UpdateCheats(Input.KeyboardInput keyboard, AudioManager audio)
         {
-            var str = "";
+            var message = "";
 
             // The unlock combo is held keys, not presses, so it fires on the first frame A, 2 and
             // Enter are all down. Because of the else, the F10 toggles cannot run on the frame
@@ -52,7 +52,7 @@ namespace GalaxyReimagined.Debugging
             if (!EnableCheats && keyboard.IsKeyDown(Keys.A) && keyboard.IsKeyDown(Keys.D2) && keyboard.IsKeyDown(Keys.Enter))
             {
                 EnableCheats = true;
-                str = "Cheats enabled";
+                message = "Cheats enabled";
             }
             else if (EnableCheats && keyboard.IsKeyDown(Keys.F10))
             {
@@ -62,7 +62,7 @@ namespace GalaxyReimagined.Debugging
                 if (!EnableDevCheats && keyboard.IsKeyDown(Keys.A) && keyboard.IsKeyDown(Keys.D3) && keyboard.IsKeyDown(Keys.Enter))
                 {
                     EnableDevCheats = true;
-                    str = "Dev cheats enabled";
+                    message = "Dev cheats enabled";
                 }
 
                 // Toggles use Pressed rather than IsKeyDown so that holding a key flips the flag
@@ -71,13 +71,13 @@ namespace GalaxyReimagined.Debugging
                 if (keyboard.GetKeyStatus(Keys.A) == ButtonStatus.Pressed)
                 {
                     AmmoCheat = !AmmoCheat;
-                    str = "Ammo cheat " + (AmmoCheat ? "on" : "off");
+                    message = "Ammo cheat " + (AmmoCheat ? "on" : "off");
                 }
 
                 if (keyboard.GetKeyStatus(Keys.C) == ButtonStatus.Pressed)
                 {
                     CheckpointCheat = true;
-                    str = "Checkpoint cheat";
+                    message = "Checkpoint cheat";
                 }
 
                 // D, E, W, X and Y set no message, so these keys switch their flag without playing
@@ -95,31 +95,31 @@ namespace GalaxyReimagined.Debugging
                 if (keyboard.GetKeyStatus(Keys.G) == ButtonStatus.Pressed)
                 {
                     GodMode = !GodMode;
-                    str = "God mode " + (GodMode ? "on" : "off");
+                    message = "God mode " + (GodMode ? "on" : "off");
                 }
 
                 if (keyboard.GetKeyStatus(Keys.I) == ButtonStatus.Pressed)
                 {
                     ItemCheat = true;
-                    str = "Item cheat";
+                    message = "Item cheat";
                 }
 
                 if (keyboard.GetKeyStatus(Keys.J) == ButtonStatus.Pressed)
                 {
                     JumpCheat = !JumpCheat;
-                    str = "Jump cheat " + (JumpCheat ? "on" : "off");
+                    message = "Jump cheat " + (JumpCheat ? "on" : "off");
                 }
 
                 if (keyboard.GetKeyStatus(Keys.K) == ButtonStatus.Pressed)
                 {
                     GemCheat = true;
-                    str = "Gem cheat";
+                    message = "Gem cheat";
                 }
 
                 if (keyboard.GetKeyStatus(Keys.L) == ButtonStatus.Pressed)
                 {
                     LifeCheat = !LifeCheat;
-                    str = "Life cheat " + (LifeCheat ? "on" : "off");
+                    message = "Life cheat " + (LifeCheat ? "on" : "off");
                 }
 
                 // M, R, S and X only respond after dev cheats are enabled. Without that, these
@@ -127,31 +127,31 @@ namespace GalaxyReimagined.Debugging
                 if (keyboard.GetKeyStatus(Keys.M) == ButtonStatus.Pressed && EnableDevCheats)
                 {
                     MapDumpMode = !MapDumpMode;
-                    str = "Map dump mode " + (MapDumpMode ? "on" : "off");
+                    message = "Map dump mode " + (MapDumpMode ? "on" : "off");
                 }
 
                 if (keyboard.GetKeyStatus(Keys.R) == ButtonStatus.Pressed && EnableDevCheats)
                 {
                     RecordDemoMode = !RecordDemoMode;
-                    str = "Record demo mode " + (RecordDemoMode ? "on" : "off");
+                    message = "Record demo mode " + (RecordDemoMode ? "on" : "off");
                 }
 
                 if (keyboard.GetKeyStatus(Keys.S) == ButtonStatus.Pressed && EnableDevCheats)
                 {
                     StatsDump = true;
-                    str = "Stats dump";
+                    message = "Stats dump";
                 }
 
                 if (keyboard.GetKeyStatus(Keys.T) == ButtonStatus.Pressed)
                 {
                     ToolCheat = true;
-                    str = "Tool cheat";
+                    message = "Tool cheat";
                 }
 
                 if (keyboard.GetKeyStatus(Keys.U) == ButtonStatus.Pressed)
                 {
                     SecretUnlock = true;
-                    str = "Unlock secret levels";
+                    message = "Unlock secret levels";
                 }
 
                 if (keyboard.GetKeyStatus(Keys.W) == ButtonStatus.Pressed)
@@ -172,12 +172,12 @@ namespace GalaxyReimagined.Debugging
 
             // The sound is tied to a non-empty message, not to a flag changing, so the silent
             // toggles above stay silent.
-            if (str != "")
+            if (message != "")
             {
                 audio.Sound.PlaySound(PathConstants.CHEAT_ACTIVATE_SOUND);
             }
 
-            return str;
+            return message;
         }
     }
 }

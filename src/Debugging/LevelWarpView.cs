@@ -125,15 +125,15 @@ namespace GalaxyReimagined.Debugging
 
             Utils.DrawNineSlice(SpriteBatch, ViewManager.Graphics.MenuBorders, _Bounds, new Rectangle(32, 0, 32, 32), new Rectangle(8, 8, 16, 16), Color.White, NineSliceBehavior.Stretch);
 
-            var sb = WARP_TEXT + _InputText;
+            var text = WARP_TEXT + _InputText;
 
             // The cursor is hidden once the cap is reached, because no further digit can be typed.
             if (_InputText.Length < INPUT_LENGTH_CAP && _Updates % 120 < INPUT_FLASH_TIME)
             {
-                sb += "_";
+                text += "_";
             }
 
-            _Font.RenderSingleLine(SpriteBatch, sb, new Point(_Bounds.X + 12, _Bounds.Y + 12), -1, -1, Palette.Black);
+            _Font.RenderSingleLine(SpriteBatch, text, new Point(_Bounds.X + 12, _Bounds.Y + 12), -1, -1, Palette.Black);
 
             SpriteBatch.End();
 

@@ -123,7 +123,7 @@ namespace GalaxyReimagined.Views
             // Screen rows are walked bottom to top. The source step grows from 1 row at the bottom
             // to nearly 3 at the top, so text compresses further up.
             float adjusted_y = -Utils.DivideAlwaysDown(_TextPosition, TEXT_SCROLL_FACTOR) + CanvasSize.Y - 1;
-            bool finished = false;
+            bool textRemaining = false;
             for (int i = CanvasSize.Y - 1; i >= 0; i--)
             {
                 int source_y = (int)Math.Round(adjusted_y);
@@ -133,7 +133,7 @@ namespace GalaxyReimagined.Views
                 // the top.
                 if (source_y < _TextTexture.Height)
                 {
-                    finished = true;
+                    textRemaining = true;
 
                     if (source_y >= 0)
                     {
@@ -154,7 +154,7 @@ namespace GalaxyReimagined.Views
 
             SpriteBatch.End();
 
-            if (!finished)
+            if (!textRemaining)
                 _Complete = true;
 
             base.DoPostEntityRender();
