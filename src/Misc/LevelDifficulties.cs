@@ -25,7 +25,7 @@ namespace GalaxyReimagined.Misc
             {
                 if (!_Difficulties.ContainsKey(index))
                 {
-                    GetLevelDifficulty(index);
+                    LoadLevelDifficulty(index);
                 }
                 return _Difficulties[index];
             }
@@ -35,7 +35,7 @@ namespace GalaxyReimagined.Misc
         /// Reloads the file even if the index is cached and replaces the entry, so this can be used
         /// to refresh after a level changes.
         /// </summary>
-        public void GetLevelDifficulty(int index)
+        public void LoadLevelDifficulty(int index)
         {
             if (_Difficulties.ContainsKey(index))
             {

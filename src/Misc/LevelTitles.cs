@@ -25,7 +25,7 @@ namespace GalaxyReimagined.Misc
             {
                 if (!_Titles.ContainsKey(index))
                 {
-                    GetLevelTitle(index);
+                    LoadLevelTitle(index);
                 }
                 return _Titles[index];
             }
@@ -35,7 +35,7 @@ namespace GalaxyReimagined.Misc
         /// Always reloads and replaces the cached name; removing the entry first keeps Add from
         /// throwing on a duplicate key.
         /// </summary>
-        public void GetLevelTitle(int index)
+        public void LoadLevelTitle(int index)
         {
             if (_Titles.ContainsKey(index))
             {

@@ -65,8 +65,8 @@ class ViewManager {
 		// Calls each level's title and difficulty lookup once up front, for every level in the
 		// ideal save data.
 		foreach (var levelIndex in SaveData.IdealSaveData.Keys) {
-			LevelTitles.GetLevelTitle(levelIndex);
-			LevelDifficulties.GetLevelDifficulty(levelIndex);
+			LevelTitles.LoadLevelTitle(levelIndex);
+			LevelDifficulties.LoadLevelDifficulty(levelIndex);
 		}
 	}
 
