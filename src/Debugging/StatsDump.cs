@@ -65,14 +65,12 @@ namespace GalaxyReimagined.Debugging
                     continue;
                 }
 
-                var levelIndex = i;
-
                 var level = new Level(tileset);
                 LevelFile.LoadLevelFromFile(path, level);
 
                 var levelStats = new LevelStats
                 {
-                    LevelIndex = levelIndex,
+                    LevelIndex = i,
                     Name = level.Name,
                     Difficulty = level.Difficulty,
                     Width = level.Width,
@@ -89,7 +87,7 @@ namespace GalaxyReimagined.Debugging
                 foreach (var pointIcon in level.Icons.Where(icon => POINT_ICONS.Contains(icon.Value)))
                 {
                     levelStats.TotalScore +=
-                        (Array.IndexOf(POINT_ICONS, (IconValues)pointIcon.Value) / 3) switch
+                        (Array.IndexOf(POINT_ICONS, pointIcon.Value) / Constants.POINT_ITEM_VARIANTS) switch
                         {
                             0 => 100,
                             1 => 200,

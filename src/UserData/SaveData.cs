@@ -233,7 +233,7 @@ internal class SaveData {
 			foreach (LevelIcon icon in level.Icons) {
 				int pointIndex = Array.IndexOf(Debugging.StatsDump.POINT_ICONS, icon.Value);
 				if (pointIndex >= 0) {
-					ideal.HighScore += POINT_VALUES[pointIndex / 3];
+					ideal.HighScore += POINT_VALUES[pointIndex / Constants.POINT_ITEM_VARIANTS];
 				}
 				bool[] collectibles = icon.Value switch {
 					IconValues.Gnosticene => ideal.Gnosticenes,
