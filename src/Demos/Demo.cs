@@ -62,11 +62,11 @@ namespace GalaxyReimagined.Demos
 			Keys.Clear();
 			// Entries are read back grouped by key, so the list is not in frame order;
 			// GetChangedKeys filters by frame.
-			foreach (var fn in Utils.GetEnumValues<KeyFunctions>())
+			foreach (var function in Utils.GetEnumValues<KeyFunctions>())
 			{
-				foreach (var itm in item.GetChildren(fn.ToString()))
+				foreach (var keyItem in item.GetChildren(function.ToString()))
 				{
-					Keys.Add(new DemoKeyEntry(itm.ValueInt, fn));
+					Keys.Add(new DemoKeyEntry(keyItem.ValueInt, function));
 				}
 			}
 		}
