@@ -21,7 +21,7 @@ namespace GalaxyReimagined.Import
             // Paths are relative to the working directory. Existing output files with the same
             // name are overwritten.
             Directory.CreateDirectory(PathConstants.LEVELS_FOLDER);
-            foreach (string file in Directory.GetFiles($"data/raw/Maps", "*.tmx"))
+            foreach (string file in Directory.GetFiles("data/raw/Maps", "*.tmx"))
             {
                 Level level = new(tileset);
                 ImportTiledLevel(file, level);

@@ -18,12 +18,9 @@ namespace GalaxyReimagined.Misc
         public const string TEXT_FOLDER = "data/text/";
         public const string PLAINTEXT_FILE_PREFIX = "pt_";
         public const string NEW_GAME_TEXT = $"{TEXT_FOLDER}{PLAINTEXT_FILE_PREFIX}intro.txt";
-        /// <summary>
-        /// The interpolated string has no holes, so it is a plain literal under data/gfx.
-        /// </summary>
-        public const string NEW_GAME_TEXT_BACKGROUND = $"data/gfx/scene_backyard.png";
+        public const string NEW_GAME_TEXT_BACKGROUND = $"{Graphics.GRAPHICS_FOLDER}scene_backyard.png";
         public const string ENDING_TEXT = $"{TEXT_FOLDER}{PLAINTEXT_FILE_PREFIX}ending.txt";
-        public const string ENDING_TEXT_BACKGROUND = $"data/gfx/scene_omegamatic.png";
+        public const string ENDING_TEXT_BACKGROUND = $"{Graphics.GRAPHICS_FOLDER}scene_omegamatic.png";
         public const string CREDITS_TEXT = $"{TEXT_FOLDER}{PLAINTEXT_FILE_PREFIX}credits.txt";
 
         public const string TILESET_FOLDER = "data/tileset/";
