@@ -9,7 +9,7 @@ namespace GalaxyReimagined.Behaviors;
 
 /// <summary>
 /// Moves an entity horizontally one unit at a time, so walls, ledges and slope steps are checked at
-/// every tile boundary it crosses.
+/// every pixel boundary it crosses.
 /// </summary>
 internal class WalkBehavior : BaseBehavior
 {
@@ -70,7 +70,7 @@ internal class WalkBehavior : BaseBehavior
       // its own boundary checks.
       for (int i = 0; i < Math.Abs(Momentum); ++i)
       {
-         // Tiles are 64 units wide; the checks below run only on the first or last unit of a tile,
+         // Pixels are 64 units wide; the checks below run only on the first or last unit of a pixel,
          // depending on direction.
          int edgeOffset = Utils.ModuloPositive(Entity.InternalPosition.X, BaseEntity.POSITION_FACTOR);
          int targetOffset = 0; // Y offset when wrapping to an adjacent platform
@@ -89,14 +89,14 @@ internal class WalkBehavior : BaseBehavior
             if (returnValue != BehaviorEventResult.Continue)
                break;
 
-            // A nonzero offset here means the next tile steps up or down, so the entity follows
+            // A nonzero offset here means the next pixel steps up or down, so the entity follows
             // the slope onto it.
             Entity.CheckObstructionDistance(unitMomentum, out targetOffset, 1);
             if (targetOffset == 0)
             {
                SolidityMap solidityMap = Entity.SolidityMap;
                Point internalLocation = Entity.GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location;
-               // Steps down one tile when the next bottom cell is empty, the current one is ground
+               // Steps down one pixel when the next bottom cell is empty, the current one is ground
                // and the one under the next is ground.
                if (solidityMap != null && solidityMap[internalLocation.X + unitMomentum, internalLocation.Y] == TileSolidity.NonSolid &&
                    solidityMap[internalLocation.X, internalLocation.Y] != TileSolidity.NonSolid && solidityMap[internalLocation.X + unitMomentum, internalLocation.Y + 1] != TileSolidity.NonSolid)
@@ -109,8 +109,8 @@ internal class WalkBehavior : BaseBehavior
          destination.X += unitMomentum;
          if (targetOffset != 0)
          {
-            // Snaps Y to the tile edge first, then moves any remaining whole tiles; for example
-            // remainder 10 moving up gives Y minus 11, then minus 64 per extra tile.
+            // Snaps Y to the pixel edge first, then moves any remaining whole pixels; for example
+            // remainder 10 moving up gives Y minus 11, then minus 64 per extra pixel.
             int remainder = Utils.ModuloPositive(destination.Y, BaseEntity.POSITION_FACTOR);
             if (targetOffset < 0)
             {
@@ -133,7 +133,7 @@ internal class WalkBehavior : BaseBehavior
          FallbackDirection = Math.Sign(Momentum); // Same direction fallback
       if (!Entity.IsObstructed(EntityHitboxEdge.Bottom, true, true))
       {
-         // Retests one tile higher so a lone miss at a tile edge does not trigger OnNoGround; the
+         // Retests one pixel higher so a lone miss at a pixel edge does not trigger OnNoGround; the
          // position is restored only when both tests miss.
          Entity.InternalPosition = new Point(Entity.InternalPosition.X, Entity.InternalPosition.Y - BaseEntity.POSITION_FACTOR); // Perform an extra check to make sure it should actually be falling
          if (!Entity.IsObstructed(EntityHitboxEdge.Bottom, true, true))
