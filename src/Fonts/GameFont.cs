@@ -486,9 +486,9 @@ namespace GalaxyReimagined.Fonts {
 			newline.SpecialBehavior    = CharacterSpecialBehavior.Newline;
 			this.SetCharacterInfo('\n', newline);
 			// Setup character info for a carriage return newline.
-			FontCharInfo carraigeReturn= new FontCharInfo(CHECKPOINT_COUNT);
-			carraigeReturn.SpecialBehavior = CharacterSpecialBehavior.AltNewline;
-			this.SetCharacterInfo('\r', carraigeReturn);
+			FontCharInfo carriageReturn= new FontCharInfo(CHECKPOINT_COUNT);
+			carriageReturn.SpecialBehavior = CharacterSpecialBehavior.AltNewline;
+			this.SetCharacterInfo('\r', carriageReturn);
 		}
 		/// <summary>
 		/// Expand the CharacterInfos array to at least the mentioned targetIndex.
