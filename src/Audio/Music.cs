@@ -99,7 +99,7 @@ internal class Music
    {
       // The minimum is short.MinValue + 1 so the range is symmetric; rounding and clamping stop
       // overflow on full-scale input.
-      IEnumerable<short> samples = floatBuffer.Select(f => (short)Math.Clamp(Math.Round((double)(f * short.MaxValue)), short.MinValue + 1, short.MaxValue));
+      IEnumerable<short> samples = floatBuffer.Select(f => (short)Math.Clamp(Math.Round(f * short.MaxValue), short.MinValue + 1, short.MaxValue));
       byte[] byteBuffer = new byte[floatBuffer.Length * 2];
       int index = 0;
       foreach (short sample in samples)

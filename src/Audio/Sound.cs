@@ -38,7 +38,7 @@ internal class Sound
    private static byte[] FloatBufferToByteBuffer(float[] floatBuffer)
    {
       // Must use Clamp and Round to prevent distortion
-      IEnumerable<short> samples = floatBuffer.Select(f => (short)Math.Clamp(Math.Round((double)(f * short.MaxValue)), short.MinValue + 1, short.MaxValue));
+      IEnumerable<short> samples = floatBuffer.Select(f => (short)Math.Clamp(Math.Round(f * short.MaxValue), short.MinValue + 1, short.MaxValue));
       byte[] byteBuffer = new byte[floatBuffer.Length * 2];
       int index = 0;
       foreach (short sample in samples)
