@@ -192,7 +192,7 @@ internal class BerkeloidEntity : GameEnemy
 		}
 		// Distance down to the next 64-unit boundary; each further check adds 64 units and one
 		// solidity row, for example Y = 100 gives 28, then 92, 156.
-		int testHeight = 64 - Utils.ModuloPositive(InternalPosition.Y, 64);
+		int testHeight = POSITION_FACTOR - Utils.ModuloPositive(InternalPosition.Y, POSITION_FACTOR);
 		int checkY = GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.Y + 1;
 		while (testHeight < 1024)
 		{
@@ -200,7 +200,7 @@ internal class BerkeloidEntity : GameEnemy
 			{
 				return testHeight;
 			}
-			testHeight += 64;
+			testHeight += POSITION_FACTOR;
 			checkY++;
 		}
 		if (CanStandOn(new Point(GetEdgeCheckRectangle(EntityHitboxEdge.BottomPoint).Location.X, checkY)))
